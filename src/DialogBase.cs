@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Timer;
 
 public class DialogBase : MonoBehaviour
 {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Timer;
 
 /// <summary>
 /// アイコン変更ダイアログ

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Stores;
 
 public class ErrorDialog : SingletonMonoBehaviour<ErrorDialog> {
 

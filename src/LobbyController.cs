@@ -1,4 +1,3 @@
-using org.si.dxLib;
 using Photon;
 using Zensatra.IAP;
 using System;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 
-using Zensatra.Analytics;
 using Zensatra.Notification;
 using Zensatra.Ad;
 using Zensatra.IAP;

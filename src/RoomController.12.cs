@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using DG.Tweening;
-using Constants;
-using DIContainerLogic;
 
 public partial class RoomController : SceneBehaviour
 {

@@ -1,4 +1,3 @@
-using productMessage;
 using Zensatra;
 using Zensatra.Ad;
 using System;

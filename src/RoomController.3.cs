@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using DG.Tweening;
-using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;
 using UnityEngine.Advertisements;
 using System.Linq;

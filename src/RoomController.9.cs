@@ -5,7 +5,6 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using DarkTonic.MasterAudio;
 using System.Security.Cryptography;
 
 

@@ -7,7 +7,6 @@ using DG.Tweening;
 using Zensatra;
 using Zensatra.Ad;
 using Zensatra.IAP;
-using Zensatra.Nativeplugin;
 
 /// <summary>
 /// タイトルシーンを起動、更新しながら時間を刻むクラス

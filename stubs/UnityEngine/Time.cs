@@ -1,0 +1,24 @@
+// Stand-in for UnityEngine.Time: simulated time that each frame advances by a fixed step.
+namespace UnityEngine
+{
+    public static class Time
+    {
+        public static float time { get; private set; }
+        public static float deltaTime { get; private set; }
+        public static float unscaledTime { get; private set; }
+        public static float unscaledDeltaTime { get; private set; }
+        public static float realtimeSinceStartup { get { return unscaledTime; } }
+        public static float timeSinceLevelLoad { get { return time; } }
+        public static int frameCount { get; private set; }
+        public static float timeScale { get; set; } = 1f;
+
+        internal static void Advance(float step)
+        {
+            frameCount++;
+            unscaledDeltaTime = step;
+            unscaledTime += step;
+            deltaTime = step * timeScale;
+            time += deltaTime;
+        }
+    }
+}
