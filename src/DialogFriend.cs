@@ -36,6 +36,8 @@ public class DialogFriend : DialogBase
         SEARCH,
         RECENTBATTLE,
         RESERVECHECK,
+        LIST = LIST_FRIEND,
+        BLOCK = LIST_BLOCK,
     }
 
     public Friend.FriendData targetFriendData { get; private set; }

@@ -220,14 +220,14 @@ public class DialogLobbyPurchaseRole : DialogBase {
         // it to -90 and shown the extra card.
         charaCardMainAll.transform.localPosition = Utility.setVectorX(charaCardMainAll.transform.localPosition, 0.0f);
         charaCardMainOmakeAll.gameObject.SetActive(false);
-        //狼(30)の場合は、ショップのID は狂人(29)で指定する。
+        //狼の場合は、ショップのID は狂人で指定する。
         if(purchaseCharaId == GameConst.CHARA_ID.WEREWOLF) {
             purchaseCharaId = GameConst.CHARA_ID.MADMAN;
         }
         // Category 9 looks up the single-role article for this chara id.
         MasterShop.MasterShopData articleData = MasterShop.Instance.GetArticle(9, purchaseCharaId);
         string charaName = MasterCharacter.Instance.GetData(purchaseCharaId).charaName;
-        //狂人(29)は狼(30)とセット品で1個
+        //狂人は狼とセット品で1個
         if(purchaseCharaId == GameConst.CHARA_ID.MADMAN) {
             // Madman and werewolf are sold as one article, so both names are joined and the
             // werewolf card is shown at +90 beside the main card at -90.

@@ -85,7 +85,7 @@ public class DialogRoomPhotonLog : DialogBase
 	/// Re-adding an id replaces the earlier entry, so the latest name, watcher flag and dead day
 	/// win.
 	/// </summary>
-	public void AddUser(int userId, string userName, string showGameName, bool watcher, int deadDay)
+	public void AddUser(int userId, string userName, string showGameName, bool watcher, int deadDay = 0)
 	{
 		if (userInfos.ContainsKey(userId))
 		{

@@ -51,7 +51,7 @@ public class DialogRoomRule : DialogRuleBase
 	}
 
 	// 画面内へ
-	public void FrameIn(float duration, DG.Tweening.Ease useEase)
+	public void FrameIn(float duration, DG.Tweening.Ease useEase = DG.Tweening.Ease.OutCirc)
 	{
 		// inScreen turns repeated calls into no-ops until the opposite move runs. Each move first
 		// snaps to its start point, 1200 units below initY when entering, and then tweens from
@@ -66,7 +66,7 @@ public class DialogRoomRule : DialogRuleBase
 	}
 
 	// 画面外へ
-	public void FrameOut(float duration, DG.Tweening.Ease useEase)
+	public void FrameOut(float duration, DG.Tweening.Ease useEase = DG.Tweening.Ease.OutCirc)
 	{
 		if (inScreen)
 		{

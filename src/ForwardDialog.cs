@@ -163,7 +163,7 @@ public class ForwardDialog : SingletonMonoBehaviour<ForwardDialog>
     /// ダイアログ設定
     /// </summary>
     /// <param name="message"></param>
-    public void ShowDialog(TYPE dialogType, string message, ButtonText okLabel, ButtonText cancelLabel, Action okAction, Action cancelAction)
+    public void ShowDialog(TYPE dialogType, string message, ButtonText okLabel, ButtonText cancelLabel, Action okAction = null, Action cancelAction = null)
     {
         dialog_text.text = message;
 

@@ -8,6 +8,12 @@ public class GMNarration : MonoBehaviour
 	//--------------------------------------------
 	// Public 変更なし
 	//--------------------------------------------
+	// コメントの送り先 (本人の画面のみ)
+	public enum DESTINATION
+	{
+		MY_TALK_ONLY,
+	}
+
 	public enum STATE
 	{
 		/// <summary>

@@ -91,6 +91,13 @@ public class GraphicTextMap {
 		DEV_BUTTON_EXEC,
 		DEV_BUTTON_COPY,
 		DEV_BUTTON_HEAL,
+		OK = BUTTON_OK,
+		ID_BTN_NEXT = BUTTON_NEXT,
+		SELECT_BTN_PROGRESS = BUTTON_PROGRESS,
+		SELECT_BTN_GRAVE = BUTTON_TALKING,
+		detail_back = BUTTON_BACK,
+		lobby_rooms = BUTTON_CREATE,
+		lobby_create5 = BUTTON_NEXT,
 	}
 
 	/// <summary>

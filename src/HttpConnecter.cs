@@ -2582,6 +2582,7 @@ public class HttpConnecter : SingletonMonoBehaviour<HttpConnecter> {
 	#region 汎用レスポンスコード
 	public const int RESPONSE_INIT = 0;
 	public const int RESPONSE_OK = 200;		        // 汎用成功
+	public const int SC_OK = RESPONSE_OK;
     public const int RESPONSE_UNREGIST = 201;
 	public const int RESPONSE_NOTEXT = 211;
 	public const int RESPONSE_OVERTEXT = 212;

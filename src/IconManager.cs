@@ -129,7 +129,7 @@ public class IconManager : SingletonMonoBehaviour<IconManager>
         targetTexture.mainTexture = icon_default;
     }
 
-    public void GetIcon(int userId, GameConst.FRIEND_STATUS friendStatus, UITexture targetTexture, bool ignoreApplyStatusNone)
+    public void GetIcon(int userId, GameConst.FRIEND_STATUS friendStatus, UITexture targetTexture, bool ignoreApplyStatusNone = false)
     {
         StartCoroutine(_GetIcon(userId, friendStatus, targetTexture, ignoreApplyStatusNone, true, null));
     }

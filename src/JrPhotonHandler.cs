@@ -1,6 +1,7 @@
 // -- C#で動作するカスタムコードを記述する。
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -439,7 +440,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
     /// <param name="turnDay"></param>
     /// <param name="talentParam"></param>
     public void CallRPCTalent(int gameUserId, int targetUserId,
-        GameConst.TALENT_USE useTalentId, int turnDay, int talentParam) {
+        GameConst.TALENT_USE useTalentId, int turnDay, int talentParam = 0) {
         int[] intParams = new int[] { UserStatus.Instance.id_user, GetPlayerRpcCount(),
             gameUserId,
             targetUserId,

@@ -43,6 +43,14 @@ public class JrPhotonUtility : SingletonMonoBehaviour<JrPhotonUtility>
         FRIEND,     //友達対戦
         KEYWORD     //合言葉対戦
     }
+    /// <summary>
+    /// Room list filter, compared with GetRoomType (the PR_TY value).
+    /// </summary>
+    public static class ROOM_TYPE
+    {
+        public const int WORLD_ROOM = (int)GAME_TYPE.WORLD;
+        public const int LIST_ROOM = (int)GAME_TYPE.FRIEND;
+    }
 
     //ルームプロパティ
     private const string PROPERTY_APP_ENVIROMENT = "PA_ENV";

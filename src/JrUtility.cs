@@ -291,7 +291,7 @@ public class JrUtility
 	}
 
 	public static void createRoomDetailCharas (List<int> charaList, UILabel groupCount, DialogCharaObject charaObject, Action<int> tapAction,
-		List<DialogCharaObject> viewList, List<DialogCharaObject> poolList, float basey, float baseheight)
+		List<DialogCharaObject> viewList, List<DialogCharaObject> poolList, float basey = 50f, float baseheight = 65f)
 	{
 		createRoomDetailCharas (charaList, groupCount, charaObject, tapAction, viewList, poolList, basey, baseheight, -230f, 115f);
 	}
@@ -990,7 +990,7 @@ public class JrUtility
 		return BuildConst.APP_ENV.ToString () + "_" + userId;
 	}
 
-	public static void SetRectPlayerIcon (bool self, int userId, int playerId, UITexture iconTex, UISprite iconFrame, int size)
+	public static void SetRectPlayerIcon (bool self, int userId, int playerId, UITexture iconTex, UISprite iconFrame, int size = 100)
 	{
 		float posy = 0;
 

@@ -39,7 +39,7 @@ public class Loading : SingletonMonoBehaviour<Loading>
     private int showCount = 0;
     private int hitCount = 0;
 
-    public void Show(bool showEnable, bool hitEnable,  bool forceHide = false)
+    public void Show(bool showEnable, bool hitEnable = false,  bool forceHide = false)
     {
         // Every Show(true, …) should be paired with Show(false, …); the circle hides only when the
         // count returns to zero.

@@ -245,7 +245,7 @@ public class LobbyRuleController : BaseMonoBehaviour
             bool isActive = true;
             // World games disable the character-dedication rule and display it as 0 without
             // changing the stored value.
-            if (TemporaryData.Instance.IsWorldGame() && obj.ruleId == (byte)GameConst.RULEID.CHARADEDICATION)
+            if (TemporaryData.Instance.IsWorldGame() && obj.ruleId == (byte)GameConst.RULEID.HOPE_CHARACTER)
             {
                 isActive = false;
                 obj.SetParamView(0);

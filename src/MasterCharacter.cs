@@ -9,6 +9,14 @@ using UnityEngine;
 /// </summary>
 public class MasterCharacter
 {
+	// MasterCharacterData.open の値 (GameConst.CHARAOPEN と同じ並び)
+	public static class OPEN_FLAG
+	{
+		public const byte UNUSED = (byte)GameConst.CHARAOPEN.CLOSE;
+		public const byte OPEN_NET = (byte)GameConst.CHARAOPEN.OPEN_NETWORK;
+		public const byte OPEN_LOCAL = (byte)GameConst.CHARAOPEN.OPEN_LOCAL;
+	}
+
 	private static MasterCharacter _instance;
 
 	private Dictionary<int, MasterCharacterData> dataList;

@@ -8,9 +8,11 @@ public class NGUICustomUIConst
 	/// </summary>
 	public enum CUSTOM_MATERIAL
 	{
+		NONE					= 0,
 		VARIANT_TOGGLEKEYWORD 	= 1 << 0,	//머티리얼 키워드를 추가 토글 세팅하는 용
 		PARAM_SET 				= 1 << 1,	//머티리얼 파라메터를 세팅하는 용
 		COLOR_SET 				= 1 << 2,	//머티리얼 색 colorParam 설정하는 용
+		COMBINE					= 1 << 3,
 	}
 
 	public enum CUSTOM_WRITE

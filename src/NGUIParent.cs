@@ -50,12 +50,12 @@ public class NGUIParent : MonoBehaviour
 	/// <summary>
 	/// パネル内すべてのレイヤーの不透明度を切り替えるインターフェース
 	/// </summary>
-	public void SetAlpha(float alpha, bool includeChildren)
+	public void SetAlpha(float alpha, bool includeChildren = true)
 	{
 		SetChildAlpha(alpha, this.transform, includeChildren);
 	}
 
-	public void SetChildAlpha(float alpha, Transform trn, bool includeChildren)
+	public void SetChildAlpha(float alpha, Transform trn, bool includeChildren = true)
 	{
 		if(trn.GetComponent<UIWidget>() != null)
 		{

@@ -1,5 +1,5 @@
 using UnityEngine;
-public class NGUIUtility
+public static class NGUIUtility
 {
     /// <summary>
     /// Sets the same alpha on every widget in the hierarchy rather than multiplying, so nested
@@ -22,7 +22,7 @@ public class NGUIUtility
     /// lets the other side follow the sprite's ratio. An image already within the limit keeps its
     /// native size.
     /// </summary>
-    public static void SetPixelScale(UISprite target, UIWidget.AspectRatioSource targetRatio, int targetSize)
+    public static void SetPixelScale(this UISprite target, UIWidget.AspectRatioSource targetRatio, int targetSize)
     {
         // Aspect locking must be off first, or MakePixelPerfect would rescale one side from the
         // other instead of using native pixels.

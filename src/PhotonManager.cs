@@ -318,7 +318,7 @@ public class PhotonManager : SingletonMonoBehaviour<PhotonManager> {
 	/// 切断リクエスト(切断処理が終了したらendActionコールバック実行)
 	/// </summary>
 	/// <param name="endAction">切断終了コールバック</param>
-	public static void Disconnect(System.Action endAction) {
+	public static void Disconnect(System.Action endAction = null) {
 
 		Instance.StartCoroutine(Instance._Disconnect(endAction));
 	}

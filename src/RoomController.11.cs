@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Text;
 
-public class RoomController : SceneBehaviour
+public partial class RoomController : SceneBehaviour
 {
 	/// <summary>
 	/// Resolves one night for the whole room. It runs at most once per day: the check below
@@ -707,7 +707,7 @@ public class RoomController : SceneBehaviour
 				// 透視は霊界の必要あり
 				foreach ( RoomMemberObject rop in joinMember.Values ) {
 					if( rop.deadDay == currentTurnDay){
-						if (rop.deadType == GameConst.DEADTYPE.WOLF || rop.deadType == GameConst.DEADTYPE.TAKEALONG_WOLF) {
+						if (rop.deadType == (int)GameConst.DEADTYPE.WOLF || rop.deadType == (int)GameConst.DEADTYPE.TAKEALONG_WOLF) {
 							int psyhicHuman = joinMember[rop.userId].flagIsHumanForPsychic( currentTurnDay );
 							turnChecker.SetExTalent( 0, rop.userId, GameConst.EXTALENTKEY.RESULT_PSYCHIC, psyhicHuman );
 						}

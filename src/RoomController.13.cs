@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 
@@ -158,7 +159,7 @@ public partial class RoomController : SceneBehaviour
 		}
 	}
 
-	void SendCommentGM(GameConst.TALENT_MASTER showTalentId, int showUserId, bool showGrave, int targetPhotonId, string text, int commentExParam, int setRowId = -1)
+	void SendCommentGM(GameConst.TALENT_MASTER showTalentId, int showUserId, bool showGrave, int targetPhotonId, string text, int commentExParam = 0, int setRowId = -1)
 	{
 		SendCommentGM(showTalentId, new int[] { showUserId }, showGrave, targetPhotonId, text, commentExParam, setRowId);
 	}
@@ -215,7 +216,7 @@ public partial class RoomController : SceneBehaviour
 	IEnumerator ShortcutScroll(bool toHead)
 	{
 		isLoadingGroup = true;
-		yield return StartCoroutine(commentView.AutoScroll(true, 0, 0.15f, toHead));
+		yield return StartCoroutine(commentView.AutoScroll(true, 0, 0.15f, toHead, null, null));
 		isLoadingGroup = false;
 	}
 
@@ -500,7 +501,7 @@ public partial class RoomController : SceneBehaviour
 	}
 
 	//delayによって作成できない場合は、遅延待ちリストに入って待機する
-	bool _CreateRoomCommentObject_CheckDelay(RoomCommentData roomCommentData, bool autoScroll, float scrollTime = -1)
+	bool _CreateRoomCommentObject_CheckDelay(RoomCommentData roomCommentData, bool autoScroll = true, float scrollTime = -1)
 	{
 		// Comments whose delay has not yet passed wait in the same queue; room preparation ignores
 		// delays so history shows at once.
@@ -684,7 +685,7 @@ public partial class RoomController : SceneBehaviour
 		return true;
 	}
 
-	IEnumerator CommentViewFrameIn(float time, float delay)
+	IEnumerator CommentViewFrameIn(float time = 0.55f, float delay = 0f)
 	{
 		if (TemporaryData.Instance.IsLocalGame()) { yield break; }
 		if (!isCommentIn)
@@ -699,7 +700,7 @@ public partial class RoomController : SceneBehaviour
 		}
 	}
 
-	IEnumerator CommentViewFrameOut(float time, float delay)
+	IEnumerator CommentViewFrameOut(float time = 0.55f, float delay = 0f)
 	{
 		if (TemporaryData.Instance.IsLocalGame()) { yield break; }
 		if (isCommentIn)

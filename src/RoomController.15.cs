@@ -136,7 +136,7 @@ public partial class RoomController : SceneBehaviour
         {
             // This ends the connecting state that the join request started, so the loading overlay
             // stops blocking.
-            SingletonMonoBehaviour<Loading>.Instance.Show(blockop: false, allowBackkey: false, _visible: false);
+            SingletonMonoBehaviour<Loading>.Instance.Show(false, false, false);
             EndConnect();
             enableConnectCommon = true;
             if (returnCode == 400)
@@ -191,7 +191,7 @@ public partial class RoomController : SceneBehaviour
         deleteJoinRequest(userId);
         if (userId == UserStatus.Instance.id_user)
         {
-            SingletonMonoBehaviour<Loading>.Instance.Show(blockop: false, allowBackkey: false, _visible: false);
+            SingletonMonoBehaviour<Loading>.Instance.Show(false, false, false);
             EndConnect();
             enableConnectCommon = true;
         }
@@ -285,7 +285,7 @@ public partial class RoomController : SceneBehaviour
                 // This assumes CheckGroup left at least one enabled comment group, since index 0
                 // is read directly.
                 currentCommentGroupId = enableCommentGroups[0];
-                CheckGroupExec(inited: true);
+                CheckGroupExec(true);
                 
                 UpdateCommandArea();
                 SetGroupEffect();
@@ -836,9 +836,9 @@ public partial class RoomController : SceneBehaviour
         // place.
         enableTurnProgress = true;
 
-        count_time_org.SetActive(request: true);
+        count_time_org.SetActive(true);
         UpdateMemberMark(ownUserId, currentTurnDay);
-        CheckGroupExec(inited: true);
+        CheckGroupExec(true);
         UpdateCommandArea();
         UpdatePlayerCount();
 
@@ -855,7 +855,7 @@ public partial class RoomController : SceneBehaviour
         if (resetPlayerSequence)
         {
             // プレイヤーを再配置
-            yield return StartCoroutine(ChangeMemberPosition(isFace: true, isAnimation: false));
+            yield return StartCoroutine(ChangeMemberPosition(true, false));
             resetPlayerSequence = false;
         }
         yield return StartCoroutine(_StartTalking());

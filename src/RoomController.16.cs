@@ -7,6 +7,7 @@ using UnityEngine.UI;
 public partial class RoomController : SceneBehaviour
 {
     public enum STATE_GAME {
+		NONE = 0,			// 未設定
 		PREPARE = 1,		// 準備画面
 		MATCHING,			// マッチ中
 		CHECKROLE,			// 役職確認
@@ -25,6 +26,12 @@ public partial class RoomController : SceneBehaviour
 		LOCAL_NAVI,			// 他村人のターンへとナビゲーション中(ローカル)
 		END,				// 終了
 		LOG,				// ログ表示中
+		VOTEEND = EXECUTE,				// 投票結果受信後の次ステート
+		TALENTEND = TALENT,				// 夜能力結果受信後の次ステート
+		EVENINGEND = EVENING_OTHER,		// 結果・夕方の終了
+		NIGHTEND = NIGHT_OTHER,			// 結果・夜の終了
+		SAUNA = EVENING_OTHER_VIEW,		// 結果・夕方の終了後の次ステート
+		MORNING = NIGHT_OTHER_VIEW,		// 結果・夜の終了後の次ステート
 	};
 	private enum LOCAL_SELECT_MODE {
 		NONE = 0,

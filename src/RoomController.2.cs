@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Zensatra.Ad;
 using UnityEngine;
 using ExitGames.Client.Photon;
@@ -197,8 +198,8 @@ public partial class RoomController : SceneBehaviour
             });
 
         btn_largeTimer.gameObject.SetActive(false);
-        count_time_org.SetShortcutActive(false);
-        count_time_org.SetExtentActive(false);
+        count_time_org.SetShortcutActive(false, false);
+        count_time_org.SetExtentActive(false, false);
 
         // コールバック
         count_time_org.shortCutAction = ShortCutTimer;

@@ -722,7 +722,7 @@ public partial class RoomController : SceneBehaviour
     {
         // The navi is closed first. A state not listed below is only closed and leads nowhere.
         gmNarration.CloseNavi();
-        if (gmNarration.currentState == GMNarration.STATE.FIRST)
+        if (gmNarration.currentState == GMNarration.STATE.START)
         {
             localPlayCount = Record.Instance.GetRecordValue(GameConst.GAMEMODE.LOCAL, 0, Record.VALUE.NUM_PLAY);
 
@@ -886,7 +886,7 @@ public partial class RoomController : SceneBehaviour
     {
         // Going back is possible only from the first narration and leads to the lobby. Other
         // states ignore it.
-        if (gmNarration.currentState == GMNarration.STATE.FIRST)
+        if (gmNarration.currentState == GMNarration.STATE.START)
         {
             ExitRoom(GameConst.ROOMEXITMODE.TO_LOBBY);
         }

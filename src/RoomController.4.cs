@@ -9,51 +9,6 @@ using System;
 /// </summary>
 public partial class RoomController : SceneBehaviour
 {
-	
-	[SerializeField]UIPanel panel_members;
-	[SerializeField]Transform ofs_members;
-	Vector3 initMemberAreaPosition;
-	Vector3 initMemberAreaOffset;
-	Vector2 initMemberAreaClipOffset;
-
-	[SerializeField]TimerObject count_time_lerge;
-
-	[SerializeField]StageRole stageRole;
-	[SerializeField]StagePlayer stagePlayer;
-	[SerializeField]GMNarration gmNarration;
-	[SerializeField]DialogRoomLocalTalentSelect dialog_talentSelect;
-	[SerializeField]MyInputDetector btn_talent_back;
-	[SerializeField]GameObject board_suspended;
-	[SerializeField]AudioClip se_bell;
-	[SerializeField]DialogRoomSystemMessage dialog_system;
-	[SerializeField]DialogRoomSelectCharacter dialog_room_chara_select;
-	[SerializeField]DialogRoomSelectTargetPlayer dialog_room_targetplayer_select;
-	[SerializeField]DialogRoomRule dialog_room_rule_local;
-	int[] ruleCharaList{ get { return dialog_room_rule_local.GetCharaIdList();}}
-	int ruleDayTime{ get { return dialog_room_rule_local.GetData().dayTime;}}//マイナス時間注意
-
-	int currentTurnDay;
-
-	LOCAL_SELECT_MODE currentLocalSelectMode;
-	enum LOCAL_SELECT_MODE{ NONE,VOTE,CURSE_EVENING,CURSE_NIGHT,TALENT,CHECK_CHARA,HOPE_CHARA,CHECK_ONCE_EVENING,CHECK_ONCE_NIGHT,CHECK_ONCE_EVENING_FORGAMEEND,CHECK_ONCE_NIGHT_FORGAMEEND}
-	int localSelectUserId;
-	int remainingLocalSelectMax;
-	bool firstDeadPlayer;
-
-	STATE_GAME currentStateGame;
-	Dictionary<int,RoomMemberObject> joinMember;
-	bool naviTimeAt60;
-	bool naviTimeAt30;
-	bool naviTimeAt10;
-	bool execTimerTrigger;
-	DateTime nextTurnDate;
-	List<int> executionUserIds;
-	List<int> dayDeadUserIds;
-	Dictionary<int,int> attackedUserIds;
-	List<ExTalentData> exTalentResults;
-
-	List<int> remainingLocalSelectUserIds;
-	enum STATE_GAME{ NONE,PROLOGUE,EVENING,MORNING,DAY,NIGHT,EVENING_OTHER,NIGHT_OTHER }
 
 	void _ToEndOtherLocalEvening()
 	{

@@ -37,12 +37,12 @@ public partial class RoomController : SceneBehaviour
 		{
 			// These results must reach the player before the role dialog opens, so each one is
 			// shown in full and then held for half a second.
-			if(talentData.exTalentKey == GameConst.EXTALENTKEY.WRAITH_COPY && talentData.userId == targetUserId)
+			if(talentData.exTalentKey == (int)GameConst.EXTALENTKEY.WRAITH_COPY && talentData.userId == targetUserId)
 			{
 				yield return StartCoroutine(_ShowWraithCopy(talentData.userId,talentData.targetUserId,talentData.param));
 				yield return new WaitForSeconds(0.5f);
 			}
-			else if(talentData.exTalentKey == GameConst.EXTALENTKEY.STAR_HACK && talentData.userId == targetUserId)
+			else if(talentData.exTalentKey == (int)GameConst.EXTALENTKEY.STAR_HACK && talentData.userId == targetUserId)
 			{
 				yield return StartCoroutine(_ShowChangeFortune(talentData.userId));
 				yield return new WaitForSeconds(0.5f);
@@ -329,22 +329,22 @@ public partial class RoomController : SceneBehaviour
 		{
 			// Every matching result is shown in list order. The present check matches on the
 			// receiver, while the others match on the acting player.
-			if(talentData.exTalentKey == GameConst.EXTALENTKEY.MANEKI && talentData.userId == targetUserId)
+			if(talentData.exTalentKey == (int)GameConst.EXTALENTKEY.MANEKI && talentData.userId == targetUserId)
 			{
 				showEx = true;
 				yield return StartCoroutine(_ShowChangeWolfLocal(talentData.userId));
 			}
-			else if(talentData.exTalentKey == GameConst.EXTALENTKEY.STAR_HACK && talentData.userId == targetUserId)
+			else if(talentData.exTalentKey == (int)GameConst.EXTALENTKEY.STAR_HACK && talentData.userId == targetUserId)
 			{
 				showEx = true;
 				yield return StartCoroutine(_ShowChangeFortune(talentData.userId));
 			}
-			else if(talentData.exTalentKey == GameConst.EXTALENTKEY.GEKIZO && talentData.userId == targetUserId)
+			else if(talentData.exTalentKey == (int)GameConst.EXTALENTKEY.GEKIZO && talentData.userId == targetUserId)
 			{
 				showEx = true;
 				yield return StartCoroutine(_ShowFortune(talentData.targetUserId,GameConst.TALENT_USE.WOLF_INTELI,talentData.param));
 			}
-			else if(talentData.exTalentKey == GameConst.EXTALENTKEY.PRESENT && talentData.targetUserId == targetUserId)
+			else if(talentData.exTalentKey == (int)GameConst.EXTALENTKEY.PRESENT && talentData.targetUserId == targetUserId)
 			{
 				showEx = true;
 				// The UI offset is added for the present animation only and cleared straight after
@@ -353,7 +353,7 @@ public partial class RoomController : SceneBehaviour
 				yield return StartCoroutine(_ShowPresent(talentData.targetUserId,StagePlayer.SHOWTYPE.RECEIVE));
 				joinMember[targetUserId].ClearNguiOffset();
 			}
-			else if(talentData.exTalentKey == GameConst.EXTALENTKEY.WRAITH_COPY && talentData.userId == targetUserId)
+			else if(talentData.exTalentKey == (int)GameConst.EXTALENTKEY.WRAITH_COPY && talentData.userId == targetUserId)
 			{
 				showEx = true;
 				yield return StartCoroutine(_ShowWraithCopy(talentData.userId,talentData.targetUserId,talentData.param));
@@ -707,7 +707,7 @@ public partial class RoomController : SceneBehaviour
 		UserBreakData.Instance.Delete();
 	}
 
-	private void CheckGroupExec(bool enableChangeGroup){
+	private void CheckGroupExec(bool enableChangeGroup = true){
 		// The group buttons show only when there is more than one group to choose from and the
 		// game has not ended.
 		btn_change_comment_group_village.gameObject.SetActive(enableCommentGroups.Count > 1 && enableChangeGroup && currentStateGame != STATE_GAME.END);

@@ -146,7 +146,7 @@ public partial class RoomController:SceneBehaviour
 		// ここよりCOMMENT_VIEW表示
 		reserveCommentCount = orgCommentList.Count;
 		for (int i = 0; i < orgCommentList.Count; i++) {
-			CreateRoomCommentObject (orgCommentList [i], false, unitShowTime:-1);
+			CreateRoomCommentObject (orgCommentList [i], false, -1);
 
 			// 重くなりすぎないように0.5秒おきに時間制御(PAGINGあり)
 			if (Time.time - enumTime >= 0.5f) {

@@ -538,7 +538,7 @@ public partial class RoomController : SceneBehaviour {
 	/// Each talent is mapped to its room-log event id. A talent with no match still sends the
 	/// record, but without an event id at the front.
 	/// </summary>
-	private void SendTalentLog(int useUserId, GameConst.TALENT_USE useTalentId, int targetUserId, int talentParam) {
+	private void SendTalentLog(int useUserId, GameConst.TALENT_USE useTalentId, int targetUserId, int talentParam = 0) {
 		sb = new StringBuilder();
 		if (JrUtility.isUseTalentWolf(useTalentId)) {
 			sb.Append((int)GameConst.ROOMLOG_EVENT.TALENT_WOLF);
@@ -648,7 +648,7 @@ public partial class RoomController : SceneBehaviour {
 			HttpConnecter.ConnectUserGameStart(TemporaryData.Instance.joinRoomId, (int r)=>{
 				enumWait = false;
 				enumRC = r;
-			});
+			}, (int r, string c)=>{ enumWait = false; enumRC = r; });
 			while (enumWait) {
 				yield return null;
 			}
@@ -695,7 +695,7 @@ public partial class RoomController : SceneBehaviour {
 			HttpConnecter.ConnectUserGameStart(TemporaryData.Instance.joinRoomId, (int r)=>{
 				enumWait = false;
 				enumRC = r;
-			});
+			}, (int r, string c)=>{ enumWait = false; enumRC = r; });
 
 			while (enumWait) {
 				yield return null;

@@ -586,11 +586,11 @@ public partial class RoomController : SceneBehaviour
         {
             
             ShowRoomLoading(true);
-            AddCheckEvent(CallBackApi.CheckEventJsonData.Data.TYPE.NIGHT, currentTurnDay, 0, 0, 0, string.Empty, string.Empty);
+            AddCheckEvent((int)CallBackApi.CheckEventJsonData.Data.TYPE.NIGHT, currentTurnDay, 0, 0, 0, string.Empty, string.Empty);
             // This loop keeps running every frame until the NIGHT check event for this day comes
             // back. While it waits, the Photon owner resends the whole queue and the event on each
             // pass, so receivers may see the same comment more than once.
-            while (!IsReceiveCheckEvent(CallBackApi.CheckEventJsonData.Data.TYPE.NIGHT, currentTurnDay))
+            while (!IsReceiveCheckEvent((int)CallBackApi.CheckEventJsonData.Data.TYPE.NIGHT, currentTurnDay))
             {
                 if (photonOwner)
                 {
@@ -606,7 +606,7 @@ public partial class RoomController : SceneBehaviour
                         int exParam = reserveGmComment[i].exParam | 64;
                         SendCommentGM(reserveGmComment[i].targetTalentId, reserveGmComment[i].targetUserIds, false, reserveGmComment[i].photonTarget, reserveGmComment[i].message, exParam, -1, 0);
                     }
-                    photonSendEvent(CallBackApi.CheckEventJsonData.Data.TYPE.NIGHT, currentTurnDay);
+                    photonSendEvent((int)CallBackApi.CheckEventJsonData.Data.TYPE.NIGHT, currentTurnDay);
                 }
                 yield return null;
             }
@@ -644,7 +644,7 @@ public partial class RoomController : SceneBehaviour
                 ShowRoomLoading(true);
                 // Every user must send back NIGHT_END before the day timer starts.
                 // timeProgressNextDay is set to now so the wait begins from this moment.
-                yield return StartCoroutine(execCheckEventEachUser(CallBackApi.CheckEventJsonData.Data.TYPE.NIGHT_END, currentTurnDay));
+                yield return StartCoroutine(execCheckEventEachUser((int)CallBackApi.CheckEventJsonData.Data.TYPE.NIGHT_END, currentTurnDay));
                 enableTurnProgress = true;
                 timeProgressNextDay = Time.time;
                 progressWaitNextDay();

@@ -639,7 +639,7 @@ public class RoomMemberObject : MonoBehaviour
         // Days with no recorded role fall back to the current role.
         return realCharaId;
     }
-    public int GetRecordActCharaid(int targetTurnDay)
+    public int GetRecordActCharaid(int targetTurnDay = 0)
     {
         return MasterCharacter.Instance.GetData(GetRecordCharaId(targetTurnDay)).actCharaId;
     }
@@ -1225,7 +1225,7 @@ public class RoomMemberObject : MonoBehaviour
 
 
     // 能力使用セット
-    public void Talent(GameConst.TALENT_USE useTalentId, int targetUserId, string targetUserName, int turnDay, int talentParam)
+    public void Talent(GameConst.TALENT_USE useTalentId, int targetUserId, string targetUserName, int turnDay, int talentParam = 0)
     {
         if (talentTargetList.ContainsKey(turnDay))
         {
@@ -1550,7 +1550,7 @@ public class RoomMemberObject : MonoBehaviour
         ClearCommentFlag();
     }
 
-    public void SetDead(int deadType, int deadDay, bool show)
+    public void SetDead(int deadType = 0, int deadDay = 0, bool show = true)
     {
         this.deadType = deadType;
         this.deadDay = deadDay;

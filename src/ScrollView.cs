@@ -441,7 +441,7 @@ public class ScrollView : BaseMonoBehaviour {
 		}
 	}
 
-	public void PoolUnitObject( ScrollUnitObject unitObject, bool hideObject ) {
+	public void PoolUnitObject( ScrollUnitObject unitObject, bool hideObject = true ) {
 		if( hideObject ) {
 			unitObject.ActiveObject( false );
 		}

@@ -374,7 +374,7 @@ public class StagePlayer : MonoBehaviour {
     // The whole stage is placed on the member's icon first, so EfMoveIn starts its flight from
     // where the icon sits on screen.
     transform.position = targetMemberObject.iconPosition;
-    JrUtility.SetRectPlayerIcon((targetMemberObject.userId == UserStatus.Instance.id_user), targetMemberObject.userId, targetMemberObject.playerId, mPlayerRect.icon, mPlayerRect.frame);
+    JrUtility.SetRectPlayerIcon((targetMemberObject.userId == UserStatus.Instance.id_user), targetMemberObject.userId, targetMemberObject.playerId, mPlayerRect.icon, mPlayerRect.frame, 100);
     mPlayerRect.Mem();
     // The icon is hidden one frame later, at end of frame, so the moved root position is applied
     // before the member's own icon disappears.

@@ -471,7 +471,7 @@ public class TurnChecker {
 	/// <summary>
 	/// 襲撃時の護衛チェック
 	/// </summary>
-	public bool checkGuard( int deadUserId, int submitParam ){
+	public bool checkGuard( int deadUserId, int submitParam = 0 ){
 
 		// Any earlier elder death disables every shield, so the attack always goes through.
 		if (dayDeadElder > 0) {
@@ -867,7 +867,7 @@ public class TurnChecker {
 	}
 
 
-	public void SetExTalent(int userId, int targetUserId, GameConst.EXTALENTKEY exKey, int submitParam ){
+	public void SetExTalent(int userId, int targetUserId, GameConst.EXTALENTKEY exKey, int submitParam = 0 ){
 
 		submitExTalents.Add( new ExTalentData(userId, targetUserId, exKey, submitParam) );
 	}

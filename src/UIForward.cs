@@ -28,7 +28,7 @@ public class UIForward : SingletonMonoBehaviour<UIForward> {
 	#region デバイス情報
 	[SerializeField]
 	private DeviceInfos	deviceInfos;
-	public void SetDeviceInfosPosition(bool showUpperBanner) {
+	public void SetDeviceInfosPosition(bool showUpperBanner = true) {
 		if (!TemporaryData.Instance.flagShowBannerAd || HttpConnecter.instance.playOffline) showUpperBanner = false;
 
 		// With fit-width, a gap of more than 200 pixels between the device height and the NGUI

@@ -287,6 +287,7 @@ public class UserLocalUser
 	{
 		SELECT,
 		DELETE,
+		NORMAL = SELECT,
 	}
 
 	//--------------------------------------------

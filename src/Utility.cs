@@ -11,7 +11,7 @@ using UnityEngine;
 /// Static helpers. Every WriteByteFrom* method has a matching ReadByteTo* method, and data must be
 /// read back in the same order and with the same types it was written.
 /// </summary>
-public class Utility
+public static class Utility
 {
 	private const bool IsReverse = false;
 	
@@ -75,7 +75,7 @@ public class Utility
 	/// </summary>
 	/// <returns>The vector x.</returns>
 	/// <param name="org">Org.</param>
-	public static Vector3 setVectorX(Vector3 org, float x)
+	public static Vector3 setVectorX(this Vector3 org, float x)
 	{
 		// Vector3 is a struct, so org is a copy. The caller's vector is not changed; use the
 		// returned value. The same holds for setVectorY and setVectorZ.
@@ -88,7 +88,7 @@ public class Utility
 	/// </summary>
 	/// <returns>The vector y.</returns>
 	/// <param name="org">Org.</param>
-	public static Vector3 setVectorY(Vector3 org, float y)
+	public static Vector3 setVectorY(this Vector3 org, float y)
 	{
 		org.y = y;
 		return org;

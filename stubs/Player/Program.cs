@@ -20,9 +20,11 @@ public static class Program
             else if (args[i] == "--data") data = args[++i];
         }
         data = data ?? Path.Combine(Path.GetTempPath(), "player-" + Guid.NewGuid().ToString("N"));
+        if (server == null) server = GameServer.Server.Start(0).url;
         NetworkSettings.serverUrl = server;
         EngineLoop.Configure(Path.GetFullPath(data));
-        Console.WriteLine("[Player] data " + Application.persistentDataPath + (server != null ? ", server " + server : ""));
+        Debug.output = (type, text) => Console.WriteLine(text.Length > 300 ? text.Substring(0, 300) + " ..." : text);
+        Console.WriteLine("[Player] data " + Application.persistentDataPath + ", server " + server);
 
         EngineLoop.Boot(Assembly.Load("Game"), "Boot");
         Run(0.5f);

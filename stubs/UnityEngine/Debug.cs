@@ -31,7 +31,8 @@ namespace UnityEngine
 
         public static void LogException(Exception exception)
         {
-            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
+            string at = exception.StackTrace?.Split('\n')[0].Trim();
+            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message + (at != null ? " (" + at + ")" : ""), exception.StackTrace);
         }
 
         public static void LogException(Exception exception, Object context) { LogException(exception); }

@@ -70,11 +70,11 @@ namespace UnityEngine
             return current;
         }
 
-        /// <summary>Types the text and closes the keyboard as done.</summary>
+        /// <summary>Types the text; the keyboard closes as done on the next frame, after the code has read it.</summary>
         public void Type(string value)
         {
             text = value;
-            Close(false);
+            EngineLoop.RunOnMainThread(() => Close(false));
         }
 
         public void Close(bool canceled)

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -16,6 +17,7 @@ namespace UnityEngine
         static readonly List<(Object obj, float time)> pendingDestroy = new List<(Object, float)>();
         static readonly Queue<Action> mainThreadQueue = new Queue<Action>();
         static string pendingScene;
+        static int pendingIO;
 
         public static string currentScene { get; private set; }
 
@@ -33,6 +35,18 @@ namespace UnityEngine
         {
             System.IO.Directory.CreateDirectory(dataPath);
             Application.persistentDataPath = dataPath;
+        }
+
+        /// <summary>Marks a request to a server as in flight: frames wait (in real time, a few
+        /// seconds at most) for its reply, so simulated time does not run past it.</summary>
+        public static void BeginIO() { Interlocked.Increment(ref pendingIO); }
+
+        public static void EndIO() { Interlocked.Decrement(ref pendingIO); }
+
+        static void WaitForIO()
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (Volatile.Read(ref pendingIO) > 0 && watch.ElapsedMilliseconds < 5000) Thread.Sleep(1);
         }
 
         /// <summary>Runs an action on the main thread during the next frame.</summary>
@@ -53,6 +67,7 @@ namespace UnityEngine
         /// <summary>Runs one frame: time, Start, Update, Invoke, coroutines, LateUpdate, end of frame, destroys, scene load.</summary>
         public static void Frame()
         {
+            WaitForIO();
             Time.Advance(FrameStep);
             Action[] actions;
             lock (mainThreadQueue) { actions = mainThreadQueue.ToArray(); mainThreadQueue.Clear(); }
@@ -238,8 +253,11 @@ namespace UnityEngine
 
         static bool HasStaticInstance(Type t)
         {
-            return t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                .Any(f => f.FieldType.IsAssignableFrom(t) && f.FieldType != typeof(object) && f.Name.TrimStart('_').ToLowerInvariant() == "instance");
+            for (Type b = t; b != null && b.Assembly == t.Assembly; b = b.BaseType)
+                if (b.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Any(f => f.FieldType.IsAssignableFrom(t) && f.FieldType != typeof(object) && f.Name.TrimStart('_').ToLowerInvariant() == "instance"))
+                    return true;
+            return false;
         }
 
         public static bool IsManager(Type t)
@@ -247,10 +265,11 @@ namespace UnityEngine
             return !IsSceneController(t) && (IsSingleton(t) || HasStaticInstance(t));
         }
 
-        /// <summary>Creates a scene object with the component, its serialized references wired, then wakes it.</summary>
+        /// <summary>Creates a scene object with the component, its serialized references wired, then wakes it.
+        /// Its other components are not written either, so it is a placeholder too.</summary>
         public static Component Create(Type type)
         {
-            var go = new GameObject(type.Name, false);
+            var go = new GameObject(type.Name, false) { isPlaceholder = true };
             Component c = go.AddComponent(type, true);
             go.SetActive(true);
             return c;

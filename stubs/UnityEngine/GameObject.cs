@@ -93,7 +93,7 @@ namespace UnityEngine
             foreach (Component c in components)
                 if (type.IsInstanceOfType(c) && !c.destroyed) return c;
             if (isPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !destroyed)
-                return AddComponent(type, true);
+                return Placeholders.Become(this, type) ?? AddComponent(type, true);
             return null;
         }
 

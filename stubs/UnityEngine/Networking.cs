@@ -60,6 +60,7 @@ namespace UnityEngine.Networking
         public static HttpJob Start(string method, string url, byte[] data, IDictionary<string, string> headers, DownloadHandler handler)
         {
             var job = new HttpJob(handler);
+            EngineLoop.BeginIO();
             string local = LocalFile(url);
             if (local != null)
             {
@@ -94,6 +95,7 @@ namespace UnityEngine.Networking
                 if (data != null) Interlocked.Exchange(ref received, data.LongLength);
                 handler?.Receive(data);
                 finished = true;
+                EngineLoop.EndIO();
                 return true;
             }
         }

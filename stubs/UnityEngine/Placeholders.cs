@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -23,35 +24,134 @@ namespace UnityEngine
 
         public static void Wire(Component c)
         {
-            foreach (FieldInfo f in SerializedFields(c.GetType()))
+            Transform parent = c.transform;
+            if (NamesChild(c.GetType(), ContentRoot) && parent.Find(ContentRoot) == null)
+            {
+                var root = new GameObject(ContentRoot, false) { isPlaceholder = true };
+                root.transform.SetParent(parent, false);
+                parent = root.transform;
+            }
+            // Objects first, so that a field named "dialog_text" can go under the one named "dialog".
+            var made = new Dictionary<string, Transform>();
+            foreach (FieldInfo f in SerializedFields(c.GetType()).OrderBy(f => IsObjectField(f.FieldType) ? 0 : 1).ThenBy(f => f.Name.Length))
             {
                 Type ft = f.FieldType;
                 object value = f.GetValue(c);
-                if (value == null && (ft.IsArray || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))))
+                if (value == null && ft.IsArray)
                 {
-                    f.SetValue(c, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft));
+                    f.SetValue(c, FillArray(c, parent, f.Name, ft.GetElementType()));
                     continue;
                 }
-                if (ft != typeof(GameObject) && !typeof(Component).IsAssignableFrom(ft)) continue;
+                if (value == null && ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    f.SetValue(c, Activator.CreateInstance(ft));
+                    continue;
+                }
                 if (value is Object o && o) continue;
-                object filled = Fill(c, f.Name, ft);
-                if (filled != null) f.SetValue(c, filled);
+                if (value == null && typeof(Object).IsAssignableFrom(ft) && !typeof(ScriptableObject).IsAssignableFrom(ft) && !IsObjectField(ft))
+                {
+                    f.SetValue(c, JsonAsset.Blank(ft, f.Name));
+                    continue;
+                }
+                if (!IsObjectField(ft)) continue;
+                string owner = made.Keys.Where(k => f.Name.StartsWith(k + "_")).OrderByDescending(k => k.Length).FirstOrDefault();
+                object filled = Fill(c, owner != null ? made[owner] : parent, f.Name, ft, v => f.SetValue(c, v));
+                if (filled == null) continue;
+                f.SetValue(c, filled);
+                made[f.Name] = filled is GameObject g ? g.transform : ((Component)filled).transform;
             }
         }
 
-        static object Fill(Component owner, string fieldName, Type ft)
+        static bool IsObjectField(Type ft)
+        {
+            return ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft);
+        }
+
+        /// <summary>An array of scene objects that the scene fills is given five placeholders, the
+        /// most that this project's scenes hold in one (five life icons, five buddies).</summary>
+        const int ArrayPlaceholders = 5;
+
+        static Array FillArray(Component c, Transform parent, string name, Type et)
+        {
+            if (!IsObjectField(et)) return Array.CreateInstance(et, 0);
+            Array a = Array.CreateInstance(et, ArrayPlaceholders);
+            for (int i = 0; i < ArrayPlaceholders; i++)
+            {
+                int index = i;
+                a.SetValue(Fill(c, parent, name + "[" + i + "]", et, v => a.SetValue(v, index)), i);
+            }
+            return a;
+        }
+
+        /// <summary>The child that holds a scene object's content; a component whose code opens and
+        /// closes it by that name starts closed, as the scenes save their dialogs.</summary>
+        const string ContentRoot = "All";
+        static readonly Dictionary<Type, bool> namesRoot = new Dictionary<Type, bool>();
+
+        static bool NamesChild(Type type, string child)
+        {
+            if (namesRoot.TryGetValue(type, out bool found)) return found;
+            for (Type t = type; t != null && !found && t.Assembly == type.Assembly; t = t.BaseType)
+                foreach (MethodInfo m in t.GetMethods(Flags))
+                    if (LoadsString(m, child)) { found = true; break; }
+            namesRoot[type] = found;
+            return found;
+        }
+
+        static bool LoadsString(MethodInfo m, string value)
+        {
+            byte[] il = m.GetMethodBody()?.GetILAsByteArray();
+            if (il == null) return false;
+            for (int i = 0; i + 4 < il.Length; i++)
+            {
+                if (il[i] != 0x72 || il[i + 4] != 0x70) continue;
+                try
+                {
+                    if (m.Module.ResolveString(BitConverter.ToInt32(il, i + 1)) == value) return true;
+                }
+                catch (ArgumentException) { }
+            }
+            return false;
+        }
+
+        /// <summary>Where each component made for a field is referenced, so that it can be re-pointed
+        /// when the placeholder turns out to be a subclass of the field's type.</summary>
+        static readonly ConditionalWeakTable<Component, Action<Component>> references = new ConditionalWeakTable<Component, Action<Component>>();
+
+        /// <summary>A placeholder made for a field of a base type (a UIWidget) that the code asks for
+        /// as a subclass (a UISprite) becomes that subclass in place, keeping its values.</summary>
+        public static Component Become(GameObject go, Type type)
+        {
+            Component old = go.components.FirstOrDefault(c => !c.destroyed && c.GetType() != type && c.GetType().IsAssignableFrom(type) && references.TryGetValue(c, out _));
+            if (old == null) return null;
+            var comp = (Component)Activator.CreateInstance(type, true);
+            comp.gameObject = go;
+            Cloner.CopyFields(old, comp, new Dictionary<Object, Object>());
+            go.components[go.components.IndexOf(old)] = comp;
+            old.destroyed = true;
+            references.TryGetValue(old, out Action<Component> repoint);
+            references.AddOrUpdate(comp, repoint);
+            repoint(comp);
+            Wire(comp);
+            if (comp is MonoBehaviour mb && go.activeInHierarchy) mb.Activate();
+            return comp;
+        }
+
+        static object Fill(Component owner, Transform parent, string fieldName, Type ft, Action<Component> repoint)
         {
             if (ft != typeof(GameObject) && Managers.IsManager(ft))
             {
                 Object existing = Object.FindObjectOfType(ft);
                 if (existing) return existing;
             }
-            if (ft != typeof(GameObject) && (ft.IsAbstract || OnPath(owner.transform, ft))) return null;
+            if (ft != typeof(GameObject) && ft != typeof(Transform) && (ft.IsAbstract || OnPath(owner.transform, ft))) return null;
             var go = new GameObject(fieldName, true) { isPlaceholder = true };
-            go.transform.SetParent(owner.transform, false);
+            go.transform.SetParent(parent, false);
             if (ft == typeof(GameObject)) return go;
             if (ft == typeof(Transform)) return go.transform;
-            return go.AddComponent(ft, true);
+            Component made = go.AddComponent(ft, true);
+            references.AddOrUpdate(made, repoint);
+            return made;
         }
 
         static bool OnPath(Transform t, Type type)
@@ -107,7 +207,7 @@ namespace UnityEngine
             return go;
         }
 
-        static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
+        public static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
         {
             for (Type t = from.GetType(); t != null && t != typeof(Object); t = t.BaseType)
             {

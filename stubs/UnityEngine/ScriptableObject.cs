@@ -128,7 +128,8 @@ namespace UnityEngine
             }
             if (type.IsClass && type != typeof(string) && e.ValueKind == JsonValueKind.Object)
             {
-                object obj = Activator.CreateInstance(type, true);
+                object obj = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
                 Populate(obj, e);
                 return obj;
             }

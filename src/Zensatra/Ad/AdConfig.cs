@@ -101,6 +101,9 @@ public class AdConfig
 		/// クリック
 		/// </summary>
 		Click = 3,
+		// バナー・インタースティシャルの読み込み結果
+		Load = Success,
+		LoadFail = Failed,
 	}
 
 	/// <summary>
@@ -113,7 +116,10 @@ public class AdConfig
 		/// </summary>
 		Success = 1,
 		Failed = 2,
-		Show = 3
+		Show = 3,
+		// 再生結果
+		Finish = Success,
+		Fail = Failed,
 	}
 
 	/// <summary>
