@@ -59,7 +59,10 @@ namespace UnityEngine
         public static TouchScreenKeyboard current { get; private set; }
 
         public string text { get; set; }
-        public bool done { get; private set; }
+        bool closed;
+        int doneFrame = int.MaxValue;
+
+        public bool done { get { return closed || Time.frameCount >= doneFrame; } }
         public bool wasCanceled { get; private set; }
         public bool active { get { return current == this; } set { if (!value) Close(false); } }
 
@@ -70,16 +73,17 @@ namespace UnityEngine
             return current;
         }
 
-        /// <summary>Types the text; the keyboard closes as done on the next frame, after the code has read it.</summary>
+        /// <summary>Types the text; the keyboard is done a frame later, after the code has read the text.</summary>
         public void Type(string value)
         {
             text = value;
-            EngineLoop.RunOnMainThread(() => Close(false));
+            doneFrame = Time.frameCount + 2;
+            current = null;
         }
 
         public void Close(bool canceled)
         {
-            done = true;
+            closed = true;
             wasCanceled = canceled;
             if (current == this) current = null;
         }

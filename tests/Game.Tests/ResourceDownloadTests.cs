@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -54,38 +53,6 @@ public class ResourceDownloadTests
     {
         var script = new StringBuilder();
         for (int i = 0; i < shows; i++) script.Append("wait 10\nshow\n");
-        script.Append("quit\n");
-
-        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-        {
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            UseShellExecute = false,
-            StandardOutputEncoding = Encoding.UTF8
-        };
-        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-        start.ArgumentList.Add("--server");
-        start.ArgumentList.Add(serverUrl);
-        start.ArgumentList.Add("--data");
-        start.ArgumentList.Add(data);
-
-        using (Process player = Process.Start(start))
-        {
-            var output = new StringBuilder();
-            player.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
-            player.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
-            player.BeginOutputReadLine();
-            player.BeginErrorReadLine();
-            player.StandardInput.Write(script.ToString());
-            player.StandardInput.Close();
-            if (!player.WaitForExit(300000))
-            {
-                player.Kill(true);
-                Assert.Fail("the player did not finish");
-            }
-            player.WaitForExit();
-            lock (output) return output.ToString();
-        }
+        return PlayerProcess.Run(serverUrl, data, script.ToString());
     }
 }

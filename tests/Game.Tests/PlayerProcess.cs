@@ -1,0 +1,72 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using Xunit;
+
+/// <summary>Runs the player as a user does: a process reading a script of commands, against a game
+/// server stand-in that the test started.</summary>
+public static class PlayerProcess
+{
+    /// <summary>A first start: the boot and the resource download, up to the title.</summary>
+    public const string ToTitle = "wait 200\n";
+
+    /// <summary>Creates the account at the title's first-run dialog with the typed name.</summary>
+    public static string CreateAccount(string name)
+    {
+        return ToTitle
+            + "tap TitleController/dialog_createUser/All/btn_changeName\n"
+            + "type " + name + "\n"
+            + "tap TitleController/dialog_createUser/All/btn_close\n"
+            + "wait 3\n";
+    }
+
+    public static string NewDataFolder()
+    {
+        return Path.Combine(Path.GetTempPath(), "player-test-" + Guid.NewGuid().ToString("N"));
+    }
+
+    /// <summary>Runs the script (quit is added) and returns what the player printed.</summary>
+    public static string Run(string serverUrl, string data, string script)
+    {
+        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+            StandardOutputEncoding = Encoding.UTF8
+        };
+        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
+        start.ArgumentList.Add("--server");
+        start.ArgumentList.Add(serverUrl);
+        start.ArgumentList.Add("--data");
+        start.ArgumentList.Add(data);
+
+        using (Process player = Process.Start(start))
+        {
+            var output = new StringBuilder();
+            player.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+            player.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+            player.BeginOutputReadLine();
+            player.BeginErrorReadLine();
+            player.StandardInput.Write(script + "quit\n");
+            player.StandardInput.Close();
+            if (!player.WaitForExit(300000))
+            {
+                player.Kill(true);
+                Assert.Fail("the player did not finish");
+            }
+            player.WaitForExit();
+            lock (output) return output.ToString();
+        }
+    }
+
+    /// <summary>The part of the output after the last echo of the command.</summary>
+    public static string After(string output, string command)
+    {
+        int at = output.LastIndexOf("> " + command, StringComparison.Ordinal);
+        Assert.True(at >= 0, "not run: " + command);
+        return output.Substring(at);
+    }
+}
