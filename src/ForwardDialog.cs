@@ -133,9 +133,7 @@ public class ForwardDialog : SingletonMonoBehaviour<ForwardDialog>
 
     public void ShowDialog(string message)
     {
-        // TYPE.NONE shows neither button row, so this dialog has no way to close itself; the
-        // caller must hide it with SetActive(false).
-        ShowDialog(TYPE.NONE, message, ButtonText.OK, ButtonText.NULL, null, null);
+        ShowDialog(TYPE.OK, message, ButtonText.OK, ButtonText.NULL, null, null);
     }
 
     public void ShowDialog(string message, Action okAction)

@@ -74,6 +74,7 @@ public class LobbyRoleController : BaseMonoBehaviour {
     private bool enableScroll = true;
 
     public void Initialize(LobbyController owner) {
+        this.owner = owner;
         btn_role_back.EntryTapAction(() => {
             SoundManager.PlaySe(SoundStore.getSound(SoundStore.LIST.SE_CANCEL));
         }, () => {

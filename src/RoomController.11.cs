@@ -1012,29 +1012,7 @@ public partial class RoomController : SceneBehaviour
 				winGroupIds.Add( 201 );
 			}
 
-			if (TemporaryData.Instance.IsNetworkGame()) {
-				JrPhotonHandler.Instance.CallRPCTalentResult(ownUserId,
-					turnChecker.attackedUserIds,
-					turnChecker.SendDataExTalent(),
-					winGroupIds,
-					addWinUserIds,
-					currentTurnDay,
-					(int)currentStateGame
-				);
-			}
-
-			// The day is advanced before the log upload, so a repeat call cannot resolve it twice.
-			checkTalentTurnDay = currentTurnDay + 1;
-
-			if (TemporaryData.Instance.IsNetworkGame()) {
-				if (turnChecker.submitLog) {
-					submitLog = true;
-					sb.Append( turnChecker.getLog() );
-				}
-				if (submitLog) {
-					HttpConnecter.ConnectRoomLog( TemporaryData.Instance.enterRoomId, currentTurnDay, (int)currentStateGame, sb.ToString() );
-				}
-			}
+			submitTurnResult( JrPhotonHandler.Instance.CallRPCTalentResult, ref checkTalentTurnDay, submitLog );
 
 			AddDevStateLogs( "能力送信 ,"+ photonOwner+","+ System.DateTime.Parse( TemporaryData.Instance.serverDateTimeString ).ToString( "mm:ss" ) );
 			timeProgressTalentEnd = 0;
@@ -1043,5 +1021,39 @@ public partial class RoomController : SceneBehaviour
 		}
 		// Set on every path past the early returns, for host and client alike.
 		enableNextTurn = true;
+	}
+
+	private delegate void TurnResultRPC( int gameUserId, Dictionary<int, int> attackedIds, List<int> exTalents, List<int> winGroupIds, List<int> addWinUserIds, int currentTurnDay, int currentStateGame );
+
+	/// <summary>
+	/// The host's end of a resolved step (the night here, the vote and the other step likewise):
+	/// the result goes to every client with the step's RPC, the step's check day moves on and the
+	/// room log is uploaded.
+	/// </summary>
+	private void submitTurnResult( TurnResultRPC callRPCResult, ref int checkTurnDay, bool submitLog )
+	{
+		if (TemporaryData.Instance.IsNetworkGame()) {
+			callRPCResult(ownUserId,
+				turnChecker.attackedUserIds,
+				turnChecker.SendDataExTalent(),
+				winGroupIds,
+				addWinUserIds,
+				currentTurnDay,
+				(int)currentStateGame
+			);
+		}
+
+		// The day is advanced before the log upload, so a repeat call cannot resolve it twice.
+		checkTurnDay = currentTurnDay + 1;
+
+		if (TemporaryData.Instance.IsNetworkGame()) {
+			if (turnChecker.submitLog) {
+				submitLog = true;
+				sb.Append( turnChecker.getLog() );
+			}
+			if (submitLog) {
+				HttpConnecter.ConnectRoomLog( TemporaryData.Instance.enterRoomId, currentTurnDay, (int)currentStateGame, sb.ToString() );
+			}
+		}
 	}
 }

@@ -196,9 +196,10 @@ public partial class RoomController : SceneBehaviour
 
 	/// <summary>
 	/// Resolves the vote of the day, once per day like checkEndTalent. Each living member's vote
-	/// weighs its character's countVote; the most voted are the candidates and
-	/// TurnChecker.LotExecute picks the executed one (a tie executes nobody unless the
-	/// VOTE_SAME_RANDOM rule is on).
+	/// weighs its character's countVote (as the local tally in photonReceiveVoteResult); the most
+	/// voted are the candidates and TurnChecker.LotExecute picks the executed one (a tie executes
+	/// nobody unless the VOTE_SAME_RANDOM rule is on). A member whose comments were stopped (ng)
+	/// dies suddenly first, as the vote result tells.
 	/// </summary>
 	private void checkEndVote(bool forceEnd, int devType)
 	{
@@ -232,14 +233,12 @@ public partial class RoomController : SceneBehaviour
 
 		if (photonOwner || TemporaryData.Instance.IsLocalGame()) {
 			sb = new StringBuilder();
-			bool submitLog = false;
-
 			turnChecker.ClearAll();
 			turnChecker.SetTurnStatus(currentTurnDay, joinMember, dayDeadElder);
 
-			// 退室者は突然死
+			// 発言停止者は突然死
 			foreach (RoomMemberObject member in joinMember.Values) {
-				if (member.userId > 0 && member.deadDay == 0 && member.deleteFlag) {
+				if (member.userId > 0 && member.deadDay == 0 && member.ng) {
 					turnChecker.SetTotu(member.userId);
 				}
 			}
@@ -278,39 +277,8 @@ public partial class RoomController : SceneBehaviour
 				}
 			}
 
-			bool flagExists = true;
-			while (flagExists) {
-				flagExists = turnChecker.checkTakeAlong(ruleList, true);
-			}
-
-			if (turnChecker.elderUserId > 0) {
-				setDeadElder();
-			}
-
-			checkEndGame(turnChecker.attackedUserIds, turnChecker.submitExTalents);
-
-			if (TemporaryData.Instance.IsNetworkGame()) {
-				JrPhotonHandler.Instance.CallRPCVoteResult(ownUserId,
-					turnChecker.attackedUserIds,
-					turnChecker.SendDataExTalent(),
-					winGroupIds,
-					addWinUserIds,
-					currentTurnDay,
-					(int)currentStateGame
-				);
-			}
-
-			checkVoteTurnDay = currentTurnDay + 1;
-
-			if (TemporaryData.Instance.IsNetworkGame()) {
-				if (turnChecker.submitLog) {
-					submitLog = true;
-					sb.Append(turnChecker.getLog());
-				}
-				if (submitLog) {
-					HttpConnecter.ConnectRoomLog(TemporaryData.Instance.enterRoomId, currentTurnDay, (int)currentStateGame, sb.ToString());
-				}
-			}
+			checkEndTurn(true);
+			submitTurnResult(JrPhotonHandler.Instance.CallRPCVoteResult, ref checkVoteTurnDay, false);
 			timeProgressVoteEnd = 0;
 			flagProgressVoteEndForce = false;
 		}
@@ -337,8 +305,6 @@ public partial class RoomController : SceneBehaviour
 
 		if (photonOwner || TemporaryData.Instance.IsLocalGame()) {
 			sb = new StringBuilder();
-			bool submitLog = false;
-
 			turnChecker.ClearAll();
 			turnChecker.SetTurnStatus(currentTurnDay, joinMember, dayDeadElder);
 
@@ -359,43 +325,26 @@ public partial class RoomController : SceneBehaviour
 				}
 			}
 
-			bool flagExists = true;
-			while (flagExists) {
-				flagExists = turnChecker.checkTakeAlong(ruleList, isEvening);
-			}
-
-			if (turnChecker.elderUserId > 0) {
-				setDeadElder();
-			}
-
-			checkEndGame(turnChecker.attackedUserIds, turnChecker.submitExTalents);
-
-			if (TemporaryData.Instance.IsNetworkGame()) {
-				JrPhotonHandler.Instance.CallRPCOtherResult(ownUserId,
-					turnChecker.attackedUserIds,
-					turnChecker.SendDataExTalent(),
-					winGroupIds,
-					addWinUserIds,
-					currentTurnDay,
-					(int)currentStateGame
-				);
-			}
-
-			checkOtherTurnDay = currentTurnDay + 1;
-
-			if (TemporaryData.Instance.IsNetworkGame()) {
-				if (turnChecker.submitLog) {
-					submitLog = true;
-					sb.Append(turnChecker.getLog());
-				}
-				if (submitLog) {
-					HttpConnecter.ConnectRoomLog(TemporaryData.Instance.enterRoomId, currentTurnDay, (int)currentStateGame, sb.ToString());
-				}
-			}
+			checkEndTurn(isEvening);
+			submitTurnResult(JrPhotonHandler.Instance.CallRPCOtherResult, ref checkOtherTurnDay, false);
 			timeProgressOtherEnd = 0;
 			flagProgressOtherEndForce = false;
 		}
 		enableNextTurn = true;
+	}
+
+	// What follows the deaths of a step, as in checkEndTalent: deaths that take others along
+	// (until none is added), the elder's death and the winner.
+	private void checkEndTurn(bool isEveningTurn)
+	{
+		bool flagExists = true;
+		while (flagExists) {
+			flagExists = turnChecker.checkTakeAlong(ruleList, isEveningTurn);
+		}
+		if (turnChecker.elderUserId > 0) {
+			setDeadElder();
+		}
+		checkEndGame(turnChecker.attackedUserIds, turnChecker.submitExTalents);
 	}
 
 	/// <summary>
@@ -520,35 +469,46 @@ public partial class RoomController : SceneBehaviour
 	}
 
 	/// <summary>
-	/// Once a winner is known, marks every member: WIN when the member's group (or, for a lovers
-	/// sub character, the lovers) won, DRAW when nobody won (201), LOSE otherwise.
+	/// Once a winner is known, marks every member. The last group in winGroupIds is the winner
+	/// (getWinGroupId; a fox, lovers or zombie win is played as a reversal of the one before it):
+	/// WIN for its members (for the lovers, a member whose sub character is a lover), DRAW for all
+	/// when nobody won (201), LOSE otherwise.
 	/// </summary>
 	private void SetWinMembers()
 	{
 		if (winGroupIds.Count == 0) {
 			return;
 		}
-		bool draw = winGroupIds.Contains((int)GameConst.ROLE_GROUP.JUZINRO);
+		int winGroupId = getWinGroupId();
 		foreach (RoomMemberObject member in joinMember.Values) {
 			if (member.userId <= -1 || member.realCharaId <= 0) {
 				continue;
 			}
 			GameConst.GAMERESULT result = GameConst.GAMERESULT.LOSE;
-			if (draw) {
+			if (winGroupId == (int)GameConst.ROLE_GROUP.JUZINRO) {
 				result = GameConst.GAMERESULT.DRAW;
 			}
-			if (winGroupIds.Contains(MasterCharacter.Instance.GetData(member.realCharaId).groupId)) {
+			if (MasterCharacter.Instance.GetData(member.realCharaId).groupId == winGroupId) {
 				result = GameConst.GAMERESULT.WIN;
 			}
-			if (member.subCharaId > 0 && winGroupIds.Contains(MasterCharacter.Instance.GetData(member.subCharaId).groupId)) {
+			if (member.subCharaId > 0 && MasterCharacter.Instance.GetData(member.subCharaId).groupId == winGroupId) {
 				result = GameConst.GAMERESULT.WIN;
 			}
 			member.SetResult(result, addWinUserIds.Contains(member.userId));
+			// A local game credits each player's points and game (won or not) to the saved players.
+			if (TemporaryData.Instance.IsLocalGame()) {
+				UserLocalUser.Instance.UpdateData(member.userId, getResultPoint(member.userId, member.realCharaId, member.subCharaId), member.gameResult == GameConst.GAMERESULT.WIN || member.addWin ? 1 : -1);
+			}
+		}
+		if (TemporaryData.Instance.IsLocalGame()) {
+			UserLocalUser.Instance.Save();
 		}
 	}
 	#endregion
 
 	#region RESULT_POINT
+	// The four parts DialogRoomResultPointDetail shows; their sum is the point the result and the
+	// game log carry. pointWin is the only point value in the master data.
 	private bool isResultWin(int userId)
 	{
 		return joinMember.ContainsKey(userId) && joinMember[userId].gameResult == GameConst.GAMERESULT.WIN;
@@ -572,7 +532,7 @@ public partial class RoomController : SceneBehaviour
 		return MasterCharacter.Instance.GetData(subCharaId).pointWin;
 	}
 
-	// 生存ボーナス: 勝って生き残った
+	// 生存ボーナス: 勝って生き残った (the master data has no value for it: 1 point)
 	private int getResultAliveBonus(int userId)
 	{
 		if (!isResultWin(userId) || joinMember[userId].deadDay != 0) {
@@ -724,12 +684,13 @@ public partial class RoomController : SceneBehaviour
 	}
 
 	/// <summary>
-	/// Shows the commands the current state allows. Local games have none.
+	/// Shows the commands the current state allows. Local games have only the result, at the end.
 	/// </summary>
 	private void UpdateCommandArea()
 	{
 		HideCommand();
 		if (TemporaryData.Instance.IsLocalGame()) {
+			btn_command_result.gameObject.SetActive(currentStateGame == STATE_GAME.END);
 			return;
 		}
 		bool matching = currentStateGame == STATE_GAME.PREPARE || currentStateGame == STATE_GAME.MATCHING;
@@ -769,8 +730,8 @@ public partial class RoomController : SceneBehaviour
 	}
 
 	/// <summary>
-	/// Whether the member can use this talent now: alive with a choice still open, no elder dead
-	/// (except for the wolves' attack), and each talent's own limits.
+	/// Whether the member can use this talent now: alive with a choice still open, for a member
+	/// acting in the village group no elder dead, and each talent's own limits.
 	/// </summary>
 	private bool enableCommandEx(int userId, GameConst.TALENT_USE useTalentId)
 	{
@@ -792,7 +753,8 @@ public partial class RoomController : SceneBehaviour
 			// 病人を襲撃した翌日は襲撃できない
 			return daySickWolf != currentTurnDay;
 		}
-		if (dayDeadElder > 0 && useTalentId != GameConst.TALENT_USE.LOCAL_DOUBT_WOLF && useTalentId != GameConst.TALENT_USE.LOCAL_ATTEND_WOLF) {
+		// 長老の死亡後は市民陣営として動く役職の能力が無効 (RoomMemberObject.ElderDead と同じ対象)
+		if (dayDeadElder > 0 && member.actGroupId == 1 && useTalentId != GameConst.TALENT_USE.LOCAL_DOUBT_WOLF && useTalentId != GameConst.TALENT_USE.LOCAL_ATTEND_WOLF) {
 			return false;
 		}
 		switch (useTalentId) {

@@ -402,6 +402,7 @@ public partial class RoomController : SceneBehaviour
             // ローカル
             showBannerLayout = false;
             uiSwithcer.SwitchUI(false);
+            commentView.SetActive(false); // the scene's comment list sits in the message area that SwitchUI hides
             AdManager.instance.SetVisible(false);
             SingletonMonoBehaviour<UIForward>.Instance.SetDeviceInfosPosition(false);
             HideCommand();

@@ -104,7 +104,7 @@ namespace GameServer
                 case "ranking/get": return RankingGet(q, me);
                 case "dev/heal": return DevHeal(q, me);
                 case "dev/del_trigger": return DevTriggerInit(q, me);
-                case "dev/ctrl_record": return DevRecordControl(me);
+                case "dev/ctrl_record": return DevRecordControl(q, me);
             }
             Console.Error.WriteLine("[GameServer] unknown route " + q.route);
             return Api.Status(Api.OK);
@@ -508,10 +508,14 @@ namespace GameServer
             return list;
         }
 
-        static JsonObject DevRecordControl(ApiUser me)
+        /// <summary>Clears the records; "for_review" (the option's review reset) then leaves the
+        /// pn_qua_op online plays that the questionnaire waits for.</summary>
+        static JsonObject DevRecordControl(ApiRequest q, ApiUser me)
         {
             me.records.Clear();
             me.scores.Clear();
+            if (q.Text("type") == "for_review")
+                me.records[(1, 1)] = new ApiRecord { play = ApiContent.Define("pn_qua_op") };
             return UserRecordReply(me);
         }
 
@@ -575,7 +579,7 @@ namespace GameServer
             int playerId = q.Int("playerid");
             List<int> charas = q.Ints("rule_chara");
             int playerNum = q.Int("rule_player_num");
-            if (playerId > 0 && !ApiContent.PlayerEnabled(playerId)) return Api.Status(315);
+            if (playerId > 0 && !OwnIcon(playerId, lobby) && !ApiContent.PlayerEnabled(playerId)) return Api.Status(315);
             if (lobby != 1 && lobby != 11 && lobby != 12) return Api.Status(301);
             if (playerNum < 4 || playerNum > 20 || charas.Count == 0 || charas.Any(c => !ApiContent.CharacterExists(c))) return Api.Status(301);
             if (!HasLives(me, lobby)) return WithTicket(Api.Status(421), me);
@@ -597,6 +601,12 @@ namespace GameServer
             return reply;
         }
 
+        /// <summary>In friend-list rooms everyone plays as their own icon, the guest player 1001, shared by all.</summary>
+        static bool OwnIcon(int playerId, int lobby)
+        {
+            return playerId == 1001 && lobby == 11;
+        }
+
         static JsonObject RoomEnter(ApiRequest q, ApiUser me)
         {
             ApiRoom room = ApiState.Room(q.Int("roomid"));
@@ -613,8 +623,8 @@ namespace GameServer
             if (!room.members.ContainsKey(me.id))
             {
                 if (room.started || room.members.Count >= room.playerNum) return Api.Status(313);
-                if (playerId > 0 && !ApiContent.PlayerEnabled(playerId)) return Api.Status(315);
-                if (playerId > 0 && room.members.Any(m => m.Key != me.id && m.Value == playerId)) return Api.Status(316);
+                if (playerId > 0 && !OwnIcon(playerId, room.lobby) && !ApiContent.PlayerEnabled(playerId)) return Api.Status(315);
+                if (playerId > 0 && !OwnIcon(playerId, room.lobby) && room.members.Any(m => m.Key != me.id && m.Value == playerId)) return Api.Status(316);
                 if (!HasLives(me, room.lobby)) return WithTicket(Api.Status(421), me);
             }
             room.members[me.id] = playerId;

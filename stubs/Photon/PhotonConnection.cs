@@ -1,6 +1,9 @@
 // Stand-in for the transport of Photon's client library: one WebSocket to the Photon part of the
 // GameServer stand-in (ws://HOST:PORT/photon, from NetworkSettings.serverUrl), carrying JSON
-// messages. Values keep their kinds on the wire; what arrives is handed to the main thread.
+// messages. Values keep their kinds on the wire; what arrives is handed to the main thread. While
+// the connection opens, closes, an operation waits for the server's answer or an RPC to the master
+// client waits for one back, frames wait for it (EngineLoop.BeginIO), so simulated time does not
+// run past a reply on its way.
 using System;
 using System.Net.WebSockets;
 using System.Text;
@@ -21,6 +24,16 @@ internal sealed class PhotonConnection
     readonly Action<PhotonConnection, JsonObject> received;
     readonly Action<PhotonConnection, bool, string> closed;
     volatile bool closeRequested;
+    int awaiting;
+    bool closingIO, ended;
+    readonly System.Collections.Generic.List<object> questions = new System.Collections.Generic.List<object>();
+    const int QuestionWait = 3000;
+
+    /// <summary>The events that answer an operation sent with Request.</summary>
+    static readonly System.Collections.Generic.HashSet<string> replies = new System.Collections.Generic.HashSet<string>
+    {
+        "joinedLobby", "leftLobby", "joined", "createFailed", "joinFailed", "randomFailed", "left",
+    };
 
     public PhotonConnection(Action<PhotonConnection> opened, Action<PhotonConnection, JsonObject> received, Action<PhotonConnection, bool, string> closed)
     {
@@ -41,6 +54,8 @@ internal sealed class PhotonConnection
 
     public void Open(Uri address)
     {
+        EngineLoop.BeginIO();
+        bool opening = true;
         Task.Run(async () =>
         {
             bool wasOpen = false;
@@ -50,6 +65,8 @@ internal sealed class PhotonConnection
                 await socket.ConnectAsync(address, CancellationToken.None);
                 wasOpen = true;
                 EngineLoop.RunOnMainThread(() => opened(this));
+                opening = false;
+                EngineLoop.EndIO();
                 Task sending = SendLoop();
                 await ReceiveLoop();
                 await sending;
@@ -61,7 +78,69 @@ internal sealed class PhotonConnection
             bool open = wasOpen;
             string why = reason;
             EngineLoop.RunOnMainThread(() => closed(this, open, why));
+            if (opening) EngineLoop.EndIO();
+            lock (this)
+            {
+                ended = true;
+                for (; awaiting > 0; awaiting--) EngineLoop.EndIO();
+                for (; questions.Count > 0; questions.RemoveAt(0)) EngineLoop.EndIO();
+                if (closingIO) EngineLoop.EndIO();
+                closingIO = false;
+            }
         });
+    }
+
+    /// <summary>Sends an operation that the server answers; frames wait for the answer.</summary>
+    public void Request(JsonObject message)
+    {
+        lock (this)
+        {
+            if (!ended)
+            {
+                awaiting++;
+                EngineLoop.BeginIO();
+            }
+        }
+        Send(message);
+    }
+
+    /// <summary>Sends an RPC that another player answers with an RPC; frames wait for the first RPC
+    /// that comes back, or QuestionWait milliseconds.</summary>
+    public void Ask(JsonObject message)
+    {
+        var question = new object();
+        lock (this)
+        {
+            if (!ended)
+            {
+                questions.Add(question);
+                EngineLoop.BeginIO();
+                Task.Delay(QuestionWait).ContinueWith(_ => Answered(question));
+            }
+        }
+        Send(message);
+    }
+
+    /// <summary>The question is done with (null: the oldest one, an RPC came).</summary>
+    void Answered(object question)
+    {
+        lock (this)
+        {
+            int i = question == null ? 0 : questions.IndexOf(question);
+            if (i < 0 || i >= questions.Count) return;
+            questions.RemoveAt(i);
+            EngineLoop.EndIO();
+        }
+    }
+
+    void Release()
+    {
+        lock (this)
+        {
+            if (awaiting <= 0) return;
+            awaiting--;
+            EngineLoop.EndIO();
+        }
     }
 
     public void Send(JsonObject message)
@@ -72,6 +151,14 @@ internal sealed class PhotonConnection
     /// <summary>Sends what is queued, then closes the socket.</summary>
     public void Close()
     {
+        lock (this)
+        {
+            if (!closeRequested && !ended)
+            {
+                closingIO = true;
+                EngineLoop.BeginIO();
+            }
+        }
         closeRequested = true;
         outbox.Writer.TryComplete();
     }
@@ -110,7 +197,13 @@ internal sealed class PhotonConnection
                 if (!r.EndOfMessage) continue;
                 JsonObject message = JsonNode.Parse(text.ToString()) as JsonObject;
                 text.Clear();
-                if (message != null) EngineLoop.RunOnMainThread(() => received(this, message));
+                if (message == null) continue;
+                EngineLoop.RunOnMainThread(() => received(this, message));
+                if (message["ev"] is JsonValue ev && ev.TryGetValue(out string name))
+                {
+                    if (replies.Contains(name)) Release();
+                    else if (name == "rpc") Answered(null);
+                }
             }
         }
         finally

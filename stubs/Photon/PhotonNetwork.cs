@@ -170,14 +170,14 @@ public static class PhotonNetwork
             return false;
         }
         if (typedLobby == null) typedLobby = TypedLobby.Default;
-        Send("joinLobby", new JsonObject { ["lobby"] = LobbyNode(typedLobby) });
+        Send("joinLobby", new JsonObject { ["lobby"] = LobbyNode(typedLobby) }, true);
         return true;
     }
 
     public static bool LeaveLobby()
     {
         if (!connected || state != ClientState.JoinedLobby) return false;
-        Send("leaveLobby", new JsonObject());
+        Send("leaveLobby", new JsonObject(), true);
         return true;
     }
 
@@ -252,7 +252,7 @@ public static class PhotonNetwork
             return false;
         }
         state = ClientState.Leaving;
-        Send("leave", new JsonObject());
+        Send("leave", new JsonObject(), true);
         return true;
     }
 
@@ -260,7 +260,7 @@ public static class PhotonNetwork
     {
         stateBeforeRequest = state;
         state = ClientState.Joining;
-        Send(op, m);
+        Send(op, m, true);
     }
 
     internal static int PlayerCountInRoom()
@@ -374,15 +374,21 @@ public static class PhotonNetwork
         return true;
     }
 
+    /// <summary>Sends an RPC through the server. One to the master client asks it something:
+    /// frames wait (a few seconds at most) for an RPC to come back.</summary>
     static void SendRpc(PhotonView view, string methodName, JsonNode to, object[] parameters)
     {
-        Send("rpc", new JsonObject
+        var m = new JsonObject
         {
             ["to"] = to,
             ["view"] = view.viewID,
             ["method"] = methodName,
             ["args"] = PhotonWire.EncodeArguments(parameters),
-        });
+        };
+        if (connection == null) return;
+        m["op"] = "rpc";
+        if (to is JsonValue v && v.TryGetValue(out string name) && name == "master") connection.Ask(m);
+        else connection.Send(m);
     }
 
     /// <summary>Finds the view and calls each [PunRPC] method of that name on its GameObject whose
@@ -440,11 +446,13 @@ public static class PhotonNetwork
 
     #region server messages
 
-    static void Send(string op, JsonObject m)
+    /// <summary>Sends an operation; one the server answers (awaitsReply) holds frames until the answer.</summary>
+    static void Send(string op, JsonObject m, bool awaitsReply = false)
     {
         if (connection == null) return;
         m["op"] = op;
-        connection.Send(m);
+        if (awaitsReply) connection.Request(m);
+        else connection.Send(m);
     }
 
     static JsonObject LobbyNode(TypedLobby lobby)

@@ -78,7 +78,27 @@ public static class Program
     {
         foreach (GameObject root in Roots())
             foreach (Component c in root.GetComponentsInChildren<Component>())
-                if (IsKind(c, "MyInputDetector") && ((Behaviour)c).enabled) yield return c;
+                if (IsKind(c, "MyInputDetector") && ((Behaviour)c).enabled && Touchable(c)) yield return c;
+    }
+
+    /// <summary>A button whose own collider is switched off takes no touch, so it is not listed.</summary>
+    static bool Touchable(Component button)
+    {
+        return button.GetComponents<Component>().OfType<Collider2D>().All(c => c.enabled);
+    }
+
+    /// <summary>The path, with "#N" added for the Nth button (N from 2) that shares a path with earlier ones.</summary>
+    static List<(Component button, string path)> NamedButtons()
+    {
+        var named = new List<(Component, string)>();
+        var seen = new Dictionary<string, int>();
+        foreach (Component b in Buttons())
+        {
+            string path = PathOf(b.transform);
+            seen[path] = seen.TryGetValue(path, out int n) ? n + 1 : 1;
+            named.Add((b, seen[path] == 1 ? path : path + "#" + seen[path]));
+        }
+        return named;
     }
 
     static void Show()
@@ -94,13 +114,13 @@ public static class Program
                 }
             }
         }
-        foreach (Component b in Buttons()) Console.WriteLine("button " + PathOf(b.transform));
+        foreach (var b in NamedButtons()) Console.WriteLine("button " + b.path);
     }
 
     static void Tap(string path)
     {
         List<Component> buttons = Buttons().ToList();
-        Component target = buttons.FirstOrDefault(b => PathOf(b.transform) == path)
+        Component target = NamedButtons().FirstOrDefault(b => b.path == path).button
             ?? (buttons.Count(b => b.name == path) == 1 ? buttons.First(b => b.name == path) : null);
         if (target == null)
         {

@@ -53,6 +53,7 @@ namespace UnityEngine
             this.stateName = stateName;
             this.layer = layer;
             this.normalizedTime = normalizedTime;
+            AnimationEvents.Play(gameObject);
         }
     }
 

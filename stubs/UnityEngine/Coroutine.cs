@@ -18,6 +18,8 @@ namespace UnityEngine
         float waitUntil;
         int frameSet;
         internal bool done;
+        /// <summary>Ended by StopCoroutine: as in Unity, a coroutine that waits on it is never resumed.</summary>
+        internal bool stopped;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
         {
@@ -33,13 +35,20 @@ namespace UnityEngine
             owner.coroutines.Remove(this);
         }
 
+        /// <summary>StopCoroutine: a coroutine still running ends as stopped.</summary>
+        internal void Halt()
+        {
+            if (!done) stopped = true;
+            Stop();
+        }
+
         internal bool Ready(bool endOfFrame)
         {
             if (done) return false;
             if (wait is WaitForEndOfFrame) return endOfFrame;
             if (endOfFrame || Time.frameCount <= frameSet) return false;
             if (wait is WaitForSeconds w) return Time.time >= waitUntil;
-            if (wait is Coroutine c) return c.done;
+            if (wait is Coroutine c) return c.done && !c.stopped;
             if (wait is CustomYieldInstruction y) return !y.keepWaiting;
             if (wait is AsyncOperation op) return op.isDone;
             return true;
@@ -78,7 +87,7 @@ namespace UnityEngine
                 frameSet = Time.frameCount;
                 if (current is WaitForSeconds w) waitUntil = Time.time + w.seconds;
                 if (current is CustomYieldInstruction y && !y.keepWaiting) continue;
-                if (current is Coroutine c && c.done) continue;
+                if (current is Coroutine c && c.done && !c.stopped) continue;
                 return;
             }
         }

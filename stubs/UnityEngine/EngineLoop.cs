@@ -91,6 +91,7 @@ namespace UnityEngine
                 if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Messages.Send(mb, "Update");
             foreach (MonoBehaviour mb in live)
                 if (!mb.destroyed && mb.invokes.Count > 0 && mb.isActiveAndEnabled) mb.RunInvokes();
+            AnimationEvents.Step();
             StepCoroutines(live, false);
             foreach (MonoBehaviour mb in live)
                 if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Messages.Send(mb, "LateUpdate");
@@ -182,6 +183,7 @@ namespace UnityEngine
                 foreach (Component c in t.gameObject.components.ToArray())
                     if (c is MonoBehaviour mb) { if (wasActive) mb.Deactivate(); else mb.Activate(); }
             }
+            if (!wasActive) AnimationEvents.Activated(moved.gameObject);
         }
 
         internal static void RequestScene(string name) { pendingScene = name; }

@@ -56,6 +56,8 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
+            // A placeholder may be on where the scene kept it off: switching it on still plays its clip.
+            if (value && active && !destroyed && activeInHierarchy) AnimationEvents.Activated(this);
             if (active == value || destroyed) return;
             List<GameObject> all = trans.SelfAndDescendants().Select(t => t.gameObject).ToList();
             List<bool> before = all.Select(g => g.activeInHierarchy).ToList();
@@ -66,6 +68,7 @@ namespace UnityEngine
                 foreach (Component c in all[i].components.ToArray())
                     if (c is MonoBehaviour mb) { if (value) mb.Activate(); else mb.Deactivate(); }
             }
+            if (value && activeInHierarchy) AnimationEvents.Activated(this);
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
@@ -154,6 +157,15 @@ namespace UnityEngine
                 received = true;
                 Messages.Call(c, m, value);
             }
+            // A bare placeholder made for a GameObject field stands for the scene's target of the
+            // message, the nearest object above it that receives it.
+            if (!received && isPlaceholder && components.All(c => c is Transform))
+                for (Transform t = trans.parent; t != null && !received; t = t.parent)
+                    if (t.gameObject.components.Any(c => c is MonoBehaviour && !c.destroyed && Messages.Find(c.GetType(), methodName) != null))
+                    {
+                        t.gameObject.SendMessage(methodName, value, options);
+                        received = true;
+                    }
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }

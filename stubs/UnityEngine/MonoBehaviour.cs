@@ -89,23 +89,23 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine)
         {
             foreach (Coroutine co in coroutines.ToArray())
-                if (co.root == routine) co.Stop();
+                if (co.root == routine) co.Halt();
         }
 
         public void StopCoroutine(Coroutine routine)
         {
-            if (routine != null) routine.Stop();
+            if (routine != null) routine.Halt();
         }
 
         public void StopCoroutine(string methodName)
         {
             foreach (Coroutine co in coroutines.ToArray())
-                if (co.methodName == methodName) co.Stop();
+                if (co.methodName == methodName) co.Halt();
         }
 
         public void StopAllCoroutines()
         {
-            foreach (Coroutine co in coroutines.ToArray()) co.Stop();
+            foreach (Coroutine co in coroutines.ToArray()) co.Halt();
         }
 
         public void Invoke(string methodName, float time)

@@ -142,6 +142,7 @@ namespace UnityEngine
             if (original is GameObject go) return Cloner.CloneGameObject(go, parent);
             if (original is Component c)
             {
+                c = Placeholders.AsCallerTakes(c);
                 GameObject clone = Cloner.CloneGameObject(c.gameObject, parent);
                 int index = c.gameObject.components.IndexOf(c);
                 return clone.components[index];

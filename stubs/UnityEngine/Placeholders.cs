@@ -25,15 +25,19 @@ namespace UnityEngine
         public static void Wire(Component c)
         {
             Transform parent = c.transform;
-            if (NamesChild(c.GetType(), ContentRoot) && parent.Find(ContentRoot) == null)
+            if (NamesChild(c.GetType(), ContentRoot) && !parent.children.Any(t => t.gameObject.name == ContentRoot && !t.destroyed))
             {
                 var root = new GameObject(ContentRoot, false) { isPlaceholder = true };
                 root.transform.SetParent(parent, false);
                 parent = root.transform;
             }
-            // Objects first, so that a field named "dialog_text" can go under the one named "dialog".
+            // Objects first, so that a field named "dialog_text" can go under the one named "dialog";
+            // one of the same type ("panel_x" and "panel_x_network") is its sibling, not its part.
             var made = new Dictionary<string, Transform>();
-            foreach (FieldInfo f in SerializedFields(c.GetType()).OrderBy(f => IsObjectField(f.FieldType) ? 0 : 1).ThenBy(f => f.Name.Length))
+            var madeType = new Dictionary<string, Type>();
+            // A field named "root" or "all", which the code shows and hides, holds the others, as in the scene.
+            string rootField = SerializedFields(c.GetType()).Where(f => IsObjectField(f.FieldType) && RootFields.Contains(f.Name)).Select(f => f.Name).FirstOrDefault();
+            foreach (FieldInfo f in SerializedFields(c.GetType()).OrderBy(f => IsObjectField(f.FieldType) ? 0 : 1).ThenBy(f => f.Name == rootField ? 0 : 1).ThenBy(f => f.Name.Length))
             {
                 Type ft = f.FieldType;
                 object value = f.GetValue(c);
@@ -54,13 +58,20 @@ namespace UnityEngine
                     continue;
                 }
                 if (!IsObjectField(ft)) continue;
-                string owner = made.Keys.Where(k => f.Name.StartsWith(k + "_")).OrderByDescending(k => k.Length).FirstOrDefault();
+                string owner = made.Keys.Where(k => f.Name.StartsWith(k + "_") && madeType[k] != ft).OrderByDescending(k => k.Length).FirstOrDefault();
+                if (owner == null && rootField != null && made.ContainsKey(rootField)) owner = rootField;
                 object filled = Fill(c, owner != null ? made[owner] : parent, f.Name, ft, v => f.SetValue(c, v));
                 if (filled == null) continue;
                 f.SetValue(c, filled);
                 made[f.Name] = filled is GameObject g ? g.transform : ((Component)filled).transform;
+                madeType[f.Name] = ft;
             }
+            // "all" is the content the code opens, so it starts closed, as "All" does.
+            if (rootField == "all" && made.TryGetValue(rootField, out Transform content) && content.parent == parent && content.gameObject.isPlaceholder)
+                content.gameObject.SetActive(false);
         }
+
+        static readonly string[] RootFields = { "root", "all" };
 
         static bool IsObjectField(Type ft)
         {
@@ -118,6 +129,19 @@ namespace UnityEngine
         /// when the placeholder turns out to be a subclass of the field's type.</summary>
         static readonly ConditionalWeakTable<Component, Action<Component>> references = new ConditionalWeakTable<Component, Action<Component>>();
 
+        /// <summary>A clone of a placeholder component is referenced from the clone's own fields, so
+        /// it can be re-pointed there the same way.</summary>
+        internal static void ReferCopy(Component from, Component copy, IEnumerable<Component> cloned)
+        {
+            if (!references.TryGetValue(from, out _)) return;
+            references.AddOrUpdate(copy, v =>
+            {
+                foreach (Component owner in cloned)
+                    foreach (FieldInfo f in SerializedFields(owner.GetType()))
+                        if (ReferenceEquals(f.GetValue(owner), copy)) f.SetValue(owner, v);
+            });
+        }
+
         /// <summary>A placeholder made for a field of a base type (a UIWidget) that the code asks for
         /// as a subclass (a UISprite) becomes that subclass in place, keeping its values.</summary>
         public static Component Become(GameObject go, Type type)
@@ -137,6 +161,69 @@ namespace UnityEngine
             return comp;
         }
 
+        /// <summary>A placeholder prefab cloned for code that takes the clone as one subclass of its
+        /// type (a cast in a calling method, else in that method's class) becomes that subclass
+        /// first, as the scene's prefab would be.</summary>
+        public static Component AsCallerTakes(Component c)
+        {
+            Type type = c.GetType();
+            if (type.IsSealed || !c.gameObject.isPlaceholder || !references.TryGetValue(c, out _)) return c;
+            foreach (var frame in new System.Diagnostics.StackTrace().GetFrames())
+            {
+                MethodBase m = frame.GetMethod();
+                if (m == null || m.Module.Assembly != EngineLoop.gameAssembly) continue;
+                Type outer = m.DeclaringType;
+                while (outer?.DeclaringType != null) outer = outer.DeclaringType;
+                Type sub = CastTarget(type, new[] { m }) ?? (outer == null ? null : CastTarget(type, MethodsOf(outer)) ?? PrefabFieldTarget(type, outer));
+                if (sub != null) return Become(c.gameObject, sub) ?? c;
+            }
+            return c;
+        }
+
+        /// <summary>The one strict subclass of the type that the class holds a serialized field of: the
+        /// prefab its scene gives the list it fills.</summary>
+        static Type PrefabFieldTarget(Type type, Type owner)
+        {
+            var found = SerializedFields(owner).Select(f => f.FieldType).Where(t => t != type && type.IsAssignableFrom(t) && !t.IsAbstract).Distinct().ToList();
+            return found.Count == 1 ? found[0] : null;
+        }
+
+        static IEnumerable<MethodBase> MethodsOf(Type t)
+        {
+            foreach (MethodBase m in t.GetMethods(Flags | BindingFlags.Static)) yield return m;
+            foreach (MethodBase m in t.GetConstructors(Flags | BindingFlags.Static)) yield return m;
+            foreach (Type n in t.GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic))
+                foreach (MethodBase m in MethodsOf(n)) yield return m;
+        }
+
+        /// <summary>The one strict subclass of the type that the methods cast to (castclass, isinst)
+        /// or take as a parameter (a list's handler of its rows).</summary>
+        static Type CastTarget(Type type, IEnumerable<MethodBase> methods)
+        {
+            var found = new HashSet<Type>();
+            foreach (MethodBase m in methods)
+            {
+                foreach (ParameterInfo p in m.GetParameters())
+                    if (p.ParameterType != type && type.IsAssignableFrom(p.ParameterType) && !p.ParameterType.IsAbstract) found.Add(p.ParameterType);
+                byte[] il;
+                try { il = m.GetMethodBody()?.GetILAsByteArray(); } catch (Exception) { il = null; }
+                if (il == null) continue;
+                for (int i = 0; i + 4 < il.Length; i++)
+                {
+                    if (il[i] != 0x74 && il[i] != 0x75) continue;
+                    try
+                    {
+                        Type t = m.Module.ResolveType(BitConverter.ToInt32(il, i + 1),
+                            m.DeclaringType?.IsGenericType == true ? m.DeclaringType.GetGenericArguments() : null,
+                            m.IsGenericMethod ? m.GetGenericArguments() : null);
+                        if (t != type && type.IsAssignableFrom(t) && !t.IsAbstract) found.Add(t);
+                    }
+                    catch (Exception) { }
+                }
+            }
+            return found.Count == 1 ? found.First() : null;
+        }
+
         static object Fill(Component owner, Transform parent, string fieldName, Type ft, Action<Component> repoint)
         {
             if (ft != typeof(GameObject) && Managers.IsManager(ft))
@@ -144,7 +231,10 @@ namespace UnityEngine
                 Object existing = Object.FindObjectOfType(ft);
                 if (existing) return existing;
             }
-            if (ft != typeof(GameObject) && ft != typeof(Transform) && (ft.IsAbstract || OnPath(owner.transform, ft))) return null;
+            // A field of a type the owner sits under refers to that object, as the scene wires it.
+            if (ft != typeof(GameObject) && ft != typeof(Transform) && !ft.IsAbstract && OnPath(owner.transform, ft))
+                return Above(owner.transform.parent, ft);
+            if (ft != typeof(GameObject) && ft != typeof(Transform) && ft.IsAbstract) return null;
             var go = new GameObject(fieldName, true) { isPlaceholder = true };
             go.transform.SetParent(parent, false);
             if (ft == typeof(GameObject)) return go;
@@ -152,6 +242,14 @@ namespace UnityEngine
             Component made = go.AddComponent(ft, true);
             references.AddOrUpdate(made, repoint);
             return made;
+        }
+
+        static Component Above(Transform t, Type type)
+        {
+            for (; t != null; t = t.parent)
+                foreach (Component c in t.gameObject.components)
+                    if (c.GetType() == type && !c.destroyed) return c;
+            return null;
         }
 
         static bool OnPath(Transform t, Type type)
@@ -172,6 +270,8 @@ namespace UnityEngine
             GameObject clone = CopyTree(original, map, false);
             foreach (var pair in map)
                 if (pair.Key is Component from && !(from is Transform)) CopyFields(from, (Component)pair.Value, map);
+            foreach (var pair in map)
+                if (pair.Key is Component from && !(from is Transform)) Placeholders.ReferCopy(from, (Component)pair.Value, map.Values.OfType<Component>());
             clone.transform.SetParent(parent, false);
             clone.SetActive(original.activeSelf);
             return clone;

@@ -62,6 +62,13 @@ namespace UnityEngine
                 Transform next = null;
                 foreach (Transform c in t.children)
                     if (c.gameObject.name == part && !c.destroyed) { next = c; break; }
+                // A placeholder's content is not written: the child the code names is found there,
+                // as the scene holds it (as GetComponent on a placeholder adds the component).
+                if (next == null && t.gameObject.isPlaceholder && part.Length > 0)
+                {
+                    next = new GameObject(part, true) { isPlaceholder = true }.transform;
+                    next.SetParent(t, false);
+                }
                 if (next == null) return null;
                 t = next;
             }

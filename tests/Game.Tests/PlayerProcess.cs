@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Text.Json.Nodes;
 using Xunit;
 
 /// <summary>Runs the player as a user does: a process reading a script of commands, against a game
@@ -19,6 +20,19 @@ public static class PlayerProcess
             + "type " + name + "\n"
             + "tap TitleController/dialog_createUser/All/btn_close\n"
             + "wait 3\n";
+    }
+
+    /// <summary>After CreateAccount: closes the customer-code dialogs and reads each news, notice and
+    /// gift that the server's Data/news.json holds, so that the title's start runs to its end.</summary>
+    public static string ReadFirstDialogs()
+    {
+        JsonNode content = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "news.json")));
+        var script = new StringBuilder("tap TitleController/dialog_confirmCode/All/btn_close\nwait 2\n"
+            + "tap ForwardDialog/btn_One/btn_One_Positive\nwait 5\n");
+        foreach (var (key, dialog) in new[] { ("news", "dialog_news"), ("notices", "dialog_message"), ("gifts", "dialog_gift") })
+            foreach (JsonNode item in content[key].AsArray())
+                script.Append("tap TitleController/" + dialog + "/All/btn\nwait 2\n");
+        return script.ToString();
     }
 
     public static string NewDataFolder()
