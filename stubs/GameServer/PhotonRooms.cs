@@ -1,5 +1,5 @@
-// Stand-in for the Photon server's lobbies and rooms: typed lobbies with their room lists, the room
-// registry (a room goes when its last player leaves, or after its empty-room TTL), room and player
+// Stand-in for the Photon server's lobbies and rooms, one set per server: typed lobbies with their
+// room lists, the room registry (a room goes when its last player leaves, or after its empty-room TTL), room and player
 // properties, the master client, and the relay of RPCs and property changes between the players
 // of a room. Values stay as the client encoded them; matching compares them as they are.
 using System;
@@ -38,10 +38,10 @@ namespace GameServer
         public JsonObject props = new JsonObject();
     }
 
-    internal static class PhotonRooms
+    internal sealed class PhotonRooms
     {
         /// <summary>Held while a message is worked; all state below is read and written under it.</summary>
-        public static readonly object gate = new object();
+        public readonly object gate = new object();
 
         // Photon's error codes, as the client reports them.
         const int OperationNotAllowedInCurrentState = -3;
@@ -51,22 +51,22 @@ namespace GameServer
         const int NoRandomMatchFound = 32760;
         const int GameDoesNotExist = 32758;
 
-        static readonly List<PhotonPeer> peers = new List<PhotonPeer>();
-        static readonly List<PhotonRoom> rooms = new List<PhotonRoom>();
+        readonly List<PhotonPeer> peers = new List<PhotonPeer>();
+        readonly List<PhotonRoom> rooms = new List<PhotonRoom>();
 
-        public static void Connected(PhotonPeer peer)
+        public void Connected(PhotonPeer peer)
         {
             peers.Add(peer);
         }
 
-        public static void Disconnected(PhotonPeer peer)
+        public void Disconnected(PhotonPeer peer)
         {
             if (peer.room != null) Leave(peer);
             peer.lobby = null;
             peers.Remove(peer);
         }
 
-        public static void Handle(PhotonPeer peer, JsonObject m)
+        public void Handle(PhotonPeer peer, JsonObject m)
         {
             switch ((string)m["op"])
             {
@@ -119,12 +119,12 @@ namespace GameServer
             return Event(name, new JsonObject { ["code"] = code, ["msg"] = message });
         }
 
-        static PhotonRoom Find(string version, string name)
+        PhotonRoom Find(string version, string name)
         {
             return rooms.FirstOrDefault(r => r.version == version && r.name == name);
         }
 
-        static void Create(PhotonPeer peer, JsonObject m)
+        void Create(PhotonPeer peer, JsonObject m)
         {
             if (peer.room != null)
             {
@@ -155,7 +155,7 @@ namespace GameServer
             Enter(peer, room, m["player"].AsObject(), true);
         }
 
-        static void Join(PhotonPeer peer, JsonObject m)
+        void Join(PhotonPeer peer, JsonObject m)
         {
             PhotonRoom room = Find(peer.version, (string)m["name"]);
             if (peer.room != null) peer.Send(Failure("joinFailed", OperationNotAllowedInCurrentState, "Already in a room."));
@@ -167,7 +167,7 @@ namespace GameServer
 
         /// <summary>The first open, visible room of the peer's lobby, oldest first, whose
         /// lobby-listed properties hold every expected value.</summary>
-        static void JoinRandom(PhotonPeer peer, JsonObject m)
+        void JoinRandom(PhotonPeer peer, JsonObject m)
         {
             if (peer.room != null)
             {
@@ -185,7 +185,7 @@ namespace GameServer
             else Enter(peer, room, m["player"].AsObject(), false);
         }
 
-        static void Enter(PhotonPeer peer, PhotonRoom room, JsonObject player, bool created)
+        void Enter(PhotonPeer peer, PhotonRoom room, JsonObject player, bool created)
         {
             var actor = new PhotonActor
             {
@@ -220,7 +220,7 @@ namespace GameServer
             return new JsonObject { ["id"] = a.id, ["name"] = a.name, ["props"] = a.props.DeepClone() };
         }
 
-        static void Leave(PhotonPeer peer)
+        void Leave(PhotonPeer peer)
         {
             PhotonRoom room = peer.room;
             PhotonActor actor = peer.actor;
@@ -240,14 +240,14 @@ namespace GameServer
             ListChanged(room);
         }
 
-        static void Remove(PhotonRoom room)
+        void Remove(PhotonRoom room)
         {
             rooms.Remove(room);
             Console.WriteLine("[Photon] room " + room.name + " removed");
             ListChanged(room);
         }
 
-        static void SetRoomProperties(PhotonPeer peer, JsonObject props)
+        void SetRoomProperties(PhotonPeer peer, JsonObject props)
         {
             PhotonRoom room = peer.room;
             if (room == null) return;
@@ -298,14 +298,14 @@ namespace GameServer
         }
 
         /// <summary>Sends the room list again to every peer in the room's lobby.</summary>
-        static void ListChanged(PhotonRoom room)
+        void ListChanged(PhotonRoom room)
         {
             foreach (PhotonPeer p in peers)
                 if (p.lobby == room.lobby && p.version == room.version) p.Send(RoomList(p.version, p.lobby));
         }
 
         /// <summary>The visible rooms of a lobby, each with its lobby-listed properties.</summary>
-        static JsonObject RoomList(string version, string lobby)
+        JsonObject RoomList(string version, string lobby)
         {
             var list = new JsonArray();
             foreach (PhotonRoom r in rooms)

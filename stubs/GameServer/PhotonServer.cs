@@ -1,5 +1,5 @@
 // Stand-in for the Photon server: each client's WebSocket at /photon is one peer. Its JSON
-// messages are worked one at a time against the lobbies and rooms (PhotonRooms.cs); what the peer
+// messages are worked one at a time against its server's lobbies and rooms (PhotonRooms.cs); what the peer
 // is sent goes out in order through its own queue.
 using System;
 using System.Net;
@@ -14,10 +14,10 @@ namespace GameServer
 {
     public static class PhotonServer
     {
-        public static async Task Accept(HttpListenerContext context)
+        internal static async Task Accept(HttpListenerContext context, PhotonRooms rooms)
         {
             HttpListenerWebSocketContext ws = await context.AcceptWebSocketAsync(null);
-            var peer = new PhotonPeer(ws.WebSocket, context.Request.QueryString["v"] ?? string.Empty);
+            var peer = new PhotonPeer(ws.WebSocket, context.Request.QueryString["v"] ?? string.Empty, rooms);
             await peer.Run();
         }
     }
@@ -28,6 +28,7 @@ namespace GameServer
         static int lastId;
 
         readonly WebSocket socket;
+        readonly PhotonRooms rooms;
         readonly Channel<string> outbox = Channel.CreateUnbounded<string>(new UnboundedChannelOptions { SingleReader = true });
 
         public readonly int id = Interlocked.Increment(ref lastId);
@@ -38,10 +39,11 @@ namespace GameServer
         public PhotonRoom room;
         public PhotonActor actor;
 
-        public PhotonPeer(WebSocket socket, string version)
+        public PhotonPeer(WebSocket socket, string version, PhotonRooms rooms)
         {
             this.socket = socket;
             this.version = version;
+            this.rooms = rooms;
         }
 
         public void Send(JsonObject message)
@@ -51,7 +53,7 @@ namespace GameServer
 
         public async Task Run()
         {
-            lock (PhotonRooms.gate) PhotonRooms.Connected(this);
+            lock (rooms.gate) rooms.Connected(this);
             Task sending = SendLoop();
             try
             {
@@ -76,9 +78,9 @@ namespace GameServer
                         Console.Error.WriteLine("[Photon] peer " + id + ": not a message: " + message);
                         continue;
                     }
-                    lock (PhotonRooms.gate)
+                    lock (rooms.gate)
                     {
-                        try { PhotonRooms.Handle(this, m); }
+                        try { rooms.Handle(this, m); }
                         catch (Exception e) { Console.Error.WriteLine("[Photon] peer " + id + ": " + message + ": " + e); }
                     }
                 }
@@ -89,7 +91,7 @@ namespace GameServer
             }
             finally
             {
-                lock (PhotonRooms.gate) PhotonRooms.Disconnected(this);
+                lock (rooms.gate) rooms.Disconnected(this);
                 outbox.Writer.TryComplete();
             }
             await sending;

@@ -10,6 +10,7 @@ namespace GameServer
     public class Server
     {
         readonly HttpListener listener = new HttpListener();
+        readonly PhotonRooms photon = new PhotonRooms();
 
         public string url { get; private set; }
 
@@ -41,16 +42,16 @@ namespace GameServer
                 HttpListenerContext context;
                 try { context = await listener.GetContextAsync(); }
                 catch (Exception) { return; }
-                _ = Task.Run(() => Serve(context));
+                _ = Task.Run(() => Serve(context, photon));
             }
         }
 
-        static async Task Serve(HttpListenerContext context)
+        static async Task Serve(HttpListenerContext context, PhotonRooms photon)
         {
             try
             {
                 if (context.Request.IsWebSocketRequest && context.Request.Url.AbsolutePath == "/photon")
-                    await PhotonServer.Accept(context);
+                    await PhotonServer.Accept(context, photon);
                 else
                     await Api.Handle(context);
             }

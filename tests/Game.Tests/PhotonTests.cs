@@ -221,6 +221,9 @@ static class PhotonClient
 
     public static void Boot()
     {
+        // A test before this one in the process may have left a scene running: start from none.
+        UnityEngine.SceneManagement.SceneManager.LoadScene("None");
+        EngineLoop.Frame();
         probe = new GameObject("PhotonProbe").AddComponent<PhotonProbe>();
         probe.photonView.viewID = 2;
         new GameObject("PhotonManager").AddComponent<PhotonManager>();
