@@ -255,20 +255,7 @@ sealed class LivePlayer : IDisposable
 
     public LivePlayer(string serverUrl, string data = null)
     {
-        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-        {
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            UseShellExecute = false,
-            StandardOutputEncoding = Encoding.UTF8
-        };
-        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-        start.ArgumentList.Add("--server");
-        start.ArgumentList.Add(serverUrl);
-        start.ArgumentList.Add("--data");
-        start.ArgumentList.Add(data ?? PlayerProcess.NewDataFolder());
-        process = Process.Start(start);
+        process = Process.Start(PlayerProcess.StartInfo(serverUrl, data ?? PlayerProcess.NewDataFolder()));
         process.OutputDataReceived += (s, e) =>
         {
             if (e.Data == null) return;

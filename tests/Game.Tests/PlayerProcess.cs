@@ -40,8 +40,8 @@ public static class PlayerProcess
         return Path.Combine(Path.GetTempPath(), "player-test-" + Guid.NewGuid().ToString("N"));
     }
 
-    /// <summary>Runs the script (quit is added) and returns what the player printed.</summary>
-    public static string Run(string serverUrl, string data, string script)
+    /// <summary>The player process against the server with the data folder, its input and output redirected.</summary>
+    public static ProcessStartInfo StartInfo(string serverUrl, string data)
     {
         var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
         {
@@ -51,13 +51,15 @@ public static class PlayerProcess
             UseShellExecute = false,
             StandardOutputEncoding = Encoding.UTF8
         };
-        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-        start.ArgumentList.Add("--server");
-        start.ArgumentList.Add(serverUrl);
-        start.ArgumentList.Add("--data");
-        start.ArgumentList.Add(data);
+        foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Player.dll"), "--server", serverUrl, "--data", data })
+            start.ArgumentList.Add(arg);
+        return start;
+    }
 
-        using (Process player = Process.Start(start))
+    /// <summary>Runs the script (quit is added) and returns what the player printed.</summary>
+    public static string Run(string serverUrl, string data, string script)
+    {
+        using (Process player = Process.Start(StartInfo(serverUrl, data)))
         {
             var output = new StringBuilder();
             player.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };

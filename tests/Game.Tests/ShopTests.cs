@@ -166,17 +166,7 @@ public sealed class PlayerSession : IDisposable
 
     public PlayerSession(string serverUrl, string data)
     {
-        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-        {
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            UseShellExecute = false,
-            StandardOutputEncoding = Encoding.UTF8
-        };
-        foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Player.dll"), "--server", serverUrl, "--data", data })
-            start.ArgumentList.Add(arg);
-        player = Process.Start(start);
+        player = Process.Start(PlayerProcess.StartInfo(serverUrl, data));
         player.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
         player.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
         player.BeginOutputReadLine();
