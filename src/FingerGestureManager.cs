@@ -182,7 +182,11 @@ public class FingerGestureManager : SingletonMonoBehaviour<FingerGestureManager>
 		e.move = Vector2.zero;
 	}
 
-	private void FingerMotion(Vector2 position)
+	/// <summary>
+	/// Follows the finger to a new point: what is under it, how far it went, and whether it has left
+	/// the tap tolerance.
+	/// </summary>
+	private FGFingerEvent Follow(Vector2 position, FGFingerEvent.STATE fingerState)
 	{
 		FGFingerEvent e = _fingerEvent;
 		Camera cam;
@@ -192,12 +196,18 @@ public class FingerGestureManager : SingletonMonoBehaviour<FingerGestureManager>
 		e.worldPosition = world;
 		e.move = position - downPosition;
 		lastPosition = position;
-		e.fingerState = FGFingerEvent.STATE.MOTION;
+		e.fingerState = fingerState;
 
 		if (!moved && e.move.magnitude > Centimetres(MOVE_TOLERANCE_CM))
 		{
 			moved = true;
 		}
+		return e;
+	}
+
+	private void FingerMotion(Vector2 position)
+	{
+		FGFingerEvent e = Follow(position, FGFingerEvent.STATE.MOTION);
 		if (moved)
 		{
 			e.gestureState = FGFingerEvent.STATE.DRAG;
@@ -208,21 +218,8 @@ public class FingerGestureManager : SingletonMonoBehaviour<FingerGestureManager>
 	{
 		fingerDown = false;
 
-		FGFingerEvent e = _fingerEvent;
-		Camera cam;
-		e.selection = Pick(position, out cam);
-		Vector3 world = ToWorld(position);
-		e.worldDeltaPosition = world - e.worldPosition;
-		e.worldPosition = world;
-		e.move = position - downPosition;
-		lastPosition = position;
-		e.fingerState = FGFingerEvent.STATE.UP;
-
+		FGFingerEvent e = Follow(position, FGFingerEvent.STATE.UP);
 		float duration = Time.time - downTime;
-		if (!moved && e.move.magnitude > Centimetres(MOVE_TOLERANCE_CM))
-		{
-			moved = true;
-		}
 		if (!moved && duration <= TAP_TIME)
 		{
 			e.gestureState = FGFingerEvent.STATE.TAP;
