@@ -1495,14 +1495,18 @@ public class GameConst
 		LOCAL_ATTEND_WOLF = ACTION.LOCAL_ATTEND_WOLF
 	}
 
+	/// <summary>
+	/// Stamp groups: 0 is no group (StampController), 2-4 are the lists Stamp draws, and groups from
+	/// CHARACTER_ID on are the master's stamp sets, sent as plain stamps.
+	/// </summary>
 	public enum STAMPGROUP
 	{
-		LOCAL_GOOD,
-		FROM_HISTORY,
+		FROM_HISTORY = 1,
 		CHARACTER_HEADER,
 		PLAYER_RECEIVE,
 		REMOTE_RECEIVE,
-		CHARACTER_ID
+		CHARACTER_ID = 10,
+		LOCAL_GOOD = CHARACTER_ID
 	}
 
 	/// <summary>

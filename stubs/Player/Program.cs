@@ -112,6 +112,11 @@ public static class Program
                     string text = c.GetType().GetProperty("text")?.GetValue(c) as string;
                     if (!string.IsNullOrEmpty(text)) Console.WriteLine("label " + PathOf(c.transform) + ": " + text.Replace("\n", " / "));
                 }
+                else if (IsKind(c, "UISprite") && ((Behaviour)c).enabled)
+                {
+                    string name = c.GetType().GetProperty("spriteName")?.GetValue(c) as string;
+                    if (!string.IsNullOrEmpty(name)) Console.WriteLine("sprite " + PathOf(c.transform) + ": " + name);
+                }
             }
         }
         foreach (var b in NamedButtons()) Console.WriteLine("button " + b.path);

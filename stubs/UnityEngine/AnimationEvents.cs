@@ -75,7 +75,7 @@ namespace UnityEngine
                     if (m.ReturnType == typeof(void) && m.GetParameters().Length == 0 && !m.IsAbstract && !m.IsSpecialName
                         && !m.Name.StartsWith("<") && !unityMessages.Contains(m.Name) && !m.Name.StartsWith("On")
                         && !called.Contains(m) && !named.Contains(m.Name) && (m.GetBaseDefinition() == m || !called.Contains(m.GetBaseDefinition()))
-                        && EndsWait(m, 1))
+                        && EndsWait(m, 2))
                         list.Add(m);
             found = list.ToArray();
             receivers[type] = found;

@@ -60,7 +60,9 @@ namespace UnityEngine
                 if (!IsObjectField(ft)) continue;
                 string owner = made.Keys.Where(k => f.Name.StartsWith(k + "_") && madeType[k] != ft).OrderByDescending(k => k.Length).FirstOrDefault();
                 if (owner == null && rootField != null && made.ContainsKey(rootField)) owner = rootField;
-                object filled = Fill(c, owner != null ? made[owner] : parent, f.Name, ft, v => f.SetValue(c, v));
+                // A dialog of its own stays open while this one's content closes, so it sits beside that content.
+                Transform at = owner != null ? made[owner] : NamesChild(ft, ContentRoot) ? c.transform : parent;
+                object filled = Fill(c, at, f.Name, ft, v => f.SetValue(c, v));
                 if (filled == null) continue;
                 f.SetValue(c, filled);
                 made[f.Name] = filled is GameObject g ? g.transform : ((Component)filled).transform;
@@ -174,10 +176,25 @@ namespace UnityEngine
                 if (m == null || m.Module.Assembly != EngineLoop.gameAssembly) continue;
                 Type outer = m.DeclaringType;
                 while (outer?.DeclaringType != null) outer = outer.DeclaringType;
-                Type sub = CastTarget(type, new[] { m }) ?? (outer == null ? null : CastTarget(type, MethodsOf(outer)) ?? PrefabFieldTarget(type, outer));
+                Type sub = CastTarget(type, new[] { m }) ?? (outer == null ? null : CastTarget(type, MethodsOf(outer)) ?? PrefabFieldTarget(type, outer)) ?? DataTarget(type, m);
                 if (sub != null) return Become(c.gameObject, sub) ?? c;
             }
             return c;
+        }
+
+        /// <summary>The one subclass of the type whose code takes the row data that the calling method
+        /// holds (a parameter of a subclass of the game's data type): the prefab that shows such rows.</summary>
+        static Type DataTarget(Type type, MethodBase m)
+        {
+            Type[] subclasses = EngineLoop.gameAssembly.GetTypes().Where(t => t != type && type.IsAssignableFrom(t) && !t.IsAbstract).ToArray();
+            foreach (ParameterInfo p in m.GetParameters())
+            {
+                Type data = p.ParameterType;
+                if (data.IsValueType || data.Assembly != EngineLoop.gameAssembly || data.BaseType?.Assembly != EngineLoop.gameAssembly) continue;
+                Type[] found = subclasses.Where(s => CastTarget(data.BaseType, MethodsOf(s)) == data).ToArray();
+                if (found.Length == 1) return found[0];
+            }
+            return null;
         }
 
         /// <summary>The one strict subclass of the type that the class holds a serialized field of: the

@@ -194,7 +194,7 @@ public class RecordsAndRankingsTests : IClassFixture<RecordedGame>
     static List<(string name, int rank, int points)> Rows(string shown)
     {
         var rows = new List<(string name, int rank, int points)>();
-        foreach (Match m in Regex.Matches(shown, @"/label_name: (\w+)\s*\n.*/label_rankNum: (\d+)\s*\n.*/label_pointNum: (\d+)"))
+        foreach (Match m in Regex.Matches(shown, @"/label_name: (\w+)\s*\n(?:.*\n)*?.*/label_rankNum: (\d+)\s*\n(?:.*\n)*?.*/label_pointNum: (\d+)"))
             rows.Add((m.Groups[1].Value, int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value)));
         return rows.OrderBy(r => r.rank).ToList();
     }

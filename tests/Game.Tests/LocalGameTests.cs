@@ -90,7 +90,7 @@ public class LocalGameTests
     {
         WithServer((url, data) =>
         {
-            string status = "(?:charastatus: (.+)\\n.*){6}";
+            string status = "(?:charastatus: (.+)\\n(?:.*\\n)*?.*?){6}";
             string script = ToPlayers(6) + "tap " + Users + "btn_next\nwait 3\ntap " + Roles + "btn_role_set\nwait 3\n"
                 + "tap LobbyController/roleSetController/root/roleView/root/ofs_scroll/prefab_object(Clone)/btn_setNameDecide#2\nwait 3\n"
                 + "tap " + Roles + "btn_role_check\nwait 2\ntap " + Roles + "dialog_roleCheck/All/charaView(Clone)\nwait 2\nshow\n"

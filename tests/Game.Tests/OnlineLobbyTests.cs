@@ -229,7 +229,7 @@ public class OnlineLobbyTests
         server.Stop();
         Assert.Contains("[PHOTON]OnJoinedRoom", back);
         Assert.Contains("viewname: ベル", PlayerProcess.After(back, "show"));
-        Assert.Contains("label RoomController/board_warning_system/label: 全員の確認が終わるまでお待ちください", PlayerProcess.After(back, "show"));
+        Assert.Contains("sprite RoomController/roleCard/label_role: txt_yk_", PlayerProcess.After(back, "show"));
         Assert.Contains("OnPhotonJoinRoomFailed code=32758", gone);
         Assert.Contains("ROOM_JOIN_CANCEL=>200", gone);
         Assert.Contains("label TitleController/label_userName: Bob", PlayerProcess.After(gone, "show"));
