@@ -218,7 +218,8 @@ public class ScrollView : BaseMonoBehaviour {
 						this.scrollDatas[dataNum].unitObject.ActiveObject( true );
 					}
 				}
-				else if( distanceObjectAbs <= this.DIST_OBJECT_UNSET ) {
+				// With the unset step disabled (zero or less), every entry gets its visual back.
+				else if( this.DIST_OBJECT_UNSET <= 0.0f || distanceObjectAbs <= this.DIST_OBJECT_UNSET ) {
 					var newObject = GetUnitObject();
 					this.scrollDatas[dataNum].SetObject( this.messageTarget, newObject);
 				}

@@ -11,7 +11,7 @@ using Xunit;
 
 public class OnlineLobbyTests
 {
-    const string Row = "LobbyController/roomlistController/root/roomView/root/ofs_scroll/prefab_object(Clone)/";
+    internal const string Row = "LobbyController/roomlistController/root/roomView/root/ofs_scroll/prefab_object(Clone)/";
 
     /// <summary>A new account at the title with its first dialogs read.</summary>
     static string NewAccount(string name)
@@ -21,7 +21,7 @@ public class OnlineLobbyTests
 
     /// <summary>From the title to the lobby of a mode, past the notices: world is the first one
     /// shown, the arrows turn to the keyword (right) or friend (left) one.</summary>
-    static string ToLobby(string mode)
+    internal static string ToLobby(string mode)
     {
         return "tap TitleController/btn_start\nwait 2\ntap TitleController/btn_game_network\nwait 2\n"
             + (mode == "world" ? "tap TitleController/btn_network_world\nwait 3\n"
@@ -31,7 +31,7 @@ public class OnlineLobbyTests
     }
 
     /// <summary>The lobby's create path with the saved roles and rules, to the host's avatar in the room.</summary>
-    const string HostRoom = "tap LobbyController/roleController/root/btn_role_next\nwait 5\n"
+    internal const string HostRoom = "tap LobbyController/roleController/root/btn_role_next\nwait 5\n"
         + "tap LobbyController/ruleController/root/btn_rule_next\nwait 5\n"
         + "tap LobbyController/dialogRoomDetail/All/btn_create\nwait 5\n"
         + "tap LobbyController/dialogSaveMyRule/All/btn_execB\nwait 10\n"
