@@ -705,8 +705,10 @@ public partial class RoomController : SceneBehaviour
 		btn_next_hope.gameObject.SetActive(currentStateGame == STATE_GAME.END && joinGame);
 		btn_filter_comment.gameObject.SetActive((isGameStart || end) && !filterSelecting);
 		btn_filter_comment_cancel.gameObject.SetActive(filterSelecting);
-		// 夕方は投票できる間だけメンバーを選べる
-		if (currentStateGame == STATE_GAME.EVENING) {
+		// フィルター中はフィルター対象を、夕方は投票できる間だけメンバーを選べる
+		if (filterSelecting) {
+			CheckMemberSelected(GameConst.TALENT_USE.FILTER);
+		} else if (currentStateGame == STATE_GAME.EVENING) {
 			bool vote = joinGame && isAlive && joinMember[ownUserId].enableVoteSelect(currentTurnDay);
 			CheckMemberSelected(vote ? GameConst.TALENT_USE.NONE : GameConst.TALENT_USE.CLEAR);
 		}

@@ -13,7 +13,7 @@ public class OnlineGame : IDisposable
 {
     const string Room = "RoomController/";
     const string Member = Room + "ofs_members/prefab_memberObject(Clone)";
-    // The host, Bob, then the two debug players; the first is the village elder.
+    // The village elder, the host, Bob and the two debug players, as the room lists them.
     static readonly string[] Members = { "", "#2", "#3", "#4", "#5" };
 
     public readonly GameServer.Server server = GameServer.Server.Start(0);
