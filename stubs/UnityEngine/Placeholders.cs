@@ -186,11 +186,12 @@ namespace UnityEngine
         /// holds (a parameter of a subclass of the game's data type): the prefab that shows such rows.</summary>
         static Type DataTarget(Type type, MethodBase m)
         {
-            Type[] subclasses = EngineLoop.gameAssembly.GetTypes().Where(t => t != type && type.IsAssignableFrom(t) && !t.IsAbstract).ToArray();
+            Type[] subclasses = null;
             foreach (ParameterInfo p in m.GetParameters())
             {
                 Type data = p.ParameterType;
                 if (data.IsValueType || data.Assembly != EngineLoop.gameAssembly || data.BaseType?.Assembly != EngineLoop.gameAssembly) continue;
+                subclasses = subclasses ?? EngineLoop.gameAssembly.GetTypes().Where(t => t != type && type.IsAssignableFrom(t) && !t.IsAbstract).ToArray();
                 Type[] found = subclasses.Where(s => CastTarget(data.BaseType, MethodsOf(s)) == data).ToArray();
                 if (found.Length == 1) return found[0];
             }
