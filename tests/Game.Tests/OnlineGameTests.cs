@@ -31,8 +31,7 @@ public class OnlineGame : IDisposable
                 + "tap LobbyController/roleSetController/root/roleView/root/ofs_scroll/prefab_object(Clone)/btn_setNameDecide\nwait 3\n"
                 + OnlineLobbyTests.HostRoom);
             a.WaitFor("OnCreatedRoom");
-            b.Send(MenuScripts.NewAccount("Bob") + OnlineLobbyTests.ToLobby("world") + "tap " + OnlineLobbyTests.Row + "btn_enter\nwait 3\n"
-                + "tap LobbyController/dialogRoomDetail/All/btn_enter\nwait 20\ntap " + Room + "dialog_room_player_select/All/btn_decide\nwait 10\n");
+            b.Send(MenuScripts.NewAccount("Bob") + OnlineLobbyTests.ToLobby("world") + OnlineLobbyTests.JoinRoom);
             a.While(() => b.WaitFor("ROOM_JOIN=>200"));
             b.While(() => Until(a, "参加 2/4"));
             a.Send("tap " + Room + "btn_menu\nwait 2\ntap " + Room + "dialog_room_menu/All/btn_devComJoin\nwait 2\n");
@@ -320,8 +319,7 @@ public class RoomMenuTests
         {
             alice.Send(Host("Alice"));
             alice.WaitFor("OnCreatedRoom");
-            bob.Send(MenuScripts.NewAccount("Bob") + OnlineLobbyTests.ToLobby("world") + "tap " + OnlineLobbyTests.Row + "btn_enter\nwait 3\n"
-                + "tap LobbyController/dialogRoomDetail/All/btn_enter\nwait 20\ntap " + Room + "dialog_room_player_select/All/btn_decide\nwait 10\n");
+            bob.Send(MenuScripts.NewAccount("Bob") + OnlineLobbyTests.ToLobby("world") + OnlineLobbyTests.JoinRoom);
             alice.While(() => bob.WaitFor("ROOM_JOIN=>200"));
             alice.Send("wait 5\n" + Menu + "btn_deleteRoom\nwait 2\ntap " + Room + "dialog_roomClose/All/btn_delete\nwait 5\n");
             Assert.Contains("&close=1", bob.While(() => alice.WaitFor("ROOM_EXIT=>200")));

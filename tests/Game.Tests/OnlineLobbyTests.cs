@@ -11,13 +11,7 @@ using Xunit;
 
 public class OnlineLobbyTests
 {
-    internal const string Row = "LobbyController/roomlistController/root/roomView/root/ofs_scroll/prefab_object(Clone)/";
-
-    /// <summary>A new account at the title with its first dialogs read.</summary>
-    static string NewAccount(string name)
-    {
-        return PlayerProcess.CreateAccount(name) + PlayerProcess.ReadFirstDialogs();
-    }
+    const string Row = "LobbyController/roomlistController/root/roomView/root/ofs_scroll/prefab_object(Clone)/";
 
     /// <summary>From the title to the lobby of a mode, past the notices: world is the first one
     /// shown, the arrows turn to the keyword (right) or friend (left) one.</summary>
@@ -37,6 +31,10 @@ public class OnlineLobbyTests
         + "tap LobbyController/dialogSaveMyRule/All/btn_execB\nwait 10\n"
         + "tap RoomController/dialog_room_player_select/All/btn_decide\nwait 10\n";
 
+    /// <summary>From the world lobby into its first listed room as a player, to the avatar chosen.</summary>
+    internal const string JoinRoom = "tap " + Row + "btn_enter\nwait 3\ntap LobbyController/dialogRoomDetail/All/btn_enter\nwait 20\n"
+        + "tap RoomController/dialog_room_player_select/All/btn_decide\nwait 10\n";
+
     // Jobs 1, 2 and 3 (world): Alice hosts a room; Bob's lobby lists it with its tabs and refresh,
     // Bob joins as a player and cancels, then comes back to watch it.
     [Fact]
@@ -45,15 +43,14 @@ public class OnlineLobbyTests
         GameServer.Server server = GameServer.Server.Start(0);
         using (var alice = new LivePlayer(server.url))
         {
-            alice.Send(NewAccount("Alice") + ToLobby("world") + "tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n" + HostRoom + "show\n");
+            alice.Send(MenuScripts.NewAccount("Alice") + ToLobby("world") + "tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n" + HostRoom + "show\n");
             alice.WaitFor("OnCreatedRoom");
             string hosted = alice.WaitFor("label RoomController/label_count_player: 参加 1/9");
 
-            string bob = alice.While(() => PlayerProcess.Run(server.url, PlayerProcess.NewDataFolder(), NewAccount("Bob") + ToLobby("world") + "show\n"
+            string bob = alice.While(() => PlayerProcess.Run(server.url, PlayerProcess.NewDataFolder(), MenuScripts.NewAccount("Bob") + ToLobby("world") + "show\n"
                 + "tap LobbyController/roomlistController/root/tab_room_playnow\nwait 3\nshow\n"
                 + "tap LobbyController/roomlistController/root/tab_room_all\nwait 3\n"
-                + "tap " + Row + "btn_enter\nwait 3\ntap LobbyController/dialogRoomDetail/All/btn_enter\nwait 20\n"
-                + "tap RoomController/dialog_room_player_select/All/btn_decide\nwait 10\nshow\n"
+                + JoinRoom + "show\n"
                 + "tap RoomController/btn_prepare_join_cancel\nwait 2\ntap ForwardDialog/btn_Two/btn_Two_Positive\nwait 10\n"
                 + "tap LobbyController/roomlistController/root/btn_list_reflesh\nwait 3\nshow\n"
                 + "tap " + Row + "btn_enter\nwait 3\ntap LobbyController/dialogRoomDetail/All/btn_enter\nwait 20\n"
@@ -85,7 +82,7 @@ public class OnlineLobbyTests
         GameServer.Server server = GameServer.Server.Start(0);
         using (var mia = new LivePlayer(server.url))
         {
-            mia.Send(NewAccount("Mia") + ToLobby("world") + "show\n");
+            mia.Send(MenuScripts.NewAccount("Mia") + ToLobby("world") + "show\n");
             mia.WaitFor("label LobbyController/roomlistController/root/text_life:");
             lock (GameServer.ApiState.Lock)
             {
@@ -115,12 +112,12 @@ public class OnlineLobbyTests
         const string keyword = "moon";
         using (var alice = new LivePlayer(server.url))
         {
-            alice.Send(NewAccount("Alice") + ToLobby("keyword") + "tap LobbyController/keywordController/root/btn_input\ntype " + keyword + "\nwait 5\nshow\n"
+            alice.Send(MenuScripts.NewAccount("Alice") + ToLobby("keyword") + "tap LobbyController/keywordController/root/btn_input\ntype " + keyword + "\nwait 5\nshow\n"
                 + "tap LobbyController/dialog_keywordRoomCreate/All/btn_create\nwait 5\n" + HostRoom + "show\n");
             Assert.Contains("label LobbyController/dialog_keywordRoomCreate/All/label_text: 合言葉 / 「" + keyword + "」 / の屋敷が見つかりません。", alice.WaitFor("> tap LobbyController/dialog_keywordRoomCreate"));
             alice.WaitFor("label RoomController/label_count_player: 参加 1/9");
 
-            string bob = alice.While(() => PlayerProcess.Run(server.url, PlayerProcess.NewDataFolder(), NewAccount("Bob") + ToLobby("keyword")
+            string bob = alice.While(() => PlayerProcess.Run(server.url, PlayerProcess.NewDataFolder(), MenuScripts.NewAccount("Bob") + ToLobby("keyword")
                 + "tap LobbyController/keywordController/root/btn_search\nwait 3\nshow\n"
                 + "tap ForwardDialog/btn_One/btn_One_Positive\nwait 2\ntap LobbyController/keywordController/root/btn_input\ntype " + keyword + "\nwait 5\nshow\n"));
             string[] shows = Shows(bob);
@@ -142,7 +139,7 @@ public class OnlineLobbyTests
         GameServer.Server server = GameServer.Server.Start(0);
         using (var nora = new LivePlayer(server.url))
         {
-            nora.Send(NewAccount("Nora") + ToLobby("friend") + "tap LobbyController/roomlistController/root/btn_room_create\nwait 3\nshow\n");
+            nora.Send(MenuScripts.NewAccount("Nora") + ToLobby("friend") + "tap LobbyController/roomlistController/root/btn_room_create\nwait 3\nshow\n");
             string refused = nora.WaitFor("> show");
             lock (GameServer.ApiState.Lock)
             {
@@ -183,7 +180,7 @@ public class OnlineLobbyTests
     {
         GameServer.Server server = GameServer.Server.Start(0);
         const string keyword = "moon";
-        string output = PlayerProcess.Run(server.url, PlayerProcess.NewDataFolder(), NewAccount("Iris")
+        string output = PlayerProcess.Run(server.url, PlayerProcess.NewDataFolder(), MenuScripts.NewAccount("Iris")
             + "tap TitleController/btn_friend\nwait 10\ntap FriendController/btn_invite\nwait 2\ntap FriendController/dialog_inviteFriend/All/btn_twitter\nwait 2\n"
             + "tap FriendController/dialog_inviteFriend/All/btn_close\nwait 1\ntap FriendController/btn_back\nwait 10\n" + ToLobby("keyword")
             + "tap LobbyController/keywordController/root/btn_input\ntype " + keyword + "\nwait 5\ntap LobbyController/dialog_keywordRoomCreate/All/btn_close\nwait 2\n"
@@ -212,12 +209,11 @@ public class OnlineLobbyTests
         string back;
         using (var alice = new LivePlayer(server.url))
         {
-            alice.Send(NewAccount("Alice") + ToLobby("world") + "tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n" + HostRoom);
+            alice.Send(MenuScripts.NewAccount("Alice") + ToLobby("world") + "tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n" + HostRoom);
             alice.WaitFor("OnCreatedRoom");
             using (var bob = new LivePlayer(server.url, bobData))
             {
-                bob.Send(NewAccount("Bob") + ToLobby("world") + "tap " + Row + "btn_enter\nwait 3\ntap LobbyController/dialogRoomDetail/All/btn_enter\nwait 20\n"
-                    + "tap RoomController/dialog_room_player_select/All/btn_decide\nwait 10\n");
+                bob.Send(MenuScripts.NewAccount("Bob") + ToLobby("world") + JoinRoom);
                 alice.While(() => bob.WaitFor("ROOM_JOIN=>200"));
                 alice.Send("tap RoomController/btn_menu\nwait 2\ntap RoomController/dialog_room_menu/All/btn_devComJoin\nwait 10\n");
                 bob.While(() => alice.WaitFor("USER_GAMESTART=>200"));
