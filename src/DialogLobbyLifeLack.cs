@@ -89,8 +89,8 @@ public class DialogLobbyLifeLack : DialogBase
         // ！注意！手動アイテム
         btn_dev_heal.gameObject.SetActive(BuildConst.APP_ENV != BuildConst.ENV.PRODUCTION);
 
-        // Articles are created only once, so later calls do not stack duplicates; tapButtonAction
-        // must already be set on the first call, because it is copied then.
+        // Articles are created only once, so later calls do not stack duplicates; a tapped article
+        // runs the tapButtonAction set for this opening.
         if (!created)
         {
             created = true;
@@ -110,20 +110,27 @@ public class DialogLobbyLifeLack : DialogBase
                 // -250.
                 article.transform.localPosition = Vector3.down * count * 125;
                 article.SetInfo(item.articleId);
-                article.execAction = tapButtonAction;
+                article.execAction = ExecTapButton;
                 count++;
             }
 
             // 今、上限に達しているかについては、ArticleObjectが判定してくれる
             rewardArticle.transform.localPosition = Vector3.down * count * 125;
             rewardArticle.SetInfo(-1);
-            rewardArticle.execAction = tapButtonAction;
+            rewardArticle.execAction = ExecTapButton;
         }
 
         // CDNが接続出来ない場合は非表示
         rewardArticle.gameObject.SetActive(JrUtility.flagShowReward());
     }
 
+    void ExecTapButton(int articleId)
+    {
+        if (tapButtonAction != null)
+        {
+            tapButtonAction(articleId);
+        }
+    }
 
     ArticleObject createArticleObject()
     {

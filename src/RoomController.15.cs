@@ -329,6 +329,10 @@ public partial class RoomController : SceneBehaviour
             Friend.Instance.AddRecentBattle(userId, userName, !TemporaryData.Instance.IsWorldGame());
             Friend.Instance.SaveRecentBattle();
         }
+        if (userId != UserStatus.Instance.id_user)
+        {
+            UpdateCommandArea();
+        }
     }
 
     private void errorJoinRoom(JOINERROR errorType, int userId)

@@ -499,6 +499,10 @@ public partial class RoomController : SceneBehaviour
 			if (TemporaryData.Instance.IsLocalGame()) {
 				UserLocalUser.Instance.UpdateData(member.userId, getResultPoint(member.userId, member.realCharaId, member.subCharaId), member.gameResult == GameConst.GAMERESULT.WIN || member.addWin ? 1 : -1);
 			}
+			// A friend game credits each real member's friend record, which the record dialog shows.
+			if (TemporaryData.Instance.IsFriendGame() && !devComUserIds.Contains(member.userId)) {
+				Record.Instance.UpdateFriendResult(member.userId, member.userName, (int)TemporaryData.Instance.currentGameMode, MasterCharacter.Instance.GetData(member.realCharaId).groupId, member.gameResult, getResultPoint(member.userId, member.realCharaId, member.subCharaId));
+			}
 		}
 		if (TemporaryData.Instance.IsLocalGame()) {
 			UserLocalUser.Instance.Save();

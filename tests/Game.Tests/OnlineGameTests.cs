@@ -1,7 +1,8 @@
 // The online game jobs through the player: Alice hosts a four-player room, Bob joins from a second
 // player process, Alice fills the room with the code's debug players and the game runs to a
 // winning side, each player answering what its screen asks. The phase clocks are the device's,
-// so the day is shortened by the players' own time shortcut.
+// so the day is shortened by the players' own time shortcut. The same game is played in a world
+// and in a friend room.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,18 +21,41 @@ public class OnlineGame : IDisposable
     public readonly string alice, bob;
     public readonly Dictionary<string, string> shown = new Dictionary<string, string>();
 
-    public OnlineGame()
+    public OnlineGame() : this("world")
+    {
+    }
+
+    /// <summary>The game in the lobby of that mode. A friend game's host has Bob and two more as
+    /// friends, and the game ends at her record screen.</summary>
+    protected OnlineGame(string mode)
     {
         using (var a = new LivePlayer(server.url))
         using (var b = new LivePlayer(server.url))
         {
-            a.Send(MenuScripts.NewAccount("Alice") + OnlineLobbyTests.ToLobby("world") + "tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n"
+            a.Send(MenuScripts.NewAccount("Alice"));
+            b.Send(MenuScripts.NewAccount("Bob"));
+            if (mode == "friend")
+            {
+                a.WaitFor("USER_CREATE=>200");
+                b.WaitFor("USER_CREATE=>200");
+                lock (GameServer.ApiState.Lock)
+                {
+                    GameServer.ApiUser host = GameServer.ApiState.users.Values.Last(u => u.nickname == "Alice");
+                    foreach (GameServer.ApiUser friend in new[] { GameServer.ApiState.users.Values.Last(u => u.nickname == "Bob"), GameServer.ApiState.NewUser(), GameServer.ApiState.NewUser() })
+                    {
+                        friend.friendStatus[host.id] = 10;
+                        host.friendStatus[friend.id] = 10;
+                    }
+                }
+            }
+            a.Send(OnlineLobbyTests.ToLobby(mode) + "tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n"
+                + (mode == "friend" ? "tap LobbyController/friendController/root/btn_friend_next\nwait 5\n" : "")
                 + string.Concat(Enumerable.Repeat("tap LobbyController/roleController/root/btn_player_sub\n", 5))
                 + "tap LobbyController/roleController/root/btn_role_set\nwait 3\n"
                 + "tap LobbyController/roleSetController/root/roleView/root/ofs_scroll/prefab_object(Clone)/btn_setNameDecide\nwait 3\n"
                 + OnlineLobbyTests.HostRoom);
             a.WaitFor("OnCreatedRoom");
-            b.Send(MenuScripts.NewAccount("Bob") + OnlineLobbyTests.ToLobby("world") + OnlineLobbyTests.JoinRoom);
+            b.Send(OnlineLobbyTests.ToLobby(mode) + OnlineLobbyTests.JoinRoom);
             a.While(() => b.WaitFor("ROOM_JOIN=>200"));
             b.While(() => Until(a, "参加 2/4"));
             a.Send("tap " + Room + "btn_menu\nwait 2\ntap " + Room + "dialog_room_menu/All/btn_devComJoin\nwait 2\n");
@@ -39,6 +63,11 @@ public class OnlineGame : IDisposable
 
             Until(a, "button " + Room + "btn_command_result");
             shown["alice result"] = Show(a, "tap " + Room + "btn_command_result\nwait 3\n");
+            if (mode == "friend")
+            {
+                shown["alice record"] = Show(a, "tap " + Room + "dialog_room_result/All/btn_progress\nwait 3\n");
+                return;
+            }
             shown["alice liked"] = Show(a, "tap " + Room + "dialog_room_result/All/root_resultObject/prefab_resultObject(Clone)/btn_good\nwait 3\n");
             a.Send("tap " + Room + "dialog_room_result/All/root_resultObject/prefab_resultObject(Clone)/btn_block\nwait 2\n"
                 + "tap " + Room + "dialog_room_result/dialog_block/All/btn_block\nwait 2\ntap ForwardDialog/btn_Two/btn_Two_Positive\nwait 3\n");
@@ -57,7 +86,7 @@ public class OnlineGame : IDisposable
     }
 
     /// <summary>Runs the script, then prints the screen; returns what the show printed.</summary>
-    static string Show(LivePlayer p, string script)
+    internal static string Show(LivePlayer p, string script)
     {
         p.Send(script + "show\n");
         return PlayerProcess.After(p.WaitFor("> show"), "show");
@@ -267,6 +296,77 @@ public class OnlineGameTests : IClassFixture<OnlineGame>
     public void TheOpponentsOfTheGameAreListedAsRecent()
     {
         Assert.Contains("dialog_searchFriend/All/recentView/root/ofs_scroll/prefab_object(Clone)/viewname: Alice", game.shown["bob recent"]);
+    }
+}
+
+public class FriendGame : OnlineGame
+{
+    public FriendGame() : base("friend")
+    {
+    }
+}
+
+public class FriendGameTests : IClassFixture<FriendGame>
+{
+    readonly FriendGame game;
+
+    public FriendGameTests(FriendGame game)
+    {
+        this.game = game;
+    }
+
+    // Row 33, the friend game's record: the host's record screen lists each player with the game
+    // added, a win or a loss as the result screen marked it, and the points it gave.
+    [Fact]
+    public void TheRecordScreenCountsTheGame()
+    {
+        MatchCollection rows = Regex.Matches(game.shown["alice result"], "(orn_result_bar\\w*)\\n(?:(?!.*orn_result_bar).*\\n)*?.*scoreValue: (\\d+)pt\\n(?:(?!.*orn_result_bar).*\\n)*?.*userNameLabel: (Alice|Bob)\\n");
+        Assert.Equal(2, rows.Count);
+        foreach (Match row in rows)
+        {
+            string count = row.Groups[1].Value == "orn_result_bar_win" ? "1勝0敗" : "0勝1敗";
+            Assert.Matches("userName: " + row.Groups[3].Value + "\\n.*totalCount: " + count + "\\n(?:(?!.*userName:).*\\n)*?.*totalScoreNetwork: " + row.Groups[2].Value + "pt\\n", game.shown["alice record"]);
+        }
+    }
+}
+
+public class OnlineStartTests
+{
+    const string Room = "RoomController/";
+
+    // Job 1, below the rule's count: three players join Alice's six-seat room, and her start
+    // button appears at 4/6; it asks first, いいえ keeps the room matching and はい deals the
+    // roles to all four.
+    [Fact]
+    public void TheHostStartsBelowTheRuleCountAfterAsking()
+    {
+        GameServer.Server server = GameServer.Server.Start(0);
+        using (var alice = new LivePlayer(server.url))
+        using (var bob = new LivePlayer(server.url))
+        using (var carol = new LivePlayer(server.url))
+        using (var dave = new LivePlayer(server.url))
+        {
+            var joiners = new[] { (bob, "Bob"), (carol, "Carol"), (dave, "Dave") };
+            alice.Send(MenuScripts.NewAccount("Alice") + OnlineLobbyTests.ToLobby("world") + "tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n"
+                + string.Concat(Enumerable.Repeat("tap LobbyController/roleController/root/btn_player_sub\n", 3))
+                + "tap LobbyController/roleController/root/btn_role_set\nwait 3\n"
+                + "tap LobbyController/roleSetController/root/roleView/root/ofs_scroll/prefab_object(Clone)/btn_setNameDecide\nwait 3\n"
+                + OnlineLobbyTests.HostRoom);
+            foreach (var (p, name) in joiners) p.Send(MenuScripts.NewAccount(name));
+            alice.WaitFor("OnCreatedRoom");
+            foreach (var (p, name) in joiners) alice.While(() => { p.Send(OnlineLobbyTests.ToLobby("world") + OnlineLobbyTests.JoinRoom); return p.WaitFor("ROOM_JOIN=>200"); });
+
+            Assert.Contains("button " + Room + "btn_play_start", OnlineGame.Until(alice, "参加 4/6"));
+            Assert.Contains("label ForwardDialog/dialog/dialog_text: 設定した人数がそろっていませんが、 / 開始しますか？", OnlineGame.Show(alice, "tap " + Room + "btn_play_start\nwait 2\n"));
+            string kept = OnlineGame.Show(alice, "tap ForwardDialog/btn_Two/btn_Two_Negative\nwait 3\n");
+            Assert.Contains("csg=MATCHING", kept);
+            Assert.Contains("button " + Room + "btn_play_start", kept);
+            alice.Send("tap " + Room + "btn_play_start\nwait 2\ntap ForwardDialog/btn_Two/btn_Two_Positive\nwait 10\n");
+            // All four run at once until each shows its role card.
+            string[] dealt = Task.WhenAll(new[] { alice, bob, carol, dave }.Select(p => Task.Run(() => OnlineGame.Until(p, "sprite " + Room + "roleCard/label_role: txt_yk_") + p.Output))).Result;
+            Assert.All(dealt, output => Assert.Contains("USER_GAMESTART=>200", output));
+        }
+        server.Stop();
     }
 }
 

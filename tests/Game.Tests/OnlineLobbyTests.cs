@@ -75,30 +75,44 @@ public class OnlineLobbyTests
     }
 
     // Job 2, lives: the server refuses the room when the lives are gone (421, back to the lobby);
-    // the client, now told so, opens the life-lack dialog at the next create.
+    // the client, now told so, opens the life-lack dialog at the next create. Rows 11 and 24: the
+    // dialog opened again by a room's enter runs that path, so the ad's life enters Alice's room.
     [Fact]
     public void HostingWithoutLivesIsRefused()
     {
         GameServer.Server server = GameServer.Server.Start(0);
+        using (var alice = new LivePlayer(server.url))
         using (var mia = new LivePlayer(server.url))
         {
-            mia.Send(MenuScripts.NewAccount("Mia") + ToLobby("world") + "show\n");
-            mia.WaitFor("label LobbyController/roomlistController/root/text_life:");
-            lock (GameServer.ApiState.Lock)
+            alice.Send(MenuScripts.NewAccount("Alice") + ToLobby("world") + "tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n" + HostRoom);
+            alice.WaitFor("OnCreatedRoom");
+            string entered = alice.While(() =>
             {
-                GameServer.ApiUser user = GameServer.ApiState.users.Values.Last(u => u.nickname == "Mia");
-                user.lives = 0;
-                user.livesBase = GameServer.ApiState.Now;
-            }
-            mia.Send("tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n" + HostRoom + "show\n");
-            mia.WaitFor("ROOM_CREATE=>421");
-            Assert.Contains("label ForwardDialog/dialog/dialog_text: ライフが不足しています", mia.WaitFor("> show"));
-            mia.Send("tap ForwardDialog/btn_Two/btn_Two_Positive\nwait 10\ntap LobbyController/roomlistController/root/btn_room_create\nwait 5\nshow\n");
-            mia.WaitFor("> tap LobbyController/roomlistController/root/btn_room_create");
-            string lack = mia.WaitFor("button LobbyController/dialogLobbyLifeLack/All/btn_dev_heal");
-            Assert.Contains("label LobbyController/roomlistController/root/text_life: 0/5", lack);
-            Assert.DoesNotContain("dialogLobbyLifeLack/All/btn_watch", lack);
-            Assert.DoesNotContain("roleController/root/btn_role_next", lack);
+                mia.Send(MenuScripts.NewAccount("Mia") + ToLobby("world") + "show\n");
+                mia.WaitFor("label LobbyController/roomlistController/root/text_life:");
+                lock (GameServer.ApiState.Lock)
+                {
+                    GameServer.ApiUser user = GameServer.ApiState.users.Values.Last(u => u.nickname == "Mia");
+                    user.lives = 0;
+                    user.livesBase = GameServer.ApiState.Now;
+                }
+                mia.Send("tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n" + HostRoom + "show\n");
+                mia.WaitFor("ROOM_CREATE=>421");
+                Assert.Contains("label ForwardDialog/dialog/dialog_text: ライフが不足しています", mia.WaitFor("> show"));
+                mia.Send("tap ForwardDialog/btn_Two/btn_Two_Positive\nwait 10\ntap LobbyController/roomlistController/root/btn_room_create\nwait 5\nshow\n");
+                mia.WaitFor("> tap LobbyController/roomlistController/root/btn_room_create");
+                string lack = mia.WaitFor("button LobbyController/dialogLobbyLifeLack/All/btn_dev_heal");
+                Assert.Contains("label LobbyController/roomlistController/root/text_life: 0/5", lack);
+                Assert.DoesNotContain("dialogLobbyLifeLack/All/btn_watch", lack);
+                Assert.DoesNotContain("roleController/root/btn_role_next", lack);
+
+                mia.Send("tap LobbyController/dialogLobbyLifeLack/All/btn_close\nwait 2\ntap " + Row + "btn_enter\nwait 3\ntap LobbyController/dialogRoomDetail/All/btn_enter\nwait 3\n"
+                    + "tap LobbyController/dialogLobbyLifeLack/All/rewardArticle/btn_exec\nwait 10\ntap ForwardDialog/btn_One/btn_One_Positive\nwait 20\nshow\n");
+                mia.WaitFor("REWARD_END=>200");
+                return mia.WaitFor("> show");
+            });
+            Assert.Contains("ROOM_ENTER=>200", entered);
+            Assert.Contains("label RoomController/label_count_player: 参加 1/9", entered);
         }
         server.Stop();
     }
