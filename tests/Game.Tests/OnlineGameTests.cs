@@ -50,10 +50,7 @@ public class OnlineGame : IDisposable
             }
             a.Send(OnlineLobbyTests.ToLobby(mode) + "tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n"
                 + (mode == "friend" ? "tap LobbyController/friendController/root/btn_friend_next\nwait 5\n" : "")
-                + string.Concat(Enumerable.Repeat("tap LobbyController/roleController/root/btn_player_sub\n", 5))
-                + "tap LobbyController/roleController/root/btn_role_set\nwait 3\n"
-                + "tap LobbyController/roleSetController/root/roleView/root/ofs_scroll/prefab_object(Clone)/btn_setNameDecide\nwait 3\n"
-                + OnlineLobbyTests.HostRoom);
+                + OnlineLobbyTests.HostPreset(5));
             a.WaitFor("OnCreatedRoom");
             b.Send(OnlineLobbyTests.ToLobby(mode) + OnlineLobbyTests.JoinRoom);
             a.While(() => b.WaitFor("ROOM_JOIN=>200"));
@@ -348,10 +345,7 @@ public class OnlineStartTests
         {
             var joiners = new[] { (bob, "Bob"), (carol, "Carol"), (dave, "Dave") };
             alice.Send(MenuScripts.NewAccount("Alice") + OnlineLobbyTests.ToLobby("world") + "tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n"
-                + string.Concat(Enumerable.Repeat("tap LobbyController/roleController/root/btn_player_sub\n", 3))
-                + "tap LobbyController/roleController/root/btn_role_set\nwait 3\n"
-                + "tap LobbyController/roleSetController/root/roleView/root/ofs_scroll/prefab_object(Clone)/btn_setNameDecide\nwait 3\n"
-                + OnlineLobbyTests.HostRoom);
+                + OnlineLobbyTests.HostPreset(3));
             foreach (var (p, name) in joiners) p.Send(MenuScripts.NewAccount(name));
             alice.WaitFor("OnCreatedRoom");
             foreach (var (p, name) in joiners) alice.While(() => { p.Send(OnlineLobbyTests.ToLobby("world") + OnlineLobbyTests.JoinRoom); return p.WaitFor("ROOM_JOIN=>200"); });
@@ -376,11 +370,6 @@ public class RoomMenuTests
     const string Room = "RoomController/";
     const string Menu = "tap " + Room + "btn_menu\nwait 1\ntap " + Room + "dialog_room_menu/All/";
 
-    static string Host(string name)
-    {
-        return MenuScripts.NewAccount(name) + OnlineLobbyTests.ToLobby("world") + "tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n" + OnlineLobbyTests.HostRoom;
-    }
-
     // Job 5: in her room Alice reads the rules, turns both volumes down and vibration off, looks a
     // word up in the glossary, and leaves, which deletes the room she made.
     [Fact]
@@ -388,7 +377,7 @@ public class RoomMenuTests
     {
         GameServer.Server server = GameServer.Server.Start(0);
         const string Config = Room + "dialog_room_config/All/unitsViewRoot/";
-        string output = PlayerProcess.Run(server.url, PlayerProcess.NewDataFolder(), Host("Alice")
+        string output = PlayerProcess.Run(server.url, PlayerProcess.NewDataFolder(), OnlineLobbyTests.Host("Alice")
             + "tap " + Room + "btn_rule\nwait 2\nshow\ntap " + Room + "dialog_room_rule/All/btn_close\nwait 1\n"
             + Menu + "btn_config\nwait 2\ntap " + Config + "prefab_NumButton(Clone)/btn_negative\ntap " + Config + "prefab_NumButton(Clone)/btn_negative#2\n"
             + "tap " + Config + "prefab_TwoButton(Clone)/btn_change_negative\nwait 1\nshow\ntap " + Room + "dialog_room_config/All/btn_close\nwait 1\n"
@@ -417,7 +406,7 @@ public class RoomMenuTests
         using (var alice = new LivePlayer(server.url))
         using (var bob = new LivePlayer(server.url))
         {
-            alice.Send(Host("Alice"));
+            alice.Send(OnlineLobbyTests.Host("Alice"));
             alice.WaitFor("OnCreatedRoom");
             bob.Send(MenuScripts.NewAccount("Bob") + OnlineLobbyTests.ToLobby("world") + OnlineLobbyTests.JoinRoom);
             alice.While(() => bob.WaitFor("ROOM_JOIN=>200"));

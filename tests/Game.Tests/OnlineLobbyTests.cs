@@ -31,6 +31,22 @@ public class OnlineLobbyTests
         + "tap LobbyController/dialogSaveMyRule/All/btn_execB\nwait 10\n"
         + "tap RoomController/dialog_room_player_select/All/btn_decide\nwait 10\n";
 
+    /// <summary>A new account that hosts a world room with its saved roles and rules.</summary>
+    internal static string Host(string name)
+    {
+        return MenuScripts.NewAccount(name) + ToLobby("world") + "tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n" + HostRoom;
+    }
+
+    /// <summary>The role editor set to the first preset with that many seats fewer than the
+    /// default, then the create path to the host's avatar in the room.</summary>
+    internal static string HostPreset(int fewerSeats)
+    {
+        return string.Concat(Enumerable.Repeat("tap LobbyController/roleController/root/btn_player_sub\n", fewerSeats))
+            + "tap LobbyController/roleController/root/btn_role_set\nwait 3\n"
+            + "tap LobbyController/roleSetController/root/roleView/root/ofs_scroll/prefab_object(Clone)/btn_setNameDecide\nwait 3\n"
+            + HostRoom;
+    }
+
     /// <summary>From the world lobby into its first listed room as a player, to the avatar chosen.</summary>
     internal const string JoinRoom = "tap " + Row + "btn_enter\nwait 3\ntap LobbyController/dialogRoomDetail/All/btn_enter\nwait 20\n"
         + "tap RoomController/dialog_room_player_select/All/btn_decide\nwait 10\n";
@@ -43,7 +59,7 @@ public class OnlineLobbyTests
         GameServer.Server server = GameServer.Server.Start(0);
         using (var alice = new LivePlayer(server.url))
         {
-            alice.Send(MenuScripts.NewAccount("Alice") + ToLobby("world") + "tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n" + HostRoom + "show\n");
+            alice.Send(Host("Alice") + "show\n");
             alice.WaitFor("OnCreatedRoom");
             string hosted = alice.WaitFor("label RoomController/label_count_player: 参加 1/9");
 
@@ -84,7 +100,7 @@ public class OnlineLobbyTests
         using (var alice = new LivePlayer(server.url))
         using (var mia = new LivePlayer(server.url))
         {
-            alice.Send(MenuScripts.NewAccount("Alice") + ToLobby("world") + "tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n" + HostRoom);
+            alice.Send(Host("Alice"));
             alice.WaitFor("OnCreatedRoom");
             string entered = alice.While(() =>
             {
@@ -223,7 +239,7 @@ public class OnlineLobbyTests
         string back;
         using (var alice = new LivePlayer(server.url))
         {
-            alice.Send(MenuScripts.NewAccount("Alice") + ToLobby("world") + "tap LobbyController/roomlistController/root/btn_room_create\nwait 5\n" + HostRoom);
+            alice.Send(Host("Alice"));
             alice.WaitFor("OnCreatedRoom");
             using (var bob = new LivePlayer(server.url, bobData))
             {
