@@ -140,7 +140,17 @@ public class BootError
 		}
 		else
 		{
-			LoadData();
+			try
+			{
+				LoadData();
+			}
+			catch (System.Exception)
+			{
+				// 読み込めないファイルは作り直す
+				Init();
+				Save();
+				return;
+			}
 			// A file from another version is discarded rather than migrated.
 			if ( saveversion != VERSION )
 			{
