@@ -130,7 +130,9 @@ public class DeviceCamera : SingletonMonoBehaviour<DeviceCamera> {
 	}
 
 	private void Close(){
-		webCamTexture.Stop();
+		if( webCamTexture != null ){
+			webCamTexture.Stop();
+		}
 		previewTexture.mainTexture = null;
 		SetActive( false );
 		if (closeAction != null) {
