@@ -75,6 +75,7 @@ public class DialogCharaDetail : DialogBase
         CloseShade();
         transform.Find("All").gameObject.SetActive(false);
         sp_zoomIcon.gameObject.SetActive(true);
+        detailShade.gameObject.SetActive(false);
         isScaling = false;
         iconAll.transform.localPosition = orgIconLocalPosition;
         iconAll.transform.localScale = orgIconScale;
