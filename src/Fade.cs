@@ -49,6 +49,9 @@ public class Fade : SingletonMonoBehaviour<Fade> {
 	{
 		if (isActive) {
 			if (state == State.NONE || state == State.IN) {
+				if (state == State.IN) {
+					StopCoroutine ("_FadeIn");
+				}
 				endFadeOut = endAction;
 				fading = true;
 				state = State.OUT;
