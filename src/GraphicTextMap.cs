@@ -184,7 +184,7 @@ public class GraphicTextMap {
 		{ID.BUTTON_ROOM_TALENT_OK,							new GraphicsTextData("txt_gr_ok","OK")},
 		{ID.BUTTON_ROOM_TALENT_KAGO,						new GraphicsTextData("txt_gr_kagowohatsudou","加護を発動")},
 		{ID.BUTTON_ROOM_TALENT_MURDER,						new GraphicsTextData("txt_gr_ansatsusuru","暗殺する")},
-		{ID.BUTTON_ROOM_TALENT_RAID,						new GraphicsTextData("txt_gr_syugekisuru ","襲撃する")},
+		{ID.BUTTON_ROOM_TALENT_RAID,						new GraphicsTextData("txt_gr_syugekisuru","襲撃する")},
 		{ID.BUTTON_ROOM_TALENT_BITE,						new GraphicsTextData("txt_gr_kamikorosu","かみ殺す")},
 		{ID.BUTTON_ROOM_TALENT_WOLF_SILENT,					new GraphicsTextData("txt_gr_nanimoshinai","何もしない")},
 		{ID.BUTTON_ROOM_TALENT_WOLR_RIVIVE_FAKE,			new GraphicsTextData("txt_gr_kashi","仮死")},
