@@ -88,8 +88,11 @@ public class HTTPManager : MonoBehaviour
 
         // request取り出し
         request = instance.requestList[_url];
-        // create clears isConnect even if the previous send is still running, and the new
-        // coroutine replaces request and handler on the same object.
+        // A send still running on this object keeps it; this call runs on an object of its own.
+        if (request.isConnect)
+        {
+            request = (HttpRequest)System.Activator.CreateInstance(request.GetType());
+        }
         request.create(_url, _query, _suuccessAction, _errorAction);
         instance._Connect(request);
 
@@ -335,7 +338,14 @@ public class HTTPManager : MonoBehaviour
             // アクセス開始
             isConnect = true;
 
+            UnityWebRequest sent = request;
             yield return request.Send();
+
+            // destroy may have released this request while waiting
+            if (request != sent)
+            {
+                yield break;
+            }
 
             isConnect = false;
 
