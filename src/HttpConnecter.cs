@@ -2432,6 +2432,7 @@ public class HttpConnecter : SingletonMonoBehaviour<HttpConnecter> {
         // IGNORE and NOUSE return before any dialog is shown. Neither onErrorAction nor
         // onSuccessAction runs on this path.
         if ( Infos[connectDest].errorType == ERROR_TYPE.IGNORE ) {
+            connecting = false;
             return;
         } else if (Infos[connectDest].errorType == ERROR_TYPE.RETRY_CANCEL ) {
             // RETRY and RETRY_CANCEL both show YES/NO. YES calls ConnectRetry and NO calls
@@ -2474,6 +2475,7 @@ public class HttpConnecter : SingletonMonoBehaviour<HttpConnecter> {
             
         } else if(Infos[connectDest].errorType == ERROR_TYPE.NOUSE){
             //使用しない応答用（ダイアログを表示しないで終了）
+            connecting = false;
             return;
         }
 
