@@ -66,12 +66,14 @@ public class IconManager : SingletonMonoBehaviour<IconManager>
     private int execQueueCount;
 
     /// <summary>
-    /// Every coroutine stops on scene change, so a fetch cut off mid-wait never runs its decrement
-    /// of execQueueCount or its removal from loadingList.
+    /// Every coroutine stops on scene change, so the queue count and the loading list that a fetch
+    /// cut off mid-wait would have cleared are reset here.
     /// </summary>
     private void OnLevelWasLoaded(int level)
     {
         StopAllCoroutines();
+        execQueueCount = 0;
+        loadingList.Clear();
     }
 
     /// <summary>
