@@ -11,8 +11,8 @@ using UnityEngine;
 /// </summary>
 public class JrBugReporter : BugReporter {
     /// <summary>
-    /// Set by the first handled error. Only SendError's return-to-title path clears it, so any
-    /// error logged in between only hides the banner.
+    /// Set by the first handled error. SendError's return-to-title path and silent reports clear
+    /// it, so any error logged in between only hides the banner.
     /// </summary>
     private bool sendOnce;
     private bool leaveLobby;
@@ -207,6 +207,7 @@ public class JrBugReporter : BugReporter {
         // The report is sent whether or not a dialog follows.
         StartCoroutine(_ConnectSendErrorLog(log.ToString(), importance));
         if (!showDialog) {
+            sendOnce = false;
             return;
         }
 
@@ -263,7 +264,7 @@ public class JrBugReporter : BugReporter {
             if (Zensatra.Ad.AdManager.GetInstance("zensatra").isCreatedBanner) {
                 Zensatra.Ad.AdManager.GetInstance("zensatra").SetVisible(false);
             }
-            // Cleared only on the title path, which lets a later error show a dialog again.
+            // Cleared on the title path, which lets a later error show a dialog again.
             sendOnce = false;
             SingletonMonoBehaviour<Loading>.Instance.Show(false, false, true);
             SoundManager.StopBGM(true);
