@@ -239,6 +239,12 @@ public class JrPhotonUtility : SingletonMonoBehaviour<JrPhotonUtility>
                 SingletonMonoBehaviour<ErrorDialog>.Instance.ShowDialog("通信が切断されました\nタイトルに戻ります", ErrorDialog.ButtonText.TITLE, () =>
                 {
                     Reset();
+                    SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonUserEnterRoomAction = null;
+                    SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonUserLeaveRoomAction = null;
+                    SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonRoomInfoUpdateAction = null;
+                    SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonRoomOwnerUpdateAction = null;
+                    JrAssetBundleManager.Instance.UnloadRoomAssetBundles();
+                    SceneController.instance.NextScene(SceneController.SCENE.TITLE);
                 });
             }
         }
