@@ -231,12 +231,12 @@ public class LobbyLocalUserController : BaseMonoBehaviour
 
 	private void CreateUserObject()
 	{
-		// A new player is only selected while fewer than 20 are selected, so the count is capped
-		// at 20. For example, 20 stays 20 after an add.
+		// A new player is only selected while fewer than 20 are selected, and only then does the
+		// count rise. For example, 20 stays 20 after an add.
 		bool result = selectCount < 20;
 		ScrollUnitObject scrollUnitObject = listView.CreateDataObject(base.gameObject, UserLocalUser.Instance.AddNewData(result));
 		StartCoroutine(listView.AutoScroll(true, 0, 0.3f, false, null, null));
-		selectCount = Mathf.Min(selectCount + 1, 20);
+		selectCount += result ? 1 : 0;
 		totalCount++;
 		userCount.text = selectCount + "人選択";
 		// Scrollbars are refreshed after the 0.3 second auto-scroll has finished.
