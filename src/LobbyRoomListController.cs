@@ -415,6 +415,7 @@ public class LobbyRoomListController : BaseMonoBehaviour {
 
 		// 生成済みルームデータを解除.
 		createdRoomDataList.Clear();
+		roomCreateCount = 0;
 
 		// 開始時刻.
 		enumTime = Time.time;
