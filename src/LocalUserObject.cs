@@ -176,9 +176,12 @@ public class LocalUserObject : ScrollUnitObject
 			if (!string.IsNullOrEmpty (playerData.playerIconName)) {
 				// LoadImage resizes the texture to match the stored image, so the 128x128 size
 				// here is only a starting value.
-				Texture2D iconTexture = new Texture2D (128, 128, TextureFormat.PVRTC_RGBA4, false);
-				iconTexture.LoadImage (LocalData.Load (iconPath));
-				playerIcon.mainTexture = iconTexture;
+				byte[] iconBytes = LocalData.Load (iconPath);
+				if (iconBytes != null) {
+					Texture2D iconTexture = new Texture2D (128, 128, TextureFormat.PVRTC_RGBA4, false);
+					iconTexture.LoadImage (iconBytes);
+					playerIcon.mainTexture = iconTexture;
+				}
 			}
 		}
 	}

@@ -67,8 +67,8 @@ public class UserLocalUser
 	}
 
 	/// <summary>
-	/// Textures are cached per id until ReleaseLoadIcon; a player with no icon name gets the shared
-	/// default icon, which is never cached or destroyed here.
+	/// Textures are cached per id until ReleaseLoadIcon; a player with no icon name or icon file
+	/// gets the shared default icon, which is never cached or destroyed here.
 	/// </summary>
 	public Texture2D GetIcon(int localId)
 	{
@@ -79,10 +79,14 @@ public class UserLocalUser
 		{
 			// The 128x128 size is only a starting point, since LoadImage replaces the size and
 			// format with those of the stored image.
-			var picture = new Texture2D(128, 128, TextureFormat.PVRTC_RGBA4, false);
-			picture.LoadImage(LocalData.Load(savePath));
-			loadedIcons.Add(localId,picture);
-			return picture;
+			byte[] iconBytes = LocalData.Load(savePath);
+			if(iconBytes != null)
+			{
+				var picture = new Texture2D(128, 128, TextureFormat.PVRTC_RGBA4, false);
+				picture.LoadImage(iconBytes);
+				loadedIcons.Add(localId,picture);
+				return picture;
+			}
 		}
 		return SingletonMonoBehaviour<IconManager>.Instance.icon_default;
 	}
