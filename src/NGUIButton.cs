@@ -238,9 +238,13 @@ public class NGUIButton : MonoBehaviour
 		}
 		if (this.isChangePosition)
 		{
-			// Capture the rest position at each press, so a button that was moved since Awake
-			// returns to where it was touched rather than to its old spot.
-			this.orgPosition = base.transform.localPosition;
+			// Capture the rest position at each press that does not interrupt a release, so a
+			// button that was moved since Awake returns to where it was touched rather than to its
+			// old spot.
+			if (this.endBaseTween == null || this.baseTweenParam >= 1f)
+			{
+				this.orgPosition = base.transform.localPosition;
+			}
 			base.transform.localPosition = this.orgPosition + this.changePosition;
 		}
 		this.touchStartPosition = current;
@@ -264,7 +268,7 @@ public class NGUIButton : MonoBehaviour
 			// Restart the 0-to-1 drive values before each new tween, so the release easing always
 			// begins from the fully pressed state.
 			this.endBaseTween = MyTween.Add(this.baseSprite.gameObject, this.touchEndTweenTime, 0f, MyTween.Loop.ONCE).Tween(this, "baseTweenParam", 1f, MyTween.EaseLiner);
-			if (this.isPushSprite)
+			if (this.pushSprite != null)
 			{
 				this.pushTweenParam = 0f;
 				this.endPushTween = MyTween.Add(this.pushSprite.gameObject, this.touchEndTweenTime, 0f, MyTween.Loop.ONCE).Tween(this, "pushTweenParam", 1f, MyTween.EaseLiner);
