@@ -28,7 +28,8 @@ public class NGUICustomMaterial : MonoBehaviour
 			{
 				pMaterialParam = materialParam;
 				targetMaterial.SetFloat("_EffParam", materialParam);
-				GetComponent<UIWidget>().Invalidate(true);
+				UIWidget widget = GetComponent<UIWidget>();
+				if (widget != null) widget.Invalidate(true);
 			}
 		}
 	}
