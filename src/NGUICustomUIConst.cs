@@ -47,8 +47,8 @@ public class NGUICustomUIConst
 					}
 					else if(customWriteType == CUSTOM_WRITE.UV2_SET_UV_ADDPARAM)
 					{
-						// For example, uv (0.6, 0.4) with param (0.5, 0.5) gives xy (0.1, -0.1).
-						u2[i] = new Vector4(u[i].x - _customWriteParam.x, u[i].y - _customWriteParam.y, _customWriteParam.z, _customWriteParam.w);
+						// For example, uv (0.6, 0.4) with param (0.5, 0.5) gives xy (1.1, 0.9).
+						u2[i] = new Vector4(u[i].x + _customWriteParam.x, u[i].y + _customWriteParam.y, _customWriteParam.z, _customWriteParam.w);
 					}
 					else if(customWriteType == CUSTOM_WRITE.UV2_SET_UV_SCALEPARAM)
 					{
