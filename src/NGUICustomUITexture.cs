@@ -65,6 +65,10 @@ public class NGUICustomUITexture : UITexture {
 	}
 
 	private void OnDestroy(){
+		isDestroied = true;
+		if(panel != null){
+			panel.onCreateMaterial -= onCustomCreateMaterial;
+		}
 	}
 
 	public void InitCallBack(){
@@ -133,10 +137,10 @@ public class NGUICustomUITexture : UITexture {
 		) {
 
 			if((customMaterialType & NGUICustomUIConst.CUSTOM_MATERIAL.COMBINE) > 0){
-				mat.SetInt("_Flag_CombineBack1", variant_toggle_Flag_CombineFront1);
-				mat.SetInt("_Flag_CombineBack2", variant_toggle_Flag_CombineFront2);
-				mat.SetInt("_Flag_CombineFront1", variant_toggle_Flag_CombineBack1);
-				mat.SetInt("_Flag_CombineFront2", variant_toggle_Flag_CombineBack2);
+				mat.SetInt("_Flag_CombineBack1", variant_toggle_Flag_CombineBack1);
+				mat.SetInt("_Flag_CombineBack2", variant_toggle_Flag_CombineBack2);
+				mat.SetInt("_Flag_CombineFront1", variant_toggle_Flag_CombineFront1);
+				mat.SetInt("_Flag_CombineFront2", variant_toggle_Flag_CombineFront2);
 				mat.SetInt("_Flag_Distortion", variant_toggle_Flag_Distortion);
 			}
 			
