@@ -37,6 +37,7 @@ public class NGUIParent : MonoBehaviour
 		}
 		UIWidget[] allWidget = transform.GetComponentsInChildren<UIWidget>(true);
 		foreach (UIWidget widget in allWidget) {
+			if (widget.gameObject == gameObject) continue;
 			widget.depth += offsetDepth;
 		}
 		parentDepth = setDepth;
