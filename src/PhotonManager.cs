@@ -765,6 +765,14 @@ public class PhotonManager : SingletonMonoBehaviour<PhotonManager> {
         
         if (InRoom()) {
 			PhotonNetwork.LeaveRoom();
+
+			// Leaving the room goes back through the master server, so wait until that move settles.
+			while(PhotonNetwork.connectionStateDetailed != ClientState.ConnectedToMaster &&
+			      PhotonNetwork.connectionStateDetailed != ClientState.JoinedLobby &&
+			      PhotonNetwork.connectionStateDetailed != ClientState.Disconnected &&
+			      PhotonNetwork.connectionStateDetailed != ClientState.PeerCreated) {
+				yield return null;
+			}
 		}
         
         while(InRoom()) {
