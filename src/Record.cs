@@ -818,9 +818,9 @@ public class Record {
     public void UpdateFriendResult (int userId, string userName, int gameType, int groupId, GameConst.GAMERESULT gameResult, int score) {
         if (!friendRecordList.ContainsKey (userId)) {
             FriendRecord tmpFriendRecord = new FriendRecord (userId, userName);
-            // An empty string is decoded to start a new friend with zero scores for the three game
+            // An empty object is decoded to start a new friend with zero scores for the three game
             // types before the update.
-            tmpFriendRecord.SetRecord (ParseDecodeData (string.Empty));
+            tmpFriendRecord.SetRecord (ParseDecodeData ("{}"));
             friendRecordList.Add (userId, tmpFriendRecord);
         }
         friendRecordList[userId].UpdateRecord (gameType, groupId, gameResult, score);
