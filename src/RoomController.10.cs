@@ -523,7 +523,7 @@ public partial class RoomController : SceneBehaviour {
 
 	private void SendGameEnd() {
 		// Only the room owner sends the result, and tillSendGameEnd makes this happen once per
-		// instance, even though _ShowGameEnd calls it every frame.
+		// instance, even though _ShowGameEnd calls it every frame; a failed send is made again.
 		if (this.photonOwner) {
 			if (this.tillSendGameEnd) {
 				return;
@@ -611,6 +611,7 @@ public partial class RoomController : SceneBehaviour {
 					photonSendEvent(101, currentTurnDay);
 				},
 				(int r, string c) => {
+					this.tillSendGameEnd = false;
 				}
 			);
 		}
