@@ -122,13 +122,13 @@ public partial class RoomController : SceneBehaviour
 								}
 								int fortuneCount = 1;
 								if (TemporaryData.Instance.IsLocalGame()) {
-									fortuneCount = rop.talentTargetList[currentTurnDay].useTalent1.execParam;
+									fortuneCount = Mathf.Max(1, rop.talentTargetList[currentTurnDay].useTalent1.execParam);
 								}
 								// Majority tally. For wolf votes A, A, B: A reaches 2, beats the
 								// maximum of 1 and becomes the sole candidate, and B's single vote
 								// later ties nothing. Votes that tie the current maximum add
 								// another candidate.
-								fortuneCounter[attackTargetId]++;
+								fortuneCounter[attackTargetId] += fortuneCount;
 								if (fortuneMax == fortuneCounter[attackTargetId]) {
 									turnChecker.AddCandidates( attackTargetId );
 								} else if (fortuneMax < fortuneCounter[attackTargetId]) {
