@@ -798,7 +798,7 @@ public partial class RoomController : SceneBehaviour
 		int checkActCharaId = ownActCharaId;
 		// A stolen role that still shows the remaining role is checked against the starting
 		// character, so the villager CO rule applies to the role the player began with.
-		if(joinMember[ownUserId].isStealedButShowRemain)
+		if(joinMember.ContainsKey(ownUserId) && joinMember[ownUserId].isStealedButShowRemain)
 		{
 			checkActCharaId = joinMember[ownUserId].startCharaId;
 		}
