@@ -142,15 +142,15 @@ public partial class RoomController:SceneBehaviour
 
 		// Work is split across frames: after 0.5 s of real time the coroutine yields once and the
 		// timer restarts. For example, 2000 comments taking 1.6 s in total yield three times.
-		float enumTime = Time.time;
+		float enumTime = Time.realtimeSinceStartup;
 		// ここよりCOMMENT_VIEW表示
 		reserveCommentCount = orgCommentList.Count;
 		for (int i = 0; i < orgCommentList.Count; i++) {
 			CreateRoomCommentObject (orgCommentList [i], false, -1);
 
 			// 重くなりすぎないように0.5秒おきに時間制御(PAGINGあり)
-			if (Time.time - enumTime >= 0.5f) {
-				enumTime = Time.time;
+			if (Time.realtimeSinceStartup - enumTime >= 0.5f) {
+				enumTime = Time.realtimeSinceStartup;
 				yield return null;
 			}
 		}
@@ -509,6 +509,7 @@ public partial class RoomController:SceneBehaviour
 		case 315:
 			Loading.Instance.Show (false, false, false);
 			ForwardDialog.Instance.ShowDialog ("選択したプレイヤーは\n存在しません", () => {
+				EndConnect ();
 				dialog_room_player_select.OpenDialog();
 				enableConnectCommon = true;
 			} );
