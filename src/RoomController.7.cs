@@ -163,9 +163,9 @@ public partial class RoomController : SceneBehaviour {
 					}
 				}
 				// 今回選ばれた中に希望キャラの枠が無く、希望者多数のため抽選
-				else {
-					// If the wished character is not in this match, wishedCharaNum has no key for
-					// it and this indexer throws. If it is in the match, exactly as many winners
+				else if (wishedCharaNum.ContainsKey(hopeCharaId)) {
+					// A wished character that is not in this match is skipped here and its
+					// wishers are dealt at random below. If it is in the match, exactly as many winners
 					// as there are slots are drawn, and each winner is removed so nobody is drawn
 					// twice.
 					for (int i = 0; i < wishedCharaNum[hopeCharaId]; i++) {
