@@ -153,13 +153,12 @@ public class RoomObject : ScrollUnitObject
 			foreach (int userId in roomData.joinUserIds)
 			{
 				joinable |= userId == UserStatus.Instance.id_user;
-				// The loop stops at the first blocked user, so later ids are never checked for
-				// being the local user.
+				// Every id is checked, so a blocked user earlier in the list does not hide the
+				// local user.
 				GameConst.BLOCK_STATUS block = Friend.Instance.GetFriend(userId).blockStatus;
 				if (block == GameConst.BLOCK_STATUS.BLOCKING || block == GameConst.BLOCK_STATUS.EACH)
 				{
 					showExistBlockUser = true;
-					break;
 				}
 			}
 		}
@@ -169,15 +168,19 @@ public class RoomObject : ScrollUnitObject
 
 		rootOwnerName.gameObject.SetActive(false);
 		rootExistBlockUser.gameObject.SetActive(false);
+		DOTween.Kill(this);
+		currentAnim = ANIM.NONE;
 
 		//ブロック表示判定
 		if (showOwnerName)
 		{
+			rootOwnerName.GetComponent<NGUIParent>().SetAlpha(1, true);
 			rootOwnerName.gameObject.SetActive(true);
 			currentAnim = ANIM.SHOW_OWNER;
 		}
 		else if (showExistBlockUser)
 		{
+			rootExistBlockUser.GetComponent<NGUIParent>().SetAlpha(1, true);
 			rootExistBlockUser.gameObject.SetActive(true);
 			currentAnim = ANIM.SHOW_BLOCK;
 		}
@@ -254,7 +257,7 @@ public class RoomObject : ScrollUnitObject
 					},
 					0.01f,
 					TIME_ANIM
-				).OnComplete(
+				).SetTarget(this).OnComplete(
 					() =>
 					{
 						rootOwnerName.gameObject.SetActive(false);
@@ -278,7 +281,7 @@ public class RoomObject : ScrollUnitObject
 				},
 				1,
 				TIME_ANIM
-			).OnComplete(
+			).SetTarget(this).OnComplete(
 				() =>
 				{
 					rootExistBlockUser.GetComponent<NGUIParent>().SetAlpha(1, true);
@@ -303,7 +306,7 @@ public class RoomObject : ScrollUnitObject
 					},
 					0.01f,
 					TIME_ANIM
-				).OnComplete(
+				).SetTarget(this).OnComplete(
 					() =>
 					{
 						rootExistBlockUser.gameObject.SetActive(false);
@@ -337,7 +340,7 @@ public class RoomObject : ScrollUnitObject
 				},
 				1,
 				TIME_ANIM
-			).OnComplete(
+			).SetTarget(this).OnComplete(
 				() =>
 				{
 					rootOwnerName.GetComponent<NGUIParent>().SetAlpha(1, true);

@@ -3,6 +3,7 @@
 // delay, reads its start value, sets eased values each frame and fires OnUpdate, then OnComplete.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace DG.Tweening
@@ -122,6 +123,19 @@ namespace DG.Tweening
             added.Clear();
         }
 
+        /// <summary>Kills, without completing them, the tweens whose target is targetOrId.</summary>
+        public static int Kill(object targetOrId, bool complete = false)
+        {
+            int count = 0;
+            foreach (Tween t in tweens.Concat(added))
+            {
+                if (t.killed || !ReferenceEquals(t.target, targetOrId)) continue;
+                t.killed = true;
+                count++;
+            }
+            return count;
+        }
+
         internal static T Add<T>(T tween) where T : Tween
         {
             added.Add(tween);
@@ -231,6 +245,13 @@ namespace DG.Tweening
         public static T SetDelay<T>(this T t, float delay) where T : Tween
         {
             t.delay = delay;
+            return t;
+        }
+
+        public static T SetTarget<T>(this T t, object target) where T : Tween
+        {
+            t.target = target as UnityEngine.Object;
+            t.hasTarget = t.target != null;
             return t;
         }
 
