@@ -186,6 +186,10 @@ public class ScrollView : BaseMonoBehaviour {
 				}
 			}
 		}
+		else if( this.execDragging ) {
+			this.execDragging = false;
+			this.nguiScrollView.customMovement = this.defaultCustomScroll;
+		}
 		// Keeps the last nonzero value, so the direction of the last overscroll survives after the
 		// spring returns to bounds.
 		if( this.overScroll != 0.0f ) {
@@ -338,9 +342,9 @@ public class ScrollView : BaseMonoBehaviour {
 				};
 			}
 
-			// Backdating by the tween time means onStay is raised 1.2 s after the tween ends. It
+			// Setting it ahead by the tween time means onStay is raised 1.2 s after the tween ends. It
 			// is not measured from its start.
-			this.lastScrollTime = Time.time - time;
+			this.lastScrollTime = Time.time + time;
 		}
 
 		// Waits until the tween's OnFinish clears enumWait. An instant move or no scroll returns
