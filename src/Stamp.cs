@@ -85,10 +85,9 @@ public class Stamp : MonoBehaviour
                     other.gameObject.SetActive(false);
                     JrAssetBundleManager.Instance.GetStampTextureAsync(stampGroup, texName, stampId, this.gameObject, delegate (int id, Texture tex)
                     {
-                        // This compares against the captured stampId parameter, not the current
-                        // property. A reused stamp can still accept an older load whose id is
-                        // equal.
-                        if (stampId == id)
+                        // This compares against the current stampId and group, so a load started
+                        // for an earlier stamp is dropped.
+                        if (this.stampId == id && this.stampGroup == groupId)
                         {
                             icon_other.mainTexture = tex;
                             other.gameObject.SetActive(true);
