@@ -530,9 +530,7 @@ public class StagePlayer : MonoBehaviour {
       Vector3 moveAmount = trackBaseObject.transform.position - trackBasePosition;
       if(moveAmount.magnitude > 0) {
         foreach(var trackObject in trackObjects) {
-          // Translate without a space argument moves in the follower's local axes, so the move
-          // matches world space only for followers with no rotation.
-          trackObject.transform.Translate(moveAmount);
+          trackObject.transform.Translate(moveAmount, Space.World);
         }
       }
       // The base position is refreshed every tracked frame, so each frame applies only that

@@ -25,9 +25,9 @@ public class TrackingPosition : MonoBehaviour {
 		// offsets and movement.
 		if( this.prevPosition != this.transform.position ) {
 			for( int i=0; i<this.childs.Length; ++i ) {
-				// Translate with no Space argument moves in the child's local space. A rotated
-				// child moves along its own axes.
-				this.childs[i].Translate(this.transform.position - this.prevPosition);
+				// Translate in world space, so a rotated child moves by the same world
+				// displacement as this object.
+				this.childs[i].Translate(this.transform.position - this.prevPosition, Space.World);
 			}
 
 			this.prevPosition	= this.transform.position;
