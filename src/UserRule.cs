@@ -104,7 +104,13 @@ public class UserRule
 
 			// Everything after the version and length is the rule sets; the length bounds them so
 			// older files with fewer sets keep the defaults from Init for the sets they lack.
-			int len  = Utility.ReadByteToInt(dataList, ref offset);
+			int len  = (dataList.Count - offset >= 4) ? Utility.ReadByteToInt(dataList, ref offset) : -1;
+			if(len < 0 || len > dataList.Count - offset) {
+				//セーブ壊れ_rule
+				TemporaryData.Instance.flagBreakSaveFile_UserRule = true;
+				this.Init();
+				return;
+			}
 
 			int offset_cnt = 0;
 			List<byte> sublist = dataList.GetRange(offset, len);
