@@ -482,14 +482,14 @@ public class UserStatus {
 	/// ロード
 	/// </summary>
 	public void Load(){
-		// Dropping the first character gives the name without the leading slash. If a file under
-		// that name exists, its bytes overwrite the slashed file, so it wins over whatever the
-		// slashed file held.
+		// Dropping the first character gives the name without the leading slash. A file under
+		// that name is moved to the slashed file, once.
 		string filename = "/jrvs.bin".Substring(1);
 		if (System.IO.File.Exists(this.getSavePath(filename)))
 		{
 			byte[] bytedata = System.IO.File.ReadAllBytes(this.getSavePath(filename));
 			System.IO.File.WriteAllBytes(this.getSavePath("/jrvs.bin"), bytedata);
+			System.IO.File.Delete(this.getSavePath(filename));
 		}
 
 		if ( !System.IO.File.Exists(this.getSavePath("/jrvs.bin")) ) {
