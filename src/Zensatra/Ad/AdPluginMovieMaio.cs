@@ -12,6 +12,9 @@ namespace Zensatra.Ad
 		// スキップされたかどうか？
 		private bool skipped;
 
+		// 表示の結果待ちかどうか？
+		private bool showPending;
+
 		private AdManager adManager;
 
 		private bool enableLog;
@@ -98,15 +101,20 @@ namespace Zensatra.Ad
 		{
 			if (enableLog) Debug.LogFormat("Maio_OnClosedAd(zoneId={0})", zoneId);
 			// Queued to run through AdManager, and reads skipped at the moment the queue runs.
+			showPending = false;
 			adManager.EnqueueEvent(() => { OnFinishShow(!skipped); });
 		}
 
 		// 何かしらのエラーが発生した時に呼ばれるコールバックです。
 		private void Maio_OnFailed(string zoneId, global::Maio.FailReason reason)
 		{
-			// A failure does not raise onFinishReady or onFinishShow, so a pending request can
-			// stay open.
+			// A failure completes a pending show as not completed.
 			if (enableLog) Debug.LogFormat("Maio_OnFailed(zoneId={0},reason={1})", zoneId, reason);
+			if (showPending)
+			{
+				showPending = false;
+				adManager.EnqueueEvent(() => { OnFinishShow(false); });
+			}
 		}
 
 
@@ -140,6 +148,7 @@ namespace Zensatra.Ad
 			// スキップ状態の初期化
 			skipped = false;
 
+			showPending = true;
 			global::Maio.Show();
 		}
 	}
