@@ -355,13 +355,15 @@ namespace Zensatra.Ad
 			{
 				var connector = gameObject.AddComponent<ConnectorExecAdResult>();
 				yield return StartCoroutine(connector.Connect(resultsSend));
-				connecting = false;
 				var success = connector.success;
 				Destroy(connector);
 				// A failure stops the chain. Since removal happens only at the end, a failure in a
 				// later category means earlier categories that succeeded are sent again next time.
 				if (success == false)
+				{
+					connecting = false;
 					yield break;
+				}
 			}
 			// 動画広告
 			var resultsSendMovie = new List<ResultMovie>(resultsMovie);
@@ -369,11 +371,13 @@ namespace Zensatra.Ad
 			{
 				var connector = gameObject.AddComponent<ConnectorExecAdResultMovie>();
 				yield return StartCoroutine(connector.Connect(resultsSendMovie));
-				connecting = false;
 				var success = connector.success;
 				Destroy(connector);
 				if (success == false)
+				{
+					connecting = false;
 					yield break;
+				}
 			}
 			//インターステーシャル広告
 			var resultsSendInterstitial = new List<ResultInterstitial>(resultsInterstitial);
@@ -381,17 +385,20 @@ namespace Zensatra.Ad
 			{
 				var connector = gameObject.AddComponent<ConnectorExecAdResultInterstitial>();
 				yield return StartCoroutine(connector.Connect(resultsSendInterstitial));
-				connecting = false;
 				var success = connector.success;
 				Destroy(connector);
 				if (success == false)
+				{
+					connecting = false;
 					yield break;
+				}
 			}
 			// Removal matches by reference, so only the exact objects that were sent are removed.
 			results.RemoveAll(obj => resultsSend.Contains(obj));
 			resultsMovie.RemoveAll(obj => resultsSendMovie.Contains(obj));
 			resultsInterstitial.RemoveAll(obj => resultsSendInterstitial.Contains(obj));
 			Save();
+			connecting = false;
 		}
 		
 		public void OnShowMovie(AdNetworkMovie.Id _id)
