@@ -6,7 +6,8 @@ using Xunit;
 public class AccountTests
 {
     // The first start creates an account with the typed name and shows it with the customer code
-    // the server issued; a second start with the same data folder comes back as the same user.
+    // the server issued; a second start with the same data folder comes back as the same user,
+    // also after an earlier save under the old file name was moved and two saves were cut short.
     [Fact]
     public void FirstStartCreatesTheAccountAndSecondStartKeepsIt()
     {
@@ -14,11 +15,19 @@ public class AccountTests
         string data = PlayerProcess.NewDataFolder();
         try
         {
+            PlayerProcess.Run(server.url, data, PlayerProcess.ToTitle);
+            string saves = Path.Combine(data, "jrvs");
+            File.Copy(Path.Combine(saves, "dev", "jrvs.bin"), Path.Combine(saves, "devjrvs.bin"));
             string first = PlayerProcess.After(PlayerProcess.Run(server.url, data, PlayerProcess.CreateAccount("Alice") + "show\n"), "show");
             Assert.Contains("label TitleController/label_userName: Alice", first);
             Match code = Regex.Match(first, @"label TitleController/dialog_confirmCode/All/label_code: (\w+)");
             Assert.True(code.Success, first);
 
+            foreach (string cut in new[] { "jrvsuber.bin", "jrvsrule.bin" })
+            {
+                string path = Path.Combine(saves, "dev", cut);
+                File.WriteAllBytes(path, File.ReadAllBytes(path)[..4]);
+            }
             string second = PlayerProcess.After(PlayerProcess.Run(server.url, data, PlayerProcess.ToTitle + "show\n"), "show");
             Assert.Contains("label TitleController/label_userName: Alice", second);
             Assert.DoesNotContain("dialog_createUser/All/btn_close", second);
