@@ -54,7 +54,8 @@ public class LocalGameTests
         return output.Split("\n> show").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray();
     }
 
-    // Job 1: typed names, an icon, select and unselect, delete; 3 and 21 selected are refused.
+    // Job 1: typed names, an icon, select and unselect, delete; 3 and 21 selected are refused, also
+    // after one more is added; the camera, which the device lacks, is refused.
     [Fact]
     public void LocalPlayersAreSetUpAndKept()
     {
@@ -63,9 +64,13 @@ public class LocalGameTests
             var script = new StringBuilder(ToPlayers(3) + "tap " + Users + "btn_next\nwait 1\nshow\ntap ForwardDialog/btn_One/btn_One_Positive\n");
             script.Append(string.Concat(Enumerable.Repeat("tap " + Users + "btn_addUser\n", 18)));
             script.Append("tap " + Row + "btn_self#21\ntap " + Users + "btn_next\nwait 1\nshow\ntap ForwardDialog/btn_One/btn_One_Positive\n");
+            script.Append("tap " + Users + "btn_addUser\ntap " + Users + "btn_next\nwait 1\nshow\ntap ForwardDialog/btn_One/btn_One_Positive\n");
             script.Append("tap " + Row + "btn_change_name\ntype Alice\ntap " + Row + "btn_change_icon\nwait 1\n");
+            script.Append("tap " + Users + "dialog_confirmIconSelect/All/btn_selectCamera\nwait 1\nshow\ntap ForwardDialog/btn_One/btn_One_Positive\nwait 1\nshow\n");
+            script.Append("tap " + Row + "btn_change_icon\nwait 1\n");
             script.Append("tap " + Users + "dialog_confirmIconSelect/All/btn_selectLibrary\nwait 1\ntap " + Users + "btn_deleteUser\n");
             for (int i = 2; i <= 17; i++) script.Append("tap " + Row + "btn_self#" + i + "\n");
+            script.Append("tap " + Row + "btn_self#22\n");
             script.Append("tap " + Users + "btn_delete_ok\nwait 1\ntap ForwardDialog/btn_Two/btn_Two_Positive\nwait 1\n");
             script.Append("tap " + Row + "btn_self\nwait 1\nshow\ntap " + Users + "btn_back\nwait 1\ntap ForwardDialog/btn_Two/btn_Two_Positive\nwait 5\n");
             script.Append("tap TitleController/btn_start\nwait 2\ntap TitleController/btn_game_local\nwait 10\nshow\n");
@@ -74,11 +79,15 @@ public class LocalGameTests
             Assert.Contains("dialog_text: 4人以上のプレイヤーを / 選択してください", shows[0]);
             Assert.Contains("dialog_text: 人数が多すぎます / 20人以下にしてください", shows[1]);
             Assert.Contains("userCount: 21人選択", shows[1]);
-            // Sixteen deleted, Alice unselected: 参加者18-21 stay selected.
-            Assert.Contains("userCount: 4人選択", shows[2]);
-            string names = string.Join(",", Regex.Matches(shows[3], "labelPlayerName: (.+)").Select(m => m.Groups[1].Value));
+            Assert.Contains("dialog_text: 人数が多すぎます / 20人以下にしてください", shows[2]);
+            Assert.Contains("userCount: 21人選択", shows[2]);
+            Assert.Contains("dialog_text: 起動できるカメラがありません", shows[3]);
+            Assert.DoesNotContain("ErrorDialog/dialog/dialog_text", shows[4]);
+            // Seventeen deleted, Alice unselected: 参加者18-21 stay selected.
+            Assert.Contains("userCount: 4人選択", shows[5]);
+            string names = string.Join(",", Regex.Matches(shows[6], "labelPlayerName: (.+)").Select(m => m.Groups[1].Value));
             Assert.Equal("Alice,参加者18,参加者19,参加者20,参加者21", names);
-            Assert.Contains("userCount: 4人選択", shows[3]);
+            Assert.Contains("userCount: 4人選択", shows[6]);
             Assert.Single(Directory.GetFiles(data, "*locic_1.bin", SearchOption.AllDirectories));
         });
     }
