@@ -9,7 +9,7 @@ using DG.Tweening;
 /// </summary>
 public partial class RoomController : SceneBehaviour
 {
-	// 確認イベントのID (RoomController.3 のオーナー処理と同じ番号)
+	// 確認イベントのID (RoomController.UpdateAndLocalDay のオーナー処理と同じ番号)
 	private enum LOGCODE {
 		ENTER = 12,			// 入室 (param2 > 0 で開始)
 		EXIT = 18,			// 退室 (システムメッセージ)
@@ -349,7 +349,7 @@ public partial class RoomController : SceneBehaviour
 
 	/// <summary>
 	/// サイコキラー: a member whose target is a psycho killer dies instead, unless protected.
-	/// The same rule RoomController.11 writes out for the single-target roles.
+	/// The same rule RoomController.CheckEndTalent writes out for the single-target roles.
 	/// </summary>
 	private void checkPsyco(Dictionary<int, int> targets, List<int> psychoUserIds, GameConst.TALENT_USE useTalentId)
 	{
