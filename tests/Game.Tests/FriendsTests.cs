@@ -43,7 +43,7 @@ public class FriendsTests
 
     const string ShowOk = "show\n" + MenuScripts.Ok;
 
-    // Row 34, with two accounts on one server: a short code and an unknown code are refused; Ben
+    // With two accounts on one server: a short code and an unknown code are refused; Ben
     // finds Ann by her code, applies, withdraws and applies again; Ann gets the request on opening
     // the screen and accepts; then she blocks Ben, finds him on the block tab, and unblocks him.
     [Fact]
@@ -145,7 +145,7 @@ public class RecordsAndRankingsTests : IClassFixture<RecordedGame>
         this.game = game;
     }
 
-    // Row 35: Ann's own record shows the recorded win and its points, and the friends' side shows
+    // Ann's own record shows the recorded win and its points, and the friends' side shows
     // her friend Ben's loss; Cat, who is no friend, is not there.
     [Fact]
     public void RecordsShowTheRecordedGameForSelfAndFriends()
@@ -162,7 +162,7 @@ public class RecordsAndRankingsTests : IClassFixture<RecordedGame>
         Assert.DoesNotContain("prefab_friendRecordObject(Clone)/userName: Cat", friends);
     }
 
-    // Row 36: this month's ranking of everyone puts Cat above Ann with the recorded points; the
+    // This month's ranking of everyone puts Cat above Ann with the recorded points; the
     // friends' ranking holds only Ann and Ben; the total has the same figures, last month none;
     // a row opens that user's record.
     [Fact]

@@ -54,7 +54,7 @@ public class LocalGameTests
         return output.Split("\n> show").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray();
     }
 
-    // Job 1: typed names, an icon, select and unselect, delete; 3 and 21 selected are refused, also
+    // Typed names, an icon, select and unselect, delete; 3 and 21 selected are refused, also
     // after one more is added; the camera, which the device lacks, is refused.
     [Fact]
     public void LocalPlayersAreSetUpAndKept()
@@ -92,7 +92,7 @@ public class LocalGameTests
         });
     }
 
-    // Job 2: a preset, role information, adding and removing roles, a rule setting; the rule saved
+    // A preset, role information, adding and removing roles, a rule setting; the rule saved
     // when the room is made is the one the next game starts from.
     [Fact]
     public void RolesAndRulesAreEditedSavedAndReused()
@@ -124,7 +124,7 @@ public class LocalGameTests
         });
     }
 
-    // Job 3: five players (a wolf, a seer, three villagers) play until a side wins, see the result
+    // Five players (a wolf, a seer, three villagers) play until a side wins, see the result
     // and the points record, play again with the same players and leave for the title.
     [Fact]
     public void AWholeLocalGameIsPlayedToTheResultAndBothExits()
@@ -201,7 +201,7 @@ public class LocalGameTests
         return log.Append(screen).ToString();
     }
 
-    // Job 4: quit after the roles were seen; the next start offers to resume by itself and the
+    // Quit after the roles were seen; the next start offers to resume by itself and the
     // game goes on with the same roles; in a third start, refuse and delete it, which frees a new one.
     [Fact]
     public void AnInterruptedLocalGameIsResumedOrDeleted()

@@ -207,7 +207,7 @@ public class OnlineGameTests : IClassFixture<OnlineGame>
         return string.Join("\n", Regex.Matches(output, "viewtext: (.*)").Select(m => m.Groups[1].Value).Distinct());
     }
 
-    // Job 1: the room fills with the debug players and starts; both players get a role card and
+    // The room fills with the debug players and starts; both players get a role card and
     // see the same roles announced and the prologue.
     [Fact]
     public void TheFullRoomStartsDealsRolesAndPlaysThePrologue()
@@ -221,7 +221,7 @@ public class OnlineGameTests : IClassFixture<OnlineGame>
         }
     }
 
-    // Job 2: Bob's comment in his chosen bubble, his stamp and his claim reach Alice's log; his
+    // Bob's comment in his chosen bubble, his stamp and his claim reach Alice's log; his
     // stamp history keeps the stamp.
     [Fact]
     public void CommentsStampsAndClaimsReachTheOtherPlayer()
@@ -237,7 +237,7 @@ public class OnlineGameTests : IClassFixture<OnlineGame>
         Assert.DoesNotContain("prefabStamp(Clone)/text: おはよう", game.shown["bob history"]);
     }
 
-    // Job 3: the night attack, Bob's and Alice's votes executing the player they chose, and the
+    // The night attack, Bob's and Alice's votes executing the player they chose, and the
     // side that won, the same on both screens.
     [Fact]
     public void VotesExecuteAndNightAbilitiesResolve()
@@ -251,7 +251,7 @@ public class OnlineGameTests : IClassFixture<OnlineGame>
         Assert.Equal(Winners(game.shown["alice result"]), Winners(game.shown["bob result"]));
     }
 
-    // Job 4: Bob's extension and Alice's shortcut, each carried by the majority; Bob's log
+    // Bob's extension and Alice's shortcut, each carried by the majority; Bob's log
     // filtered to himself leaves the other players' lines out.
     [Fact]
     public void TimeIsExtendedAndShortenedAndTheLogFiltered()
@@ -264,7 +264,7 @@ public class OnlineGameTests : IClassFixture<OnlineGame>
         Assert.DoesNotContain("僕は人狼じゃない！", Log(filtered));
     }
 
-    // Job 7, and friends rows 35 and 36: the result lists every player with points; Alice likes and
+    // The result lists every player with points; Alice likes and
     // blocks Bob and goes back to the lobby; Bob's record and Alice's ranking at the title hold the
     // game the server recorded.
     [Fact]
@@ -287,7 +287,7 @@ public class OnlineGameTests : IClassFixture<OnlineGame>
             if (row.Groups[1].Value != "0")
                 Assert.Matches("label_name: " + row.Groups[2].Value + "\\n(?:.*\\n)*?.*label_pointNum: " + row.Groups[1].Value + "\\n", game.shown["alice ranking"]);
     }
-    // Friends row 34, recent opponents: after the game Bob's friend search lists Alice, whom he
+    // Recent opponents: after the game Bob's friend search lists Alice, whom he
     // played against.
     [Fact]
     public void TheOpponentsOfTheGameAreListedAsRecent()
@@ -312,7 +312,7 @@ public class FriendGameTests : IClassFixture<FriendGame>
         this.game = game;
     }
 
-    // Row 33, the friend game's record: the host's record screen lists each player with the game
+    // The friend game's record: the host's record screen lists each player with the game
     // added, a win or a loss as the result screen marked it, and the points it gave.
     [Fact]
     public void TheRecordScreenCountsTheGame()
@@ -331,7 +331,7 @@ public class OnlineStartTests
 {
     const string Room = "RoomController/";
 
-    // Job 1, below the rule's count: three players join Alice's six-seat room, and her start
+    // Below the rule's count: three players join Alice's six-seat room, and her start
     // button appears at 4/6; it asks first, いいえ keeps the room matching and はい deals the
     // roles to all four.
     [Fact]
@@ -370,7 +370,7 @@ public class RoomMenuTests
     const string Room = "RoomController/";
     const string Menu = "tap " + Room + "btn_menu\nwait 1\ntap " + Room + "dialog_room_menu/All/";
 
-    // Job 5: in her room Alice reads the rules, turns both volumes down and vibration off, looks a
+    // In her room Alice reads the rules, turns both volumes down and vibration off, looks a
     // word up in the glossary, and leaves, which deletes the room she made.
     [Fact]
     public void TheRoomMenuShowsRulesSettingsAndGlossaryAndLeaves()
@@ -397,7 +397,7 @@ public class RoomMenuTests
         Assert.Contains("LobbyController/roomlistController/root/text_life:", PlayerProcess.After(output, "show"));
     }
 
-    // Job 6: Alice closes her room with Bob in it: she goes back to the title, and Bob is told, may
+    // Alice closes her room with Bob in it: she goes back to the title, and Bob is told, may
     // block her from the notice, and returns to the lobby.
     [Fact]
     public void TheHostClosesTheRoomAndTheOtherPlayerIsSentBack()

@@ -51,7 +51,7 @@ public class OnlineLobbyTests
     internal const string JoinRoom = "tap " + Row + "btn_enter\nwait 3\ntap LobbyController/dialogRoomDetail/All/btn_enter\nwait 20\n"
         + "tap RoomController/dialog_room_player_select/All/btn_decide\nwait 10\n";
 
-    // Jobs 1, 2 and 3 (world): Alice hosts a room; Bob's lobby lists it with its tabs and refresh,
+    // World: Alice hosts a room; Bob's lobby lists it with its tabs and refresh,
     // Bob joins as a player and cancels, then comes back to watch it.
     [Fact]
     public void BrowseJoinCancelAndWatchARoomAnotherPlayerHosts()
@@ -90,8 +90,8 @@ public class OnlineLobbyTests
         server.Stop();
     }
 
-    // Job 2, lives: the server refuses the room when the lives are gone (421, back to the lobby);
-    // the client, now told so, opens the life-lack dialog at the next create. Rows 11 and 24: the
+    // Lives: the server refuses the room when the lives are gone (421, back to the lobby);
+    // the client, now told so, opens the life-lack dialog at the next create. The
     // dialog opened again by a room's enter runs that path, so the ad's life enters Alice's room.
     [Fact]
     public void HostingWithoutLivesIsRefused()
@@ -133,7 +133,7 @@ public class OnlineLobbyTests
         server.Stop();
     }
 
-    // Jobs 4 and 2 (keyword): a keyword with no room offers to create one, and Alice hosts it;
+    // Keyword: a keyword with no room offers to create one, and Alice hosts it;
     // Bob's search with the same keyword finds that room and offers to enter it.
     [Fact]
     public void KeywordSearchOffersARoomOrFindsIt()
@@ -160,7 +160,7 @@ public class OnlineLobbyTests
         server.Stop();
     }
 
-    // Jobs 5 and 2 (friend list): with fewer than three friends no room can be made; with five, the
+    // Friend list: with fewer than three friends no room can be made; with five, the
     // list shows them all selected, fewer than three selected is refused, and all selected go on to
     // the role editor and the room.
     [Fact]
@@ -203,7 +203,7 @@ public class OnlineLobbyTests
         server.Stop();
     }
 
-    // Job 6: the invite dialog's share and mail calls carry the friend code (friends screen) and
+    // The invite dialog's share and mail calls carry the friend code (friends screen) and
     // the keyword (keyword lobby).
     [Fact]
     public void InvitesShareTheFriendCodeAndTheKeyword()
@@ -228,7 +228,7 @@ public class OnlineLobbyTests
         server.Stop();
     }
 
-    // Job 7: Bob leaves a started game by closing the app; at the next start the title finds the
+    // Bob leaves a started game by closing the app; at the next start the title finds the
     // game and takes him back into the room. Once the room is gone, the next start cancels the join.
     [Fact]
     public void AnInterruptedGameIsRejoinedOrCancelled()

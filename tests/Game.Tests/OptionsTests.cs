@@ -38,7 +38,7 @@ public class OptionsTests
     const string ToOption = "tap TitleController/btn_option\nwait 5\n";
     const string Rows = "OptionController/unitsViewRoot/";
 
-    // Row 37: BGM and SE volume and vibration are changed, saved, and read back on the next start;
+    // BGM and SE volume and vibration are changed, saved, and read back on the next start;
     // the chosen vibration side takes no tap.
     [Fact]
     public void SettingsAreSavedAndReadBackOnTheNextStart()
@@ -66,7 +66,7 @@ public class OptionsTests
         }
     }
 
-    // Rows 38 and 39: the customer code row shows the code the server issued at account creation;
+    // The customer code row shows the code the server issued at account creation;
     // copy, mail and screenshot, help and contact go to the device stand-ins with what the code built.
     [Fact]
     public void CustomerCodeHelpAndContactGoThroughTheDevice()
@@ -103,7 +103,7 @@ public class OptionsTests
         }
     }
 
-    // Row 40: after the confirmation the server deletes the account, the local data is wiped and
+    // After the confirmation the server deletes the account, the local data is wiped and
     // the app quits; the next start is a new user's first start.
     [Fact]
     public void DeleteAllDataMakesTheNextStartANewUser()
@@ -130,7 +130,7 @@ public class OptionsTests
         }
     }
 
-    // Row 41: the debug build's rows set the lives to 0 and heal them at the server, reset the
+    // The debug build's rows set the lives to 0 and heal them at the server, reset the
     // play record and the review triggers, and open the test scene.
     [Fact]
     public void DeveloperRowsSetLivesResetTriggersAndOpenTheTestScene()

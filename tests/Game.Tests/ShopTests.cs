@@ -9,7 +9,7 @@ using Xunit;
 
 public class ShopTests
 {
-    // Row 24: the shop lists the life articles of the master data that are on sale now; one whose
+    // The shop lists the life articles of the master data that are on sale now; one whose
     // sale ended and one whose sale has not begun are left out, though billing knows the latter.
     [Fact]
     public void TheShopListsOnlyTheLifeArticlesOnSaleNow()
@@ -48,7 +48,7 @@ public class ShopTests
         return Regex.Matches(shown, @"^button .*/prefab_object\(Clone\)/btn_purchase(#\d+)?\s*$", RegexOptions.Multiline).Count;
     }
 
-    // Row 23: buying a role from the lobby's purchase dialog is refused unpaid with the code's
+    // Buying a role from the lobby's purchase dialog is refused unpaid with the code's
     // message; when this test's own call makes billing pay, the server grants it and the role is
     // unlocked in the editor. Restore is offered on iOS only, so not on this Android build.
     [Fact]
@@ -111,7 +111,7 @@ public class ShopTests
         }
     }
 
-    // Row 11: with lives below the limit the title offers the ad; the movie completes, the server
+    // With lives below the limit the title offers the ad; the movie completes, the server
     // grants one life and the shop shows it. When the server has already counted the day's views,
     // the same tap is refused with the server's code.
     [Fact]

@@ -46,7 +46,7 @@ public class TitleJobsTests
         }
     }
 
-    // Job 1: a start of an existing account syncs it; after two starts in a row that were quit
+    // A start of an existing account syncs it; after two starts in a row that were quit
     // mid-boot, the next start shows the boot-error dialog, and closing it goes on with the boot.
     [Fact]
     public void BootSyncsTheAccountAndReportsBootsThatDidNotFinish()
@@ -69,7 +69,7 @@ public class TitleJobsTests
         });
     }
 
-    // Job 3: after one online start, a start with the server gone offers to play offline; the
+    // After one online start, a start with the server gone offers to play offline; the
     // title then says it is out of reach, its online buttons are off, and the local game opens.
     [Fact]
     public void StartWithoutTheServerContinuesOffline()
@@ -91,7 +91,7 @@ public class TitleJobsTests
         });
     }
 
-    // Job 4: a start plays the opening (start button hidden, skip shown); skip ends it at once with
+    // A start plays the opening (start button hidden, skip shown); skip ends it at once with
     // the start button and the version shown, and the title's start then runs once: one tap on the
     // news dialog reports one news read and shows the next.
     [Fact]
@@ -121,7 +121,7 @@ public class TitleJobsTests
         });
     }
 
-    // Job 5: a name the server refuses (an NG word) is reported with its code and the first-run
+    // A name the server refuses (an NG word) is reported with its code and the first-run
     // dialog comes back.
     [Fact]
     public void NameTheServerRefusesIsReported()
@@ -137,7 +137,7 @@ public class TitleJobsTests
         });
     }
 
-    // Job 6: two players share a server that runs alone; the second restores the first one's
+    // Two players share a server that runs alone; the second restores the first one's
     // account with its customer code (a wrong code and a wrong name refused) and gets its icon.
     [Fact]
     public void AccountIsRestoredWithItsCustomerCodeOnASecondDevice()
@@ -184,7 +184,7 @@ public class TitleJobsTests
         }
     }
 
-    // Job 7: each news, notice and gift the server holds is shown once, in that order, and reported
+    // Each news, notice and gift the server holds is shown once, in that order, and reported
     // read; the gifted role is then owned in the local game's role list, and the next start shows
     // none of them again.
     [Fact]
@@ -226,7 +226,7 @@ public class TitleJobsTests
         });
     }
 
-    // Job 8: with the plays the questionnaire waits for (the debug option's review reset), the
+    // With the plays the questionnaire waits for (the debug option's review reset), the
     // title asks it; yes thanks with the lives given, then the review prompt opens the store.
     [Fact]
     public void QuestionnaireAndReviewPromptsFollowTheServersTriggers()
@@ -249,7 +249,7 @@ public class TitleJobsTests
         });
     }
 
-    // Job 9: the name and the icon change from the title up to the server's daily limits, and the
+    // The name and the icon change from the title up to the server's daily limits, and the
     // icon resets.
     [Fact]
     public void NameAndIconChangeUpToTheDailyLimits()
@@ -283,7 +283,7 @@ public class TitleJobsTests
         });
     }
 
-    // Job 10: the game modes: world (manners, then the one-time network notice), friend and
+    // The game modes: world (manners, then the one-time network notice), friend and
     // keyword through the network panel, each to its lobby and back, then local.
     [Fact]
     public void GameModesLeadToTheirLobbies()
