@@ -2283,9 +2283,9 @@ public class HttpConnecter : SingletonMonoBehaviour<HttpConnecter> {
                             }
                         }
                         if( postData.ContainsKey("score") && postData["score"] != null ) {
-                            ArrayList record = postData["score"] as ArrayList;
-                            for ( int j = 0; j < record.Count; j++) {
-                                Hashtable tmp = record[j] as Hashtable;
+                            ArrayList scores = postData["score"] as ArrayList;
+                            for ( int j = 0; j < scores.Count; j++) {
+                                Hashtable tmp = scores[j] as Hashtable;
                                 int tmpKey = int.Parse(tmp["ty"].ToString());
                                 int tmpValue = int.Parse(tmp["n"].ToString());
                                 // Score type 1 maps to yuko, 11 to love and 12 to hisho. Other
@@ -3135,10 +3135,10 @@ public class HttpConnecter : SingletonMonoBehaviour<HttpConnecter> {
 		int val_roomId = int.Parse(room_info_hash["room_id"].ToString());
 		string val_roomName = room_info_hash["room_name"].ToString();
 		int val_ownerId = int.Parse(room_info_hash["owner_user_id"].ToString());
-		int val_ruleSecond = int.Parse(room_info_hash["rule_player_num"].ToString());
+		int val_rulePlayerNum = int.Parse(room_info_hash["rule_player_num"].ToString());
 		string val_jsonRoleList =  room_info_hash["rule_chara"].ToString();
 
-        RoomData roomData = new RoomData(val_roomId, val_roomName, val_ownerId, string.Empty, 0, 0, val_ruleSecond, val_jsonRoleList, null, null);
+        RoomData roomData = new RoomData(val_roomId, val_roomName, val_ownerId, string.Empty, 0, 0, val_rulePlayerNum, val_jsonRoleList, null, null);
         return roomData;
     }
     #endregion

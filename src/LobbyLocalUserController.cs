@@ -267,10 +267,10 @@ public class LobbyLocalUserController : BaseMonoBehaviour
 			{
 				// The icon file name is tied to the local ID, so a new photo overwrites that
 				// player's previous icon file.
-				string text = "locic_" + userObject.localId + ".bin";
-				string savePath = Utility.getSavePath(text);
+				string iconFileName = "locic_" + userObject.localId + ".bin";
+				string savePath = Utility.getSavePath(iconFileName);
 				LocalData.Save(savePath, bytes);
-				userObject.ChangeIcon(text);
+				userObject.ChangeIcon(iconFileName);
 				isChange = true;
 			}
 		};
@@ -291,13 +291,13 @@ public class LobbyLocalUserController : BaseMonoBehaviour
 			SingletonMonoBehaviour<ResumeChecker>.Instance.resumeConnect = true;
 			if (result)
 			{
-				byte[] array = LocalData.Load(path);
-				string text = "locic_" + userObject.localId + ".bin";
-				string savePath = Utility.getSavePath(text);
+				byte[] iconBytes = LocalData.Load(path);
+				string iconFileName = "locic_" + userObject.localId + ".bin";
+				string savePath = Utility.getSavePath(iconFileName);
 				// The icon only changes when the file loaded and the copy was saved.
-				if (array != null && LocalData.Save(savePath, array))
+				if (iconBytes != null && LocalData.Save(savePath, iconBytes))
 				{
-					userObject.ChangeIcon(text);
+					userObject.ChangeIcon(iconFileName);
 					isChange = true;
 				}
 			}
@@ -344,16 +344,16 @@ public class LobbyLocalUserController : BaseMonoBehaviour
 		}
 		else
 		{
-			bool flag = false;
+			bool anySelectedHasPoints = false;
 			for (int i = 0; i < UserLocalUser.Instance.dataList.Count; i++)
 			{
 				if (UserLocalUser.Instance.dataList[i].selected && UserLocalUser.Instance.dataList[i].point > 0)
 				{
-					flag = true;
+					anySelectedHasPoints = true;
 					break;
 				}
 			}
-			if (flag)
+			if (anySelectedHasPoints)
 			{
 				dialog_confirmPoint.OpenDialog();
 			}

@@ -103,16 +103,16 @@ public class MasterCharacter
 		}
 		int offset = 0;
 		List<byte> list = new List<byte>(File.ReadAllBytes(savePath));
-		int num = Utility.ReadByteToInt(list, ref offset);
-		if (num != 3)
+		int version = Utility.ReadByteToInt(list, ref offset);
+		if (version != 3)
 		{
 			UserStatus.Instance.setMasterCharacterVersion(0);
 			return;
 		}
-		int num2 = Utility.ReadByteToInt(list, ref offset);
+		int listCount = Utility.ReadByteToInt(list, ref offset);
 		// Entries are added to whatever is already loaded, and a charaId already present makes Add
 		// throw, so clear before reloading.
-		for (int i = 0; i < num2; i++)
+		for (int i = 0; i < listCount; i++)
 		{
 			MasterCharacterData masterCharacterData = new MasterCharacterData();
 			masterCharacterData.LoadData(list, ref offset);
@@ -459,8 +459,8 @@ public class MasterCharacter
 
 		public void LoadData(List<byte> datas, ref int offset)
 		{
-			int num = Utility.ReadByteToInt(datas, ref offset);
-			int num2 = offset;
+			int length = Utility.ReadByteToInt(datas, ref offset);
+			int sOffset = offset;
 			charaId = Utility.ReadByteToInt(datas, ref offset);
 			charaName = Utility.ReadByteToString(datas, ref offset);
 			charaInfo = Utility.ReadByteToString(datas, ref offset);
@@ -491,21 +491,21 @@ public class MasterCharacter
 			// The tail fields are read only while the declared length has room for them, so
 			// records from files written before these fields existed still load and keep their
 			// defaults.
-			if (offset - num2 < num)
+			if (offset - sOffset < length)
 			{
 				maxJoinType = Utility.ReadByteToByte(datas, ref offset);
 			}
-			if (offset - num2 < num)
+			if (offset - sOffset < length)
 			{
 				maxJoinCount = Utility.ReadByteToByte(datas, ref offset);
 			}
-			if (offset - num2 < num)
+			if (offset - sOffset < length)
 			{
 				useDefault = Utility.ReadByteToBool(datas, ref offset);
 			}
 			// Skips any bytes the declared length holds beyond the known fields, so records with
 			// extra trailing fields stay readable.
-			while (offset - num2 < num)
+			while (offset - sOffset < length)
 			{
 				Utility.ReadByteToByte(datas, ref offset);
 			}

@@ -139,16 +139,16 @@ public class MasterDefine
 		}
 		int offset = 0;
 		List<byte> list = new List<byte>(File.ReadAllBytes(savePath));
-		int num = Utility.ReadByteToInt(list, ref offset);
-		if (num != 2)
+		int version = Utility.ReadByteToInt(list, ref offset);
+		if (version != 2)
 		{
 			UserStatus.Instance.setMasterDefineVersion(0);
 			return;
 		}
-		int num2 = Utility.ReadByteToInt(list, ref offset);
+		int listCount = Utility.ReadByteToInt(list, ref offset);
 		// Loaded entries are added to the current dictionary, and a key already present makes Add
 		// throw.
-		for (int i = 0; i < num2; i++)
+		for (int i = 0; i < listCount; i++)
 		{
 			MasterDefineData masterDefineData = new MasterDefineData();
 			masterDefineData.LoadData(list, ref offset);
@@ -221,14 +221,14 @@ public class MasterDefine
 
 		public void LoadData(List<byte> datas, ref int offset)
 		{
-			int num = Utility.ReadByteToInt(datas, ref offset);
-			int num2 = offset;
+			int length = Utility.ReadByteToInt(datas, ref offset);
+			int sOffset = offset;
 			key = Utility.ReadByteToString(datas, ref offset);
 			valueType = Utility.ReadByteToInt(datas, ref offset);
 			valueStr = Utility.ReadByteToString(datas, ref offset);
 			valueInt = Utility.ReadByteToInt(datas, ref offset);
 			// Consumes bytes beyond the known fields so the offset lands on the next record.
-			while (offset - num2 < num)
+			while (offset - sOffset < length)
 			{
 				Utility.ReadByteToByte(datas, ref offset);
 			}

@@ -175,15 +175,15 @@ public class MasterEvent
 		}
 		int offset = 0;
 		List<byte> list = new List<byte>(File.ReadAllBytes(savePath));
-		int num = Utility.ReadByteToInt(list, ref offset);
-		if (num != 1)
+		int version = Utility.ReadByteToInt(list, ref offset);
+		if (version != 1)
 		{
 			UserStatus.Instance.setMasterEventVersion(0);
 			return;
 		}
-		int num2 = Utility.ReadByteToInt(list, ref offset);
+		int listCount = Utility.ReadByteToInt(list, ref offset);
 		// A duplicate eventId, including one already in memory, makes Add throw.
-		for (int i = 0; i < num2; i++)
+		for (int i = 0; i < listCount; i++)
 		{
 			MasterEventData masterEventData = new MasterEventData();
 			masterEventData.LoadData(list, ref offset);
@@ -321,8 +321,8 @@ public class MasterEvent
 
 		public void LoadData(List<byte> datas, ref int offset)
 		{
-			int num = Utility.ReadByteToInt(datas, ref offset);
-			int num2 = offset;
+			int length = Utility.ReadByteToInt(datas, ref offset);
+			int sOffset = offset;
 			eventId = Utility.ReadByteToInt(datas, ref offset);
 			eventType = Utility.ReadByteToInt(datas, ref offset);
 			startDate = Utility.ReadByteToString(datas, ref offset);
@@ -336,7 +336,7 @@ public class MasterEvent
 			title = Utility.ReadByteToString(datas, ref offset);
 			body = Utility.ReadByteToString(datas, ref offset);
 			// Skips unknown trailing bytes so records written with extra fields still load.
-			while (offset - num2 < num)
+			while (offset - sOffset < length)
 			{
 				Utility.ReadByteToByte(datas, ref offset);
 			}

@@ -404,10 +404,10 @@ public class RoomCommentObject : ScrollUnitObject
             {
                 orgData.flagSound = true;
                 // Comment groups 2 and 3 never play a sound.
-                bool flag = orgData.commentGroupId != 2 &&
+                bool playSound = orgData.commentGroupId != 2 &&
                             !(orgData.commentGroupId == 3);
 
-                if( flag )
+                if( playSound )
                 {
                     // Priority: claim sound, then stamp sound, then frame sound for user text of
                     // type 1.

@@ -52,7 +52,7 @@ public partial class RoomController : SceneBehaviour
 			List<int> pyschicUserIds = new List<int>();
 
 			Dictionary<int, int> wanaTargets = new Dictionary<int, int>();
-			int isToubou = 0;
+			int toubouUserId = 0;
 			int toubouTarget = 0;
 
 			Dictionary<int, int> kenjaTargets = new Dictionary<int, int>();
@@ -222,7 +222,7 @@ public partial class RoomController : SceneBehaviour
 				{
 					// 投票無効、投票先指定
 					if (rop.deadDay == 0) {
-						isToubou = rop.userId;
+						toubouUserId = rop.userId;
 						if (talentExecId == GameConst.TALENT_USE.TOUBOU) {
 							toubouTarget = rop.talentTargetList[currentTurnDay].useTalent1.targetUserId;
 						}
@@ -420,8 +420,8 @@ public partial class RoomController : SceneBehaviour
 			}
 
 			// 投票先無選択で投票無効の人をプレイヤーリストに格納
-			if (isToubou > 0 && toubouTarget == 0 && currentTurnDay > 1 && dayDeadElder == 0 && JrUtility.getRoomRules( ruleList, GameConst.RULEID.TOUOBU ) == 1) {
-				turnChecker.SetDead( isToubou, GameConst.DEADTYPE.TOUBOU_NOCHOOSE, GameConst.ACTION.TOUBOU_NOCHOOSE );
+			if (toubouUserId > 0 && toubouTarget == 0 && currentTurnDay > 1 && dayDeadElder == 0 && JrUtility.getRoomRules( ruleList, GameConst.RULEID.TOUOBU ) == 1) {
+				turnChecker.SetDead( toubouUserId, GameConst.DEADTYPE.TOUBOU_NOCHOOSE, GameConst.ACTION.TOUBOU_NOCHOOSE );
 			}
 
 			// When a talented wolf exists, no wolf voted to attack and at least one wolf stayed
@@ -459,9 +459,9 @@ public partial class RoomController : SceneBehaviour
 				checkPsyco( guards, pyschicUserIds, GameConst.TALENT_USE.GUARD );
 
 				checkPsyco( wanaTargets, pyschicUserIds, GameConst.TALENT_USE.WANA );
-				if (toubouTarget > 0 && pyschicUserIds.Contains( toubouTarget ) && !turnChecker.checkGuard( isToubou )) {
+				if (toubouTarget > 0 && pyschicUserIds.Contains( toubouTarget ) && !turnChecker.checkGuard( toubouUserId )) {
 					toubouTarget = 0;
-					turnChecker.SetDead( isToubou, GameConst.DEADTYPE.PSYCHO, GameConst.ACTION.PSYCHO );
+					turnChecker.SetDead( toubouUserId, GameConst.DEADTYPE.PSYCHO, GameConst.ACTION.PSYCHO );
 				}
 				checkPsyco( kenjaTargets, pyschicUserIds, GameConst.TALENT_USE.KENJA );
 				checkPsyco( holyguardTargets, pyschicUserIds, GameConst.TALENT_USE.HOLYGUARD );
@@ -536,8 +536,8 @@ public partial class RoomController : SceneBehaviour
 				}
 			}
 
-			if (isToubou > 0 && toubouTarget > 0) {
-				turnChecker.SetExTalent( isToubou, toubouTarget, GameConst.EXTALENTKEY.MSG_TOUBOU );
+			if (toubouUserId > 0 && toubouTarget > 0) {
+				turnChecker.SetExTalent( toubouUserId, toubouTarget, GameConst.EXTALENTKEY.MSG_TOUBOU );
 			}
 
 
@@ -802,8 +802,8 @@ public partial class RoomController : SceneBehaviour
 				// The vote-invalidator dies when the chosen target is a wolf, or when that target
 				// was attacked tonight.
 				if (JrUtility.isTalentWolf( joinMember[toubouTarget].realTalentId ) || radeAttackAndGuard.Contains( toubouTarget )) {
-					if (!turnChecker.checkGuard( isToubou )) {
-						turnChecker.SetDead( isToubou, GameConst.DEADTYPE.TOUBOU, GameConst.ACTION.DEADBYTOUBOU );
+					if (!turnChecker.checkGuard( toubouUserId )) {
+						turnChecker.SetDead( toubouUserId, GameConst.DEADTYPE.TOUBOU, GameConst.ACTION.DEADBYTOUBOU );
 					}
 				}
 			}

@@ -804,18 +804,18 @@ public partial class RoomController : SceneBehaviour
 		if (count_player == null || count_player.gameObject == null) { return; }
 		count_player.gameObject.SetActive(false);
 		string text = string.Empty;
-		int num1 = 0;
-		int num2 = 0;
+		int shownCount = 0;
+		int totalCount = 0;
 		if (currentStateGame == STATE_GAME.MATCHING)
 		{
-			num1 = currentJoinNum;
-			num2 = rulePlayerNum;
+			shownCount = currentJoinNum;
+			totalCount = rulePlayerNum;
 			text = "参加";
 		}
 		else if (currentStateGame == STATE_GAME.DAY || currentStateGame == STATE_GAME.EVENING || currentStateGame == STATE_GAME.EVENING_OTHER || currentStateGame == STATE_GAME.NIGHT || currentStateGame == STATE_GAME.NIGHT_OTHER || currentStateGame == STATE_GAME.LOCAL_SELECT || currentStateGame == STATE_GAME.LOCAL_NAVI)
 		{
-			num1 = currentAliveNum;
-			num2 = currentJoinNum;
+			shownCount = currentAliveNum;
+			totalCount = currentJoinNum;
 			text = "生存";
 		}
 		else if (currentStateGame == STATE_GAME.END)
@@ -824,16 +824,16 @@ public partial class RoomController : SceneBehaviour
 			{
 				// After the game, the count comes from the Photon room's player count, which
 				// includes spectators.
-				num1 = PhotonNetwork.room.playerCount;
+				shownCount = PhotonNetwork.room.playerCount;
 			}
-			num2 = 0;
+			totalCount = 0;
 			text = "入室";
 		}
 		// The counter is hidden when the first number is zero; the "/total" part is shown only
 		// when the total is positive.
-		count_player.gameObject.SetActive(num1 > 0);
-		label_count_player.text = text + " " + num1;
-		if (num2 > 0) { label_count_player.text += "/" + num2; }
+		count_player.gameObject.SetActive(shownCount > 0);
+		label_count_player.text = text + " " + shownCount;
+		if (totalCount > 0) { label_count_player.text += "/" + totalCount; }
 	}
 
 	void UpdateWatcherCount()

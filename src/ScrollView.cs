@@ -66,7 +66,7 @@ public class ScrollView : BaseMonoBehaviour {
 	public bool enableUpdateView = true;
 
 	bool	execDragging;
-	bool	autoScrollTime;
+	bool	isAutoScrolling;
 
 	public void	SetActive( bool isActive ) {
 		this.root.gameObject.SetActive( isActive );
@@ -231,7 +231,7 @@ public class ScrollView : BaseMonoBehaviour {
 				if( this.scrollDatas[dataNum].unitObject != null && this.scrollDatas[dataNum].unitObject.isInScreen( currentObjectDistance, this.viewRect ) ) {
 					// While an auto scroll is tweening, the bottom id stays at the last entry set
 					// by AutoScroll. Entries passing through view do not overwrite it.
-					if(!this.autoScrollTime) {
+					if(!this.isAutoScrolling) {
 						this.currentBottomObjectIdInView = this.scrollDatas[dataNum].unitObject.id;
 					}
 					this.maxBottomObjectIdInView = Mathf.Max( this.maxBottomObjectIdInView, this.scrollDatas[dataNum].unitObject.id );
@@ -334,11 +334,11 @@ public class ScrollView : BaseMonoBehaviour {
 				this.ofs_scroll.transform.localPosition = targetPosition;
 			}
 			else {
-				this.autoScrollTime = true;
+				this.isAutoScrolling = true;
 				this.enumWait = true;
 				MyTween.Add(this.ofs_scroll.gameObject, time, 0.0f, MyTween.Loop.ONCE).Move(targetPosition, MyTween.EaseCircOut, Space.Self).OnFinish += delegate() {
 					this.enumWait = false;
-					this.autoScrollTime = false;
+					this.isAutoScrolling = false;
 				};
 			}
 

@@ -123,11 +123,11 @@ public static class Utility
 		float sinAngle = Mathf.Asin(v.y) / Mathf.PI * 180;
 		
 		// 符号を決める
-		float rad = Mathf.Abs(cosAngle - sinAngle) < Mathf.Abs(-cosAngle - sinAngle) ? cosAngle : -cosAngle;
+		float degrees = Mathf.Abs(cosAngle - sinAngle) < Mathf.Abs(-cosAngle - sinAngle) ? cosAngle : -cosAngle;
 		
 		// The result is in degrees, counted from +x, with the sign taken from y. For example,
 		// (1,0) gives 0, (0,1) gives 90 and (0,-1) gives -90.
-		return rad;
+		return degrees;
 	}
 	
 	/// <summary>
@@ -140,15 +140,15 @@ public static class Utility
 	{
 		// Each angle lies in -180..180, so the difference lies between -360 and 360. Only values
 		// above 180 are folded: 350 becomes 10, while -350 is returned unchanged.
-		float rad = Angle(to) - Angle(from);
+		float degrees = Angle(to) - Angle(from);
 		
 		//角度が180度を超えている場合は範囲を０から１８０に収める
-		if (rad > 180)
+		if (degrees > 180)
 		{
-			rad = 360 - rad;
+			degrees = 360 - degrees;
 		}
 		
-		return rad;
+		return degrees;
 	}
 
 	/// <summary>
