@@ -57,11 +57,11 @@ public class DialogRoomConfirmTalent : DialogBase
 
 		// spaceNextText is counted three times. For example, text 40, sub 30 and button 60 give
 		// 40+30+35+20+60+60=245.
-		int totalHeight = (int)heightText + (int)heightText2 + (int)spaceTop + (int)spaceBottom + (int)spaceNextText*3 + heightBtn;
+		int totalHeight = heightText + heightText2 + (int)spaceTop + (int)spaceBottom + (int)spaceNextText*3 + heightBtn;
 
 		// Positions below are measured from the frame's center, which is why half of totalHeight
 		// is used.
-		frame.height = (int)totalHeight;
+		frame.height = totalHeight;
 
 		//Y位置調整
 		label_text.transform.localPosition = label_text.transform.localPosition.setVectorY(totalHeight/2.0f - spaceTop);

@@ -414,10 +414,7 @@ public class GameConst
 		case GameConst.BLOCK_REASON.OTHER:
 			return "その他";
 		default:
-		{
-			string result = string.Empty;
-			return result;
-		}
+			return string.Empty;
 		}
 	}
 

@@ -2338,8 +2338,7 @@ public class HttpConnecter : SingletonMonoBehaviour<HttpConnecter> {
 			Hashtable roomData = infoData["room"] as Hashtable;
 			if (roomData.ContainsKey("room_id")) {
 				//部屋作成結果
-                RoomData tmpCreateData = parseRoomData ( roomData );
-                TemporaryData.Instance.createRoom = tmpCreateData;
+                TemporaryData.Instance.createRoom = parseRoomData ( roomData );
             }
         }
 
@@ -3138,8 +3137,7 @@ public class HttpConnecter : SingletonMonoBehaviour<HttpConnecter> {
 		int val_rulePlayerNum = int.Parse(room_info_hash["rule_player_num"].ToString());
 		string val_jsonRoleList =  room_info_hash["rule_chara"].ToString();
 
-        RoomData roomData = new RoomData(val_roomId, val_roomName, val_ownerId, string.Empty, 0, 0, val_rulePlayerNum, val_jsonRoleList, null, null);
-        return roomData;
+        return new RoomData(val_roomId, val_roomName, val_ownerId, string.Empty, 0, 0, val_rulePlayerNum, val_jsonRoleList, null, null);
     }
     #endregion
 

@@ -241,7 +241,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
         string[] strParams = new string[] {
             userName, record
         };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_JOIN, intParams, strParams, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_JOIN, intParams, strParams, false, false, false);
     }
     public void CallRPCRequestJoinRoom(int gameUserId,
                                     string userName,
@@ -258,12 +258,12 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
         string[] strParams = new string[] {
             userName, record
         };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_JOIN_REQUEST, intParams, strParams, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_JOIN_REQUEST, intParams, strParams, false, false, false);
     }
 
     public void CallRPCReturnRequestJoinRoom(int gameUserId,int returnCode) {
         int[] intParams = new int[] {        UserStatus.Instance.id_user, GetPlayerRpcCount(),            gameUserId,            returnCode        };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_RETURN_JOIN_REQUEST, intParams, null, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_RETURN_JOIN_REQUEST, intParams, null, false, false, false);
     }
 
 
@@ -276,7 +276,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
     /// </summary>
     public void CallRPCJoinCancelRoom(int gameUserId, int goodCount) {
         int[] intParams = new int[] { UserStatus.Instance.id_user, GetPlayerRpcCount(), gameUserId, goodCount };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_JOINCANCEL, intParams, null, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_JOINCANCEL, intParams, null, false, false, false);
     }
 
 
@@ -286,7 +286,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
     public void CallRPCJoinWatchRoom(int gameUserId, string showName) {
         int[] intParams = new int[] { UserStatus.Instance.id_user, GetPlayerRpcCount(), gameUserId };
         string[] strParams = new string[] { showName };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_JOINWATCHER, intParams, strParams, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_JOINWATCHER, intParams, strParams, false, false, false);
     }
 
     /// <summary>
@@ -294,7 +294,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
     /// </summary>
     public void CallRPCLeaveWatchRoom(int gameUserId) {
         int[] intParams = new int[] { UserStatus.Instance.id_user, GetPlayerRpcCount(), gameUserId };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_LEAVEWATCHER, intParams, null, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_LEAVEWATCHER, intParams, null, false, false, false);
     }
 
 
@@ -329,7 +329,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
             intParams[idx] = number;
             idx += 1;
         }
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_GAMESTART, intParams, null, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_GAMESTART, intParams, null, false, false, false);
     }
 
     /// <summary>
@@ -337,7 +337,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
     /// </summary>
     public void CallRPCFookEvent(int gameUserId, int eventId, int turnDay) {
         int[] intParams = new int[] { UserStatus.Instance.id_user, GetPlayerRpcCount(), gameUserId, eventId, turnDay };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_FOOKEVENT, intParams, null, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_FOOKEVENT, intParams, null, false, false, false);
     }
 
     /// <summary>
@@ -345,7 +345,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
     /// </summary>
     public void CallRPCFookEventEachUser(int gameUserId, int eventId, int turnDay) {
         int[] intParams = new int[] { UserStatus.Instance.id_user, GetPlayerRpcCount(), gameUserId, eventId, turnDay };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_FOOKEVENT_EACHUSER, intParams, null, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_FOOKEVENT_EACHUSER, intParams, null, false, false, false);
     }
 
     /// <summary>
@@ -357,7 +357,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
     public void CallRPCNextTheme(int gameUserId, int targetTurnDay, string nextTheme) {
         int[] intParams = new int[] { UserStatus.Instance.id_user, GetPlayerRpcCount(), gameUserId, targetTurnDay };
         string[] strParams = new string[] { nextTheme };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_NEXTTHEME, intParams, strParams, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_NEXTTHEME, intParams, strParams, false, false, false);
     }
 
     /// <summary>
@@ -366,7 +366,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
     public void CallRPCNextDay(int gameUserId, int turnDay, string dayLimitTime) {
         int[] intParams = new int[] { UserStatus.Instance.id_user, GetPlayerRpcCount(), gameUserId, turnDay };
         string[] strParams = new string[] { dayLimitTime };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_NEXTDAY, intParams, strParams, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_NEXTDAY, intParams, strParams, false, false, false);
     }
 
 
@@ -376,7 +376,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
     public void CallRPCNextTurn(int gameUserId, int turnDay, int nextTurnState, string limitTime) {
         int[] intParams = new int[] { UserStatus.Instance.id_user, GetPlayerRpcCount(), gameUserId, turnDay, nextTurnState };
         string[] strParams = new string[] { limitTime };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_NEXTTURN, intParams, strParams, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_NEXTTURN, intParams, strParams, false, false, false);
     }
 
     /// <summary>
@@ -409,9 +409,9 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
         }
         string[] strParams = new string[] { userName, text, date };
         if (targetPhotonId > 0) {
-            PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonPlayer.Find(targetPhotonId), false, (int)RPC_ROOM_COMMENT, intParams, strParams, false, false, false);
+            PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonPlayer.Find(targetPhotonId), false, RPC_ROOM_COMMENT, intParams, strParams, false, false, false);
         } else {
-            PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_COMMENT, intParams, strParams, false, false, false);
+            PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_COMMENT, intParams, strParams, false, false, false);
 		}
     }
 
@@ -427,7 +427,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
             targetUserId,
             turnDay
         };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_VOTE, intParams, null, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_VOTE, intParams, null, false, false, false);
     }
 
 
@@ -448,7 +448,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
             turnDay,
             talentParam
         };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_TALENT, intParams, null, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_TALENT, intParams, null, false, false, false);
     }
 
 
@@ -459,7 +459,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
         int currentTurnDay, int currentStateGame) {
         setRpcTurnResult(gameUserId, dayAttackedIds, exTalents, winGroupIds, addWinUserIds, currentTurnDay, currentStateGame);
 
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_VOTERESULT, commonIntParams, commonStrParams, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_VOTERESULT, commonIntParams, commonStrParams, false, false, false);
     }
 
     
@@ -470,7 +470,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
         int currentTurnDay, int currentStateGame) {
         setRpcTurnResult(gameUserId, nightAttackedIds, exTalents, winGroupIds, addWinUserIds, currentTurnDay, currentStateGame);
 
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_TALENTRESULT, commonIntParams, commonStrParams, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_TALENTRESULT, commonIntParams, commonStrParams, false, false, false);
     }
 
     /// <summary>
@@ -480,7 +480,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
         int currentTurnDay, int currentStateGame) {
         setRpcTurnResult(gameUserId, dayAttackedIds, exTalents, winGroupIds, addWinUserIds, currentTurnDay, currentStateGame);
 
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_OTHERRESULT, commonIntParams, commonStrParams, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_OTHERRESULT, commonIntParams, commonStrParams, false, false, false);
     }
 
     private void setRpcTurnResult(int gameUserId, Dictionary<int, int> attackedIds, List<int> exTalents, List<int> winGroupIds, List<int> addWinUserIds,
@@ -540,7 +540,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
         int[] intParams = new int[] { UserStatus.Instance.id_user, GetPlayerRpcCount(),
             gameUserId, turnDay
         };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_DOKUSAI, intParams, null, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_DOKUSAI, intParams, null, false, false, false);
     }
 
 
@@ -550,7 +550,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
         int[] intParams = new int[] {UserStatus.Instance.id_user, GetPlayerRpcCount(),
             gameUserId,            turnDay ,isCancel ? 0 : 1 };
 
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_REQUEST_TIMESHORTCUT, intParams, null, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_REQUEST_TIMESHORTCUT, intParams, null, false, false, false);
     }
 
     public void CallRPCExecTimeShortcut(int gameUserId, int turnDay) {
@@ -558,7 +558,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
         int[] intParams = new int[] {UserStatus.Instance.id_user, GetPlayerRpcCount(),
             gameUserId,            turnDay};
 
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_EXEC_TIMESHORTCUT, intParams, null, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_EXEC_TIMESHORTCUT, intParams, null, false, false, false);
     }
 
     // 57411 延長
@@ -567,7 +567,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
         int[] intParams = new int[] {UserStatus.Instance.id_user, GetPlayerRpcCount(),
             gameUserId,            turnDay ,isCancel ? 0 : 1 };
 
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_REQUEST_TIMEEXTENT, intParams, null, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_REQUEST_TIMEEXTENT, intParams, null, false, false, false);
     }
 
     // 60636 リモートワーク
@@ -577,7 +577,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
             gameUserId,            turnDay};
         string[] strParams = new string[] { execUserIds };
 
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_EXEC_TIMEEXTENT, intParams, strParams, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_EXEC_TIMEEXTENT, intParams, strParams, false, false, false);
     }
 
     // 59344 未参加者でもNGできるが
@@ -586,7 +586,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
         int[] intParams = new int[] {UserStatus.Instance.id_user, GetPlayerRpcCount(),
             gameUserId,            turnDay     };
 
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_NG_ENTRY, intParams, null, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_NG_ENTRY, intParams, null, false, false, false);
     }
 
 
@@ -594,12 +594,12 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
     public void CallRPCRequestRPCs() {
         AddDevLogs("RequestRPC ");
         int[] intParams = new int[] { PhotonNetwork.player.ID };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.MasterClient, false, (int)RPC_ROOM_REQUESTRPC, intParams, null, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.MasterClient, false, RPC_ROOM_REQUESTRPC, intParams, null, false, false, false);
     }
     public void CallRPCReturnRPCs(int photonTargetId, int currentStateGame, int currentTurnDay ,string nextTurnDate, int extentNum) {
         int[] intParams = new int[] { currentStateGame, currentTurnDay, extentNum };
         string[] strParams = new string[] { nextTurnDate };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonPlayer.Find(photonTargetId), false, (int)RPC_ROOM_RETURNRPC, intParams, strParams, false,true,false );
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonPlayer.Find(photonTargetId), false, RPC_ROOM_RETURNRPC, intParams, strParams, false,true,false );
     }
 
     /// <summary>
@@ -608,12 +608,12 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
     public void CallRPCRequestCurrent(int gameUserId) {
         AddDevLogs("RequestCurrent ");
         int[] intParams = new int[] { PhotonNetwork.player.ID, gameUserId };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.MasterClient, false, (int)RPC_ROOM_REQUESTCURRENT, intParams, null, false, true, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.MasterClient, false, RPC_ROOM_REQUESTCURRENT, intParams, null, false, true, false);
     }
 
     public void CallRPCReturnCurrent(int photonTargetId ,int currentTurnDay,  int gameState, bool joinGame,int commentCount) {
         int[] intParams = new int[] { gameState, joinGame ? 1 : 0, currentTurnDay, commentCount };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonPlayer.Find(photonTargetId), false, (int)RPC_ROOM_RETURNCURRENT, intParams, null, false, true, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonPlayer.Find(photonTargetId), false, RPC_ROOM_RETURNCURRENT, intParams, null, false, true, false);
     }
 
 
@@ -621,7 +621,7 @@ public class JrPhotonHandler : Photon.MonoBehaviour {
     public void CallRPCRoomForceClose(int gameUserId, string userName,string friendCode ) {
         int[] intParams = new int[] { UserStatus.Instance.id_user, GetPlayerRpcCount(), gameUserId };
         string[] strParams = new string[] { userName, friendCode };
-        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, (int)RPC_ROOM_FORCECLOSE, intParams, strParams, false, false, false);
+        PhotonNetwork.RPC(this.photonView, "_RPCGame", PhotonTargets.All, false, RPC_ROOM_FORCECLOSE, intParams, strParams, false, false, false);
     }
 
     //----------------------------------------------------------------

@@ -797,7 +797,7 @@ public partial class RoomController : SceneBehaviour
         AddCheckEvent((int)LOGCODE.STARTMORNING, currentTurnDay, 0, 0, 0, string.Empty, string.Empty);
         // The owner repeats the morning sends every frame until its own STARTMORNING event comes
         // back. Other clients just wait for it.
-        while (!IsReceiveCheckEvent((int)LOGCODE.STARTMORNING, (int)currentTurnDay))
+        while (!IsReceiveCheckEvent((int)LOGCODE.STARTMORNING, currentTurnDay))
         {
             if (photonOwner)
             {

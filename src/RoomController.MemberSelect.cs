@@ -339,9 +339,8 @@ public partial class RoomController : SceneBehaviour
         sb = new StringBuilder();
         var sbSub = new StringBuilder();
 		bool needConfirmDialog = currentUseTalentId != GameConst.TALENT_USE.NONE;
-		var targetShowGameName = joinMember[targetUserId].showGameName;
 		
-		sb.Append(targetShowGameName);
+		sb.Append(joinMember[targetUserId].showGameName);
         // The -1 entry is a non-player seat, so it gets no honorific.
         if (TemporaryData.Instance.IsLocalGame() && targetUserId != -1)
 		{

@@ -508,7 +508,7 @@ public partial class RoomController : SceneBehaviour
                     // because the priority values are small enum values.
                     reserveGmComment.Sort((ReserveGmComment c1, ReserveGmComment c2) =>
                     {
-                        return (int)c1.priority - (int)c2.priority;
+                        return c1.priority - c2.priority;
                     });
                     for (int i = 0; i < reserveGmComment.Count; i++)
                     {

@@ -950,8 +950,7 @@ public class RoomMemberObject : MonoBehaviour
     // 人間系*: 対象キャラ
     public int charaIdForKenrow(int targetTurnDay)
     {
-        int charaId = GetRecordCharaId(targetTurnDay);
-        return charaId;//その場の役職を返す仕様に決まった。
+        return GetRecordCharaId(targetTurnDay);//その場の役職を返す仕様に決まった。
     }
 
     // ===== サイコキラー =====

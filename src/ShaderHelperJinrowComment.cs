@@ -41,8 +41,7 @@ public class ShaderHelperJinrowComment : NGUICustomShader {
 
 			// Copied so that the per-object screen point does not change the shared material used
 			// by other widgets.
-			Material newMaterial = new Material(GetComponent<UIWidget>().material);
-			targetMaterial = newMaterial;
+			targetMaterial = new Material(GetComponent<UIWidget>().material);
 			
 			GetComponent<UIWidget>().material = targetMaterial;
 

@@ -687,7 +687,7 @@ public class UserStatus {
 		Utility.WriteByteFromByte(buflist, this.cfg_vib);
 		Utility.WriteByteFromByte(buflist, this.cfg_vib);
 		Utility.WriteByteFromByte(buflist, this.cfg_vib);
-		Utility.WriteByteFromByte(buflist, (byte)this.cfg_vib);
+		Utility.WriteByteFromByte(buflist, this.cfg_vib);
 		Utility.WriteByteFromByte(buflist, this.cfg_bgm);
 		Utility.WriteByteFromByte(buflist, this.cfg_se);
 		Utility.WriteByteFromByte(buflist, (byte)this.cfg_sendpush);

@@ -1161,8 +1161,7 @@ public static class Utility
 		// bt = 0.5, so it is never zero. For example, bt 0.5, total 10 and min 1 give a = 108, and
 		// the integral from 0 to 1 is 36 - 54 + 28 = 10.
 		float coefA = (totalDigree - minDigree) * 3f / (3.0f * bt * bt - 3.0f * bt + 1.0f); //a
-		float ret = coefA / 3f * (rt * rt * rt - lt * lt * lt) - coefA * bt * (rt * rt - lt * lt) + (coefA * bt * bt + minDigree) * (rt - lt);
-		return ret;
+		return coefA / 3f * (rt * rt * rt - lt * lt * lt) - coefA * bt * (rt * rt - lt * lt) + (coefA * bt * bt + minDigree) * (rt - lt);
 	}
 
 	/// <summary>
