@@ -403,9 +403,9 @@ public class RoomCommentObject : ScrollUnitObject
             if( countFrameInScreen > 1 && !orgData.flagSound )
             {
                 orgData.flagSound = true;
-                // Comment groups 2 and 3 never play a sound.
-                bool playSound = orgData.commentGroupId != 2 &&
-                            !(orgData.commentGroupId == 3);
+                // Wolf and grave comments never play a sound.
+                bool playSound = orgData.commentGroupId != (int)GameConst.COM_GROUP.WOLF &&
+                            !(orgData.commentGroupId == (int)GameConst.COM_GROUP.GRAVE);
 
                 if( playSound )
                 {

@@ -626,15 +626,15 @@ public partial class RoomController : SceneBehaviour
 		{
 			// The view follows new comments only for the player's own comments, leader comments,
 			// or within 5 seconds of a forced scroll.
-			bool isAutoScroll = roomCommentData.userId == ownUserId || roomCommentData.userId == -1 || Time.time - timeForceAutoScrollBase < 5;
+			bool isAutoScroll = roomCommentData.userId == ownUserId || roomCommentData.userId == -1 || Time.time - timeForceAutoScrollBase < SETTIME_FORCEAUTOSCROLL;
 			StartCoroutine(commentView.AutoScroll(isAutoScroll, commentCount - 1, scrollTime >= 0 ? scrollTime : (isCommentIn ? 0.3f : 0), false, LogDevCommentAutoScroll, roomCommentData.comment));
 		}
 	}
 
 	bool showComment(int commentGroupId, GameConst.TALENT_MASTER commentShowTalentId, int[] commentShowUserIds, bool showGrave)
 	{
-		// Group 4 is always shown; other groups must be in the load list of the current tab.
-		if (currentCommentGroupId != GameConst.COM_GROUP.ALL && commentGroupId != 4)
+		// The ALL group is always shown; other groups must be in the load list of the current tab.
+		if (currentCommentGroupId != GameConst.COM_GROUP.ALL && commentGroupId != (int)GameConst.COM_GROUP.ALL)
 		{
 			bool flgContainGroup = false;
 			foreach (GameConst.COM_GROUP gId in GameConst.COM_GROUP_LOADLISTS[(int)currentCommentGroupId])

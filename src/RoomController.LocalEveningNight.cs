@@ -31,7 +31,7 @@ public partial class RoomController : SceneBehaviour
 		//夕方対応ウールのスキルは夕方追加スキルに入ってない
 		foreach(ExTalentData myExTalentData in exTalentResults)
 		{
-			if(myExTalentData.exTalentKey == 41)//対象の夕方でのウール
+			if(myExTalentData.exTalentKey == (int)GameConst.EXTALENTKEY.WRAITH_COPY)//対象の夕方でのウール
 			{
 				// Key 41 is the only ex-talent that forces an evening check before the game ends.
 				// The night version also accepts key 2.
@@ -98,7 +98,7 @@ public partial class RoomController : SceneBehaviour
 		//夕方対応ウールのスキルは夕方追加スキルに入ってない
 		foreach(ExTalentData myExTalentData in exTalentResults)
 		{
-			if(myExTalentData.exTalentKey == 2 || myExTalentData.exTalentKey == 41)//対象の夕方でのウール
+			if(myExTalentData.exTalentKey == (int)GameConst.EXTALENTKEY.CHANGE_JINROW || myExTalentData.exTalentKey == (int)GameConst.EXTALENTKEY.WRAITH_COPY)//対象の夕方でのウール
 			{
 				return true;
 			}

@@ -95,7 +95,7 @@ public partial class RoomController : SceneBehaviour
 
 		// With fortune rule 2, a fortune-type role does not pick on night one. The fortune is
 		// random, and the doubt prompt is also turned off.
-		if(JrUtility.isTalentFortune(masterTalentId) && currentTurnDay == 1 && JrUtility.getRoomRules(ruleList,GameConst.RULEID.FORTUNE) == 2){
+		if(JrUtility.isTalentFortune(masterTalentId) && currentTurnDay == 1 && JrUtility.getRoomRules(ruleList,GameConst.RULEID.FORTUNE) == (int)GameConst.FORTUNE_RULE.RANDOM){
 			sb.AppendLine("初日はランダムで占いが行われます");	
 			doubt = false;
 		} else if(masterTalentId == GameConst.TALENT_MASTER.HOLYGUARD || masterTalentId == GameConst.TALENT_MASTER.MIKOGUARD || masterTalentId == GameConst.TALENT_MASTER.MURDER){
@@ -449,7 +449,7 @@ public partial class RoomController : SceneBehaviour
 			currentStateGame = STATE_GAME.NIGHT;
 		}
 		//初日はランダムで占いを行う
-		else if(JrUtility.isUseTalentFortune(useTalentId) && currentTurnDay == 1 && JrUtility.getRoomRules(ruleList,GameConst.RULEID.FORTUNE) == 2)
+		else if(JrUtility.isUseTalentFortune(useTalentId) && currentTurnDay == 1 && JrUtility.getRoomRules(ruleList,GameConst.RULEID.FORTUNE) == (int)GameConst.FORTUNE_RULE.RANDOM)
 		{
 			yield return StartCoroutine(_ShowRandomFortune(useTalentId));
 			yield return new WaitForSeconds(ToSelectPlayerIcon(false));

@@ -299,7 +299,7 @@ public partial class RoomController : SceneBehaviour
 					// and that true opens the confirmation.
 					bool dontSelect = joinMember[ownUserId].enableTalentSelect(currentTurnDay);
 					if (TemporaryData.Instance.IsLocalGame() &&
-                            JrUtility.getRoomRules(ruleList, GameConst.RULEID.FORTUNE) == 2 &&
+                            JrUtility.getRoomRules(ruleList, GameConst.RULEID.FORTUNE) == (int)GameConst.FORTUNE_RULE.RANDOM &&
                             currentTurnDay == 1)
 					{
 						// 占い一日目そのまま＆ローカルモードは行動の可否を問わない

@@ -442,7 +442,7 @@ public partial class RoomController : SceneBehaviour
                 sb.Append("にとりつきました");
                 reserveGmComment.Add(new ReserveGmComment(GameConst.TALENT_MASTER.NONE, exTalentResult.userId, 0, sb.ToString(), 0, 0, GameConst.PRIOIRY_GMMSG.FORTUNE));
             }
-            else if (exTalentResult.exTalentKey == 41)
+            else if (exTalentResult.exTalentKey == (int)GameConst.EXTALENTKEY.WRAITH_COPY)
             {
                 if (!TemporaryData.Instance.IsLocalGame())
                 {
@@ -603,7 +603,7 @@ public partial class RoomController : SceneBehaviour
                         // OR-ing in 64 sets one flag bit on every queued comment and keeps the
                         // bits already in exParam. For example, an exParam of 0 is sent as 64, and
                         // 64 stays 64.
-                        int exParam = reserveGmComment[i].exParam | 64;
+                        int exParam = reserveGmComment[i].exParam | (int)GameConst.COMMENT_FLAG.SHOW_IN_PREPARE;
                         SendCommentGM(reserveGmComment[i].targetTalentId, reserveGmComment[i].targetUserIds, false, reserveGmComment[i].photonTarget, reserveGmComment[i].message, exParam, -1, 0);
                     }
                     photonSendEvent((int)CallBackApi.CheckEventJsonData.Data.TYPE.NIGHT, currentTurnDay);

@@ -86,7 +86,7 @@ public partial class RoomController : SceneBehaviour
                                     )
     {
         if (joinMember.ContainsKey(userId) 
-                && commentGroupId == 1
+                && commentGroupId == (int)GameConst.COM_GROUP.VILLAGE
                 && (commentExParam & 32) != 32
                 && currentStateGame != STATE_GAME.MATCHING)
         {
@@ -297,7 +297,7 @@ public partial class RoomController : SceneBehaviour
             {
                 joinMember[exTalent.targetUserId].SetWraithTarget(turnDay);
             }
-            else if (exTalent.exTalentKey == 41)
+            else if (exTalent.exTalentKey == (int)GameConst.EXTALENTKEY.WRAITH_COPY)
             {
                 joinMember[exTalent.targetUserId].CopiedByWraith();
                 int buddyUserId = 0;
@@ -676,10 +676,10 @@ public partial class RoomController : SceneBehaviour
 
         bool execShortCut =
             (
-                ((int)JrUtility.getRoomRules(ruleList, GameConst.RULEID.TIME_PASSAGE) == 0 && alreadyCount == currentAliveNum)
+                (JrUtility.getRoomRules(ruleList, GameConst.RULEID.TIME_PASSAGE) == (int)GameConst.RULE_TIME_PASSAGE.ALL && alreadyCount == currentAliveNum)
                 ||
                 (
-                    (int)JrUtility.getRoomRules(ruleList, GameConst.RULEID.TIME_PASSAGE) == 1
+                    JrUtility.getRoomRules(ruleList, GameConst.RULEID.TIME_PASSAGE) == (int)GameConst.RULE_TIME_PASSAGE.OVERHALF
                         && alreadyCount > currentAliveNum / 2
                 )
             );
@@ -779,10 +779,10 @@ public partial class RoomController : SceneBehaviour
 
             bool execExtent =
                 (
-                    ((int)JrUtility.getRoomRules(ruleList, GameConst.RULEID.TIME_PASSAGE) == 0 && alreadyUserIds.Count == currentAliveNum)
+                    (JrUtility.getRoomRules(ruleList, GameConst.RULEID.TIME_PASSAGE) == (int)GameConst.RULE_TIME_PASSAGE.ALL && alreadyUserIds.Count == currentAliveNum)
                     ||
                     (
-                        (int)JrUtility.getRoomRules(ruleList, GameConst.RULEID.TIME_PASSAGE) == 1
+                        JrUtility.getRoomRules(ruleList, GameConst.RULEID.TIME_PASSAGE) == (int)GameConst.RULE_TIME_PASSAGE.OVERHALF
                             && alreadyUserIds.Count > currentAliveNum / 2
                     )
                 );

@@ -604,7 +604,7 @@ public partial class RoomController : SceneBehaviour
             int recentCount = 0;
             for (int i = 0; i < checkList.Count; ++i)
             {
-                if (Time.time - checkList[i] < 3.0f)
+                if (Time.time - checkList[i] < SPAN_STAMP)
                 {
                     recentCount++;
                 }

@@ -191,7 +191,7 @@ public partial class RoomController : SceneBehaviour
         }
         foreach (ExTalentData exTalent in exTalentResults)
         {
-            if (exTalent.exTalentKey == 41)
+            if (exTalent.exTalentKey == (int)GameConst.EXTALENTKEY.WRAITH_COPY)
             {
                 if (TemporaryData.Instance.IsNetworkGame())
                 {
@@ -459,7 +459,7 @@ public partial class RoomController : SceneBehaviour
                     SetCommentFotrunePupilUpgrate(exTalent.userId);
                 }
             }
-            else if (exTalent.exTalentKey == 41)
+            else if (exTalent.exTalentKey == (int)GameConst.EXTALENTKEY.WRAITH_COPY)
             {
                 if (!TemporaryData.Instance.IsLocalGame())
                 {
@@ -514,7 +514,7 @@ public partial class RoomController : SceneBehaviour
                     {
                         // Bit 64 is added to every reserved message on top of its own flags, for
                         // example 32 becomes 96.
-                        int exParam = reserveGmComment[i].exParam | 64;
+                        int exParam = reserveGmComment[i].exParam | (int)GameConst.COMMENT_FLAG.SHOW_IN_PREPARE;
                         SendCommentGM(reserveGmComment[i].targetTalentId, reserveGmComment[i].targetUserIds, false, reserveGmComment[i].photonTarget, reserveGmComment[i].message, exParam, -1, 0);
                     }
                     photonSendEvent(16, currentTurnDay);
@@ -650,11 +650,11 @@ public partial class RoomController : SceneBehaviour
             if (JrUtility.isTalentFortune(ownTalentId) && currentTurnDay == 1)
             {
                 // 占いルール無しの場合、さける
-                if (JrUtility.getRoomRules(ruleList, GameConst.RULEID.FORTUNE) == 0)
+                if (JrUtility.getRoomRules(ruleList, GameConst.RULEID.FORTUNE) == (int)GameConst.FORTUNE_RULE.NONE)
                 {
                 }
                 // 最初の占いを先取りしてしまう
-                else if (JrUtility.getRoomRules(ruleList, GameConst.RULEID.FORTUNE) == 2)
+                else if (JrUtility.getRoomRules(ruleList, GameConst.RULEID.FORTUNE) == (int)GameConst.FORTUNE_RULE.RANDOM)
                 {
                     yield return StartCoroutine(_ShowRandomFortune(currentUseTalentId));
                 }
