@@ -154,15 +154,11 @@ public class JrPhotonUtility : SingletonMonoBehaviour<JrPhotonUtility>
             {
                 SingletonMonoBehaviour<Loading>.Instance.Show(true, true, false);
                 JrAssetBundleManager.Instance.UnloadRoomAssetBundles();
-                // Reset runs first and unsubscribes the two sequence handlers. The lines after it
-                // then null all five PhotonManager delegates, including handlers that other
+                // Reset runs first and unsubscribes the two sequence handlers. ClearRoomActions
+                // then nulls all five PhotonManager delegates, including handlers that other
                 // classes added.
                 this.Reset();
-                SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonUserEnterRoomAction = null;
-                SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonUserLeaveRoomAction = null;
-                SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonRoomInfoUpdateAction = null;
-                SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonRoomListUpdateAction = null;
-                SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonRoomOwnerUpdateAction = null;
+                ClearRoomActions();
                 // The scene change waits for the disconnect callback, so that the title scene
                 // starts with Photon disconnected.
                 PhotonManager.Disconnect(() =>
@@ -181,11 +177,7 @@ public class JrPhotonUtility : SingletonMonoBehaviour<JrPhotonUtility>
                 SingletonMonoBehaviour<Loading>.Instance.Show(true, true, false);
                 JrAssetBundleManager.Instance.UnloadRoomAssetBundles();
                 this.Reset();
-                SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonUserEnterRoomAction = null;
-                SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonUserLeaveRoomAction = null;
-                SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonRoomInfoUpdateAction = null;
-                SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonRoomListUpdateAction = null;
-                SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonRoomOwnerUpdateAction = null;
+                ClearRoomActions();
                 PhotonManager.Disconnect(() =>
                 {
                     SingletonMonoBehaviour<Loading>.Instance.Show(false, false, true);
@@ -204,6 +196,18 @@ public class JrPhotonUtility : SingletonMonoBehaviour<JrPhotonUtility>
         SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonUserLeaveRoomAction -= LeaveRoomUserSequence;
         SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonRoomListUpdateAction = null;
         isSetCallBack = false;
+    }
+
+    /// <summary>
+    /// Nulls every PhotonManager room delegate, including handlers that other classes added.
+    /// </summary>
+    private void ClearRoomActions()
+    {
+        SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonUserEnterRoomAction = null;
+        SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonUserLeaveRoomAction = null;
+        SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonRoomInfoUpdateAction = null;
+        SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonRoomListUpdateAction = null;
+        SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonRoomOwnerUpdateAction = null;
     }
 
     /// <summary>
@@ -239,10 +243,7 @@ public class JrPhotonUtility : SingletonMonoBehaviour<JrPhotonUtility>
                 SingletonMonoBehaviour<ErrorDialog>.Instance.ShowDialog("通信が切断されました\nタイトルに戻ります", ErrorDialog.ButtonText.TITLE, () =>
                 {
                     Reset();
-                    SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonUserEnterRoomAction = null;
-                    SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonUserLeaveRoomAction = null;
-                    SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonRoomInfoUpdateAction = null;
-                    SingletonMonoBehaviour<PhotonManager>.Instance.dPhotonRoomOwnerUpdateAction = null;
+                    ClearRoomActions();
                     JrAssetBundleManager.Instance.UnloadRoomAssetBundles();
                     SceneController.instance.NextScene(SceneController.SCENE.TITLE);
                 });
