@@ -396,7 +396,6 @@ public class RoomCommentObject : ScrollUnitObject
             // １フレーム目にSE鳴らすと大量発音でiPhone4が落ちる状態なので発音を遅らせている
             //==============================================================================
             countFrameInScreen ++;
-            countFrameInScreen = 0;
 
             // flagSound is kept on the data, so a sound plays at most once per entry even when the
             // row is rebuilt.
