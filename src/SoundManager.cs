@@ -128,9 +128,8 @@ public class SoundManager : MonoBehaviour
         set
         {
             _volumeSe = value;
-            // Only sourceSe is touched here. PlayOneShot on both SE sources takes volumeSe per
-            // call anyway.
-            SetVolumeSub(sourceSe,value);
+            // PlayOneShot on both SE sources takes volumeSe per call, so the sources keep their
+            // own volume.
         }
     }
 
