@@ -150,7 +150,7 @@ public class StringWidthConverter : MonoBehaviour
                     //	「全角英数→半角英数」には、この処理で変換するのが正
                     retStr = retStr + (char)(orgStr [i] - StringWidthConverter.ConvertionConstant);
                     //	1文字のindexが全角カナの場合
-                } else if (FULL_KANA_MIN_INDEX <= unicodeIndex && unicodeIndex <= FULL_KANA_MAX_INDEX && (convertRule & KANA_TO_FULL) == 0) {
+                } else if ((FULL_KANA_MIN_INDEX <= unicodeIndex && unicodeIndex <= FULL_KANA_MAX_INDEX || unicodeIndex == 0x30FC) && (convertRule & KANA_TO_FULL) == 0) {
                     //	1文字取り出した１文字の全角カナに対応する半角カナを返して、文字列に足す
                     retStr = retStr + convertToHalfWidthKana (orgStr [i]);
                 } else {
@@ -194,8 +194,7 @@ public class StringWidthConverter : MonoBehaviour
 
     /// <summary>
     /// Voiced and semi-voiced katakana become two half-width characters, the base kana plus its
-    /// mark. Katakana in the range that are not listed here, for example small ke, become an empty
-    /// string and drop out of the result.
+    /// mark. Small ka and ke become their full-size half-width forms, as small wa does.
     /// </summary>
     private static string convertToHalfWidthKana(char org) {
 
@@ -361,16 +360,21 @@ public class StringWidthConverter : MonoBehaviour
             return "ﾜ";
         case 'ワ':
             return "ﾜ";
+        case 'ヲ':
+            return "ｦ";
         case 'ン':
             return "ﾝ";
         case 'ヴ':
             return "ｳﾞ";
+        case 'ヵ':
+            return "ｶ";
+        case 'ヶ':
+            return "ｹ";
         case 'ー':
             return "ｰ";
         }
-        // Also reached by long vowel mark 0x30FC, which is above FULL_KANA_MAX_INDEX.
-        // ConvertString never sends it here, so it passes through unchanged.
-        return string.Empty;
+        // Katakana with no half-width form, such as ヰ and ヱ, stay as they are.
+        return org.ToString();
     }
 
     /// <summary>
@@ -382,12 +386,14 @@ public class StringWidthConverter : MonoBehaviour
         // 一文字ずつ分解
         char orgChar = org [i];
 
-        // A half-width character in the range with no case below stays 0, and a NUL character is
-        // returned.
+        // Every character of the half-width kana range has a case below that replaces this.
         int kannaInt = 0x0000;
 
         switch (orgChar) {
         // 半角 -> 全角カナ
+        case 'ｦ':
+            kannaInt = 0x30F2;
+            break;
         case 'ｧ':
             kannaInt = FULL_KANA_MIN_INDEX;
             break;

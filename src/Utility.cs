@@ -866,10 +866,10 @@ public static class Utility
 	/// <param name="borderHour">何時から日付が変わったことにするか.JST基準</param>
 	public static bool isChangeDate(DateTime baseDate, DateTime compareDate, int borderHour)
 	{
-		// With border 0, only the day-of-month numbers are compared.
+		// With border 0, only the dates are compared.
 		if (borderHour == 0)
 		{
-			return baseDate.Day != compareDate.Day;
+			return baseDate.Date != compareDate.Date;
 		}
 
 		// 0<n<24の時間の場合
@@ -877,14 +877,14 @@ public static class Utility
 		// 基準時間がborder時間より前
 		if (baseDate.Hour < borderHour)
 		{
-			// When baseDate is before the border hour, only the hour of compareDate decides. For
-			// example, with border 4, base 02:00 and compare 05:00 on the same day, the result is
-			// true.
-			return compareDate.Hour >= borderHour;
+			// When baseDate is before the border hour, the border of its own day is the next one.
+			// For example, with border 4, base 02:00 and compare 05:00 on the same day, the result
+			// is true, and so is compare 03:00 on any later day.
+			return compareDate.Hour >= borderHour || compareDate.Date > baseDate.Date;
 		}
 
 		// 差分が存在する、且つ比較対象がborder時間を超えている
-		return ((baseDate.Day != compareDate.Day) && (compareDate.Hour >= borderHour));
+		return ((baseDate.Day != compareDate.Day) && (compareDate.Hour >= borderHour)) || (compareDate.Date - baseDate.Date).Days > 1;
 	}
 
 	/// <summary>
